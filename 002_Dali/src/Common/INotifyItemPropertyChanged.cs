@@ -1,0 +1,7 @@
+namespace Dali.Common {
+    /// <summary>
+    /// An empty class with no members.
+    /// </summary>
+    public class INotifyItemPropertyChanged {
+    }
+}

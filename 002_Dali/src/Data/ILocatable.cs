@@ -1,0 +1,10 @@
+namespace Dali.Data
+{
+  public interface ILocatable
+  {
+    /// <summary>
+    /// Location can be set.
+    /// </summary>
+    string Location { get; set; }
+  }
+}

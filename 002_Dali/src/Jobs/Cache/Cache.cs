@@ -1,0 +1,10 @@
+namespace Dali.Jobs.Cache
+{
+    /// <summary>
+    /// Holds no state.
+    /// </summary>
+    public class Cache
+    {
+        public Cache() { }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dali.Repository
+{
+    /// <summary>
+    /// This class has no members.
+    /// </summary>
+    public class ControllerRepository
+    {
+        
+    }
+}

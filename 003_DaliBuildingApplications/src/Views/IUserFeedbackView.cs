@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Waf.Applications;
+
+namespace DaliBuilding.Applications.Views
+{
+    /// <summary>
+    /// ShowDialog blocks until Hide is called.
+    /// </summary>
+    public interface IUserFeedbackView : IView
+    {
+        void ShowDialog(object owner);
+        void Hide();
+    }
+}

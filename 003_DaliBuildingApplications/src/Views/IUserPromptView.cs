@@ -1,0 +1,13 @@
+using System.Waf.Applications;
+
+namespace DaliBuilding.Applications.Views
+{
+    /// <summary>
+    /// ShowDialog blocks until Hide is called.
+    /// </summary>
+    public interface IUserPromptView : IView
+    {
+        void ShowDialog(object owner);
+        void Hide();
+    }
+}

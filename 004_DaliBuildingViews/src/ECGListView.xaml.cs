@@ -1,0 +1,32 @@
+using System.ComponentModel.Composition;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace DaliBuilding.Views
+{
+    /// <summary>
+    /// Interaction logic for ECGListView.xaml
+    /// </summary>
+    [Export(typeof(Applications.Views.IECGListView))]
+    public partial class ECGListView : UserControl, Applications.Views.IECGListView
+    {
+        public ECGListView()
+        {
+            this.InitializeComponent();
+        }
+
+        #region IView Members
+
+        /// <summary>
+        /// Maps the WAF IView DataContext onto the WPF DataContext, so the XAML bindings resolve
+        /// against the view model.
+        /// </summary>
+        object System.Waf.Applications.IView.DataContext
+        {
+            get { return this.DataContext; }
+            set { this.DataContext = value; }
+        }
+
+        #endregion
+    }
+}
