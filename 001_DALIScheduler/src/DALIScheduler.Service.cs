@@ -1,6 +1,6 @@
 using System;
 using System.ServiceModel;
-using Clipsal.App.WebService.Attributes;
+using Lorsalix.App.WebService.Attributes;
 
 namespace DALIScheduler
 {

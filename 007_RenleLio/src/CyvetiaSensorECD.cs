@@ -6,7 +6,6 @@ using System.Collections;
 using System.Xml;
 using System.Xml.Serialization;
 
-using DALI;
 
 namespace RenleLio
 {

@@ -1,10 +1,5 @@
 using System;
 
-using DALI.Addressing;
-using DALI.Frame;
-using DALI.Diagnostics;
-using DALI.CommandExtension;
-
 using System.Xml;
 using System.Xml.Serialization;
 

@@ -2,7 +2,7 @@ using System;
 using System.Xml.Serialization;
 using System.IO;
 
-using Clipsal.App.Common.Loggers;
+using Lorsalix.App.Common.Loggers;
 
 using System.Xml;
 

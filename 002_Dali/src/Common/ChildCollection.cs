@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Collections.Generic;
-using Lorsalix.Cbus.Common.Data;
 using Dali.Data;
 using Lorsalix.App.Common;
 using System.Collections.Specialized;

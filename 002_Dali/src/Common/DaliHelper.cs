@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 using DrameDex;
 using RenleLio;
 using Dali.Data;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 
 namespace Dali.Common
 {

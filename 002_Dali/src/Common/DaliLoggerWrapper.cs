@@ -1,5 +1,5 @@
 using System;
-using Clipsal.App.Common.Loggers;
+using Lorsalix.App.Common.Loggers;
 
 namespace Dali.Common
 {

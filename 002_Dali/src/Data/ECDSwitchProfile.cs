@@ -6,10 +6,9 @@ using System.Data.Linq;
 using System.ComponentModel;
 using System.Data.Linq.Provider;
 using Dali.Common;
-using Dali.Utils;
 using System.Data.SqlClient;
-using Clipsal.App.DALI.Common;
-using Clipsal.App.Common;
+using Lorsalix.App.DALI.Common;
+using Lorsalix.App.Common;
 
 namespace Dali.Data
 {

@@ -4,7 +4,6 @@ namespace Dali.Jobs
   using System.Linq;
 
   using Dali.Data;
-  using Dali.Comms;
   using RenleLio;
 
   /// <summary>

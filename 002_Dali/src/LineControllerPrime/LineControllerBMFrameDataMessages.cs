@@ -4,9 +4,7 @@ using System.Linq;
 using System.Text;
 using Dali.Common;
 using Lorsalix.App.Common;
-using Lorsalix.Control;
 using Dali.Data;
-using Dali.Data.Client;
 
 namespace Dali.LineControllerPrime
 {

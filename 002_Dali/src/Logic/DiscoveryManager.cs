@@ -7,8 +7,8 @@ using System.Net.Sockets;
 using System.Data;
 using System.Globalization;
 
-using Clipsal.App.Common;
-using Clipsal.App.Common.Loggers;
+using Lorsalix.App.Common;
+using Lorsalix.App.Common.Loggers;
 
 using Dali.Common;
 using Dali.Data;
@@ -16,9 +16,6 @@ using Dali.LineControllerPrime;
 
 namespace Dali.Logic
 {
-    public delegate void ControllerDiscoveredHandler(ControllerInfo newController);
-    public delegate void DiscoveryCompleteHandler(bool success, string errorMessage);
-
     /// <summary>
     /// Broadcasts a query string over UDP and listens on port 1235 for replies, turning each reply
     /// into a ControllerInfo. Only one discovery may run at a time: IsBusy is set by TryLock and

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 
 using Dali.Common;
 using Dali.LineControllerPrime;

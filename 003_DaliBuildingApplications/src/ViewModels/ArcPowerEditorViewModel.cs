@@ -1,6 +1,6 @@
 using System;
 using Dali.Data;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 using Dali.Common;
 using Dali.LineControllerPrime;
 using System.Waf.Applications;

@@ -1,5 +1,5 @@
-using Clipsal.App.Common;
-using Clipsal.App.UI.WPF.Helper;
+using Lorsalix.App.Common;
+using Lorsalix.App.UI.WPF.Helper;
 using Dali.Data;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;

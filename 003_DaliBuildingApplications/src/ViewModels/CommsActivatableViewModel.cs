@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Dali.Data;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 using Dali.Common;
 using Dali.LineControllerPrime;
 using System.Waf.Applications;
@@ -11,8 +11,6 @@ using DaliBuilding.Applications.Common;
 
 namespace DaliBuilding.Applications.ViewModels
 {
-    public delegate void CommunicationRetrievedHandler(CommunicationStatusInfo statusInfo);
-
     /// <summary>
     /// Base for screens that talk to controllers. Manual mode works on one SelectedController; the
     /// other mode works on a list of TargetControllers.

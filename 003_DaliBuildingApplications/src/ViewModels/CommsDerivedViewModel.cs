@@ -1,6 +1,6 @@
 using System.Linq.Expressions;
 using System.Waf.Applications;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 using Dali.Common;
 using Dali.Data;
 

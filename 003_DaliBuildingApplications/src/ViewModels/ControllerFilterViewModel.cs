@@ -5,7 +5,7 @@ using System.Waf.Applications;
 using System.Windows.Input;
 using Dali.Common;
 using Dali.Common.License.DataProxy;
-using Clipsal.App.Common.Loggers;
+using Lorsalix.App.Common.Loggers;
 using Dali.Common.Services;
 using System.ComponentModel.Composition;
 using DaliBuilding.Applications.Views;

@@ -1,6 +1,6 @@
 using System.Waf.Applications;
-using Clipsal.App.Common;
-using Clipsal.App.DALI.Common;
+using Lorsalix.App.Common;
+using Lorsalix.App.DALI.Common;
 using DaliBuilding.Applications.Views;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Waf.Applications;
 using System.Windows.Input;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
 using RenleLio;

@@ -1,6 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Waf.Applications;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 using Dali.Common;
 using Dali.Data;
 using Dali.Data.Management;

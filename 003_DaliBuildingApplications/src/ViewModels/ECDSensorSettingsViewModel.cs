@@ -662,7 +662,7 @@ namespace DaliBuilding.Applications.ViewModels
             warningMessage = string.Empty;
             // The license check is silent here. Without a managed configuration the sync step is
             // skipped, but the database save still runs.
-            bool isConfigurationManaged = AuthoriseLicense(showMessage: false);
+            bool isConfigurationManaged = AuthoriseLicense(notifyError: false);
             bool successSync = false;
             bool successSave = true;
             // A sync is needed only when the pending changes did not come from a device read, the

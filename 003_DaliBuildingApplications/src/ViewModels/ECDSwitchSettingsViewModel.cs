@@ -8,10 +8,10 @@ using System.Threading.Tasks;
 using System.Waf.Applications;
 using System.Windows.Input;
 
-using Clipsal.App.Common;
-using Clipsal.App.Common.Constants;
-using Clipsal.App.Common.Loggers;
-using Clipsal.App.UI.WPF.Helper;
+using Lorsalix.App.Common;
+using Lorsalix.App.Common.Constants;
+using Lorsalix.App.Common.Loggers;
+using Lorsalix.App.UI.WPF.Helper;
 using Dali.Data;
 using Dali.Common;
 

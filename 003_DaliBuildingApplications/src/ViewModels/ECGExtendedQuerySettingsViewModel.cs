@@ -5,10 +5,10 @@ namespace DaliBuilding.Applications.ViewModels
     using System.ComponentModel.Composition;
     using System.Linq;
     using System.Windows.Input;
-    using Clipsal.App.Common;
-    using Clipsal.App.DALI.Common;
-    using Clipsal.App.DALI.Common.ExtendedQuery;
-    using Clipsal.App.UI.WPF.Helper;
+    using Lorsalix.App.Common;
+    using Lorsalix.App.DALI.Common;
+    using Lorsalix.App.DALI.Common.ExtendedQuery;
+    using Lorsalix.App.UI.WPF.Helper;
     using Dali.Common;
     using Dali.Data;
     using DaliBuilding.Applications.Common;

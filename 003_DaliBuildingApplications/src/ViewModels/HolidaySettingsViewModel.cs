@@ -6,7 +6,7 @@ using System.Waf.Applications;
 using System.Windows.Input;
 using System.Threading.Tasks;
 
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 using Dali.Common;
 using Dali.Data;
 using DaliBuilding.Applications.Common;

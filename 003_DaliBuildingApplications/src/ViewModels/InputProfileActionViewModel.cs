@@ -5,7 +5,7 @@ using System.Waf.Applications;
 
 using Dali.Common;
 using Dali.Data;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
 
@@ -265,14 +265,14 @@ namespace DaliBuilding.Applications.ViewModels
 
                 switch (_ManagedInputProfileAction.ActionType)
                 {
-                    case (int)Clipsal.App.Common.InputActionType.Command:
+                    case (int)Lorsalix.App.Common.InputActionType.Command:
                         ActionValueOptions = ActionCollection.CommandActionValueList;
                         defaultValue = 5;
                         break;
 
                     // Scene has no list and keeps whatever options were set before. IndirectValue
                     // false signals that a direct value is used instead.
-                    case (int)Clipsal.App.Common.InputActionType.Scene:
+                    case (int)Lorsalix.App.Common.InputActionType.Scene:
                         indirectValue = false;
                         defaultValue = 100;
                         break;
@@ -280,74 +280,74 @@ namespace DaliBuilding.Applications.ViewModels
                     // This list depends on the controller and is filled by
                     // GenerateSequenceActions. Replacing the field alone does not refresh the
                     // shown options until the next reload.
-                    case (int)Clipsal.App.Common.InputActionType.StartSequence:
+                    case (int)Lorsalix.App.Common.InputActionType.StartSequence:
                         ActionValueOptions = StartSeqActionValueList;
                         defaultValue = 0;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.Move:
+                    case (int)Lorsalix.App.Common.InputActionType.Move:
                         ActionValueOptions = ActionCollection.MoveStepActionValueList;
                         defaultValue = 0;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.EmergencyLevel:
+                    case (int)Lorsalix.App.Common.InputActionType.EmergencyLevel:
                         ActionValueOptions = ActionCollection.EmergencyActionValueList;
                         defaultValue = 227;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.Command_List:
+                    case (int)Lorsalix.App.Common.InputActionType.Command_List:
                         ActionValueOptions = ActionCollection.CommandListActionValueList;
                         defaultValue = 1;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.InputProfile:
+                    case (int)Lorsalix.App.Common.InputActionType.InputProfile:
                         ActionValueOptions = ActionCollection.SetProfileActionValueList;
                         defaultValue = 1;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.GuardOverride:
+                    case (int)Lorsalix.App.Common.InputActionType.GuardOverride:
                         ActionValueOptions = GuardOverrideActionValueList;
                         defaultValue = 0;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.InputControl:
+                    case (int)Lorsalix.App.Common.InputActionType.InputControl:
                         ActionValueOptions = ActionCollection.InputControlActionValueList;
                         defaultValue = 0;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.Group_Setting:
+                    case (int)Lorsalix.App.Common.InputActionType.Group_Setting:
                         ActionValueOptions = ActionCollection.GroupSettingsActionValueList;
                         defaultValue = 0;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.Timer:
+                    case (int)Lorsalix.App.Common.InputActionType.Timer:
                         ActionValueOptions = ActionCollection.ExternalTimerActionValueList;
                         defaultValue = 0;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.EnhancedSwitch:
+                    case (int)Lorsalix.App.Common.InputActionType.EnhancedSwitch:
                         ActionValueOptions = ActionCollection.EnhancedSwitchActionValueList;
                         defaultValue = 0;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.EnhancedSequence:
+                    case (int)Lorsalix.App.Common.InputActionType.EnhancedSequence:
                         ActionValueOptions = ActionCollection.EnhancedSeqActionValueList;
                         defaultValue = 0;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.EnhancedTriggerProfile:
+                    case (int)Lorsalix.App.Common.InputActionType.EnhancedTriggerProfile:
                         ActionValueOptions = ActionCollection.EnhancedProfileActionValueList;
                         defaultValue = 0;
                         break;
 
-                    case (int)Clipsal.App.Common.InputActionType.AltFunction:
+                    case (int)Lorsalix.App.Common.InputActionType.AltFunction:
                         ActionValueOptions = ActionCollection.EnhancedProfileActionValueList;
                         defaultValue = 0;
                         break;
 
                     // Do_Nothing and any type not listed keep default 0 and IndirectValue true.
                     // Types not listed also keep the previous option list.
-                    case (int)Clipsal.App.Common.InputActionType.Do_Nothing:
+                    case (int)Lorsalix.App.Common.InputActionType.Do_Nothing:
                         ActionValueOptions = ActionCollection.EmptyActionValueList;
                         break;
                 }

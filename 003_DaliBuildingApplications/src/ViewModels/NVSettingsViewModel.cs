@@ -1,6 +1,6 @@
 using System.Waf.Foundation;
 using System.Collections.Generic;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 using DaliBuilding.Applications.Resources;
 using System.Waf.Applications;
 using Dali.Common;
@@ -15,7 +15,7 @@ using Dali.Data;
 using System.Waf.Applications.Services;
 using DaliBuilding.Applications.Common;
 using System.Diagnostics;
-using Clipsal.App.Common.Loggers;
+using Lorsalix.App.Common.Loggers;
 using DaliBuilding.Applications.Views;
 using System.Threading.Tasks;
 
@@ -544,7 +544,7 @@ namespace DaliBuilding.Applications.ViewModels
             if (TryCancel())
             {
                 // Return to previous view if applicable.
-                if (!this.ActivatePrevious(showView: false))
+                if (!this.ActivatePrevious(showDefaultScreen: false))
                 {
                     // Fall back to selection of parent node
                     MainViewModel main = ViewModelFactory.DefaultFactory.MainViewModelInstance;
@@ -563,7 +563,7 @@ namespace DaliBuilding.Applications.ViewModels
                 // its save or cancel.
                 HelpFileServiceHelper.DefaultService.SetTemporaryContextId(21160);
 
-                Clipsal.App.Common.DaliLine line = this.GetSourceLine();
+                Lorsalix.App.Common.DaliLine line = this.GetSourceLine();
 
                 //Prepare all Group options first
                 IList<Group> optionGroups = Group.FindByControllerId(this._SelectedNVModel.Data.ControllerId, line);
@@ -944,7 +944,7 @@ namespace DaliBuilding.Applications.ViewModels
             this.GroupSelectionSummary = builder.ToString();
         }
 
-        protected Clipsal.App.Common.DaliLine GetSourceLine()
+        protected Lorsalix.App.Common.DaliLine GetSourceLine()
         {
             if (SelectedNVModel != null)
             {

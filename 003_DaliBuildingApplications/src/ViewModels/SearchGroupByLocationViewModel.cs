@@ -12,7 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Linq.Expressions;
 using DaliBuilding.Applications.Views;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 
 namespace DaliBuilding.Applications.ViewModels
 {

@@ -14,7 +14,7 @@ namespace DaliBuilding.Applications.ViewModels
     using DaliBuilding.Applications;
     using DaliBuilding.Applications.Common;
     using DaliBuilding.Applications.Views;
-	using Clipsal.App.DALI.Common;
+	using Lorsalix.App.DALI.Common;
 	
 	/// <summary>
 	/// ECD Sensor profile setting ViewModel in single/multile mode.
@@ -66,8 +66,8 @@ namespace DaliBuilding.Applications.ViewModels
         protected bool _Target3AddressNeeded;
         protected bool _Target4AddressNeeded;
 
-		protected IList<Clipsal.App.DALI.Common.ActionTag> _DetectionActionOptions;
-		protected IList<Clipsal.App.DALI.Common.ActionTag> _PowerOnActionOptions;
+		protected IList<Lorsalix.App.DALI.Common.ActionTag> _DetectionActionOptions;
+		protected IList<Lorsalix.App.DALI.Common.ActionTag> _PowerOnActionOptions;
         
         protected SwitchProfileSettingsViewModel _SwitchProfileSettingsVM;
         protected SwitchSequenceSettingsViewModel _SwitchSequenceSettingsVM;
@@ -445,13 +445,13 @@ namespace DaliBuilding.Applications.ViewModels
        		}
         }
         
-        public IList<Clipsal.App.DALI.Common.ActionTag> DetectionActionOptions
+        public IList<Lorsalix.App.DALI.Common.ActionTag> DetectionActionOptions
         {
-        	get { return Clipsal.App.DALI.Common.ActionTag.SensorDetectionList; }
+        	get { return Lorsalix.App.DALI.Common.ActionTag.SensorDetectionList; }
         }
-        public IList<Clipsal.App.DALI.Common.ActionTag> PowerOnActionOptions
+        public IList<Lorsalix.App.DALI.Common.ActionTag> PowerOnActionOptions
         {
-        	get { return Clipsal.App.DALI.Common.ActionTag.SensorPowerOnList; }
+        	get { return Lorsalix.App.DALI.Common.ActionTag.SensorPowerOnList; }
         }
 
         public SwitchProfileSettingsViewModel SwitchSettingsVM

@@ -9,18 +9,18 @@ using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Presenters;
 using DaliBuilding.Applications.Adapters;
 using DaliBuilding.Applications.Views;
-using Clipsal.App.UI.WPF.Common;
-using Clipsal.App.UI.WPF.DALI.ViewModels;
-using Clipsal.App.UI.Common;
+using Lorsalix.App.UI.WPF.Common;
+using Lorsalix.App.UI.WPF.DALI.ViewModels;
+using Lorsalix.App.UI.Common;
 using Dali.Data;
-using Clipsal.App.IO.Common;
-using Clipsal.App.DALI.Logic;
-using Clipsal.App.DALI.Common;
-using Clipsal.App.Common;
+using Lorsalix.App.IO.Common;
+using Lorsalix.App.DALI.Logic;
+using Lorsalix.App.DALI.Common;
+using Lorsalix.App.Common;
 using Dali.Logic;
 using System.Collections;
 using System.Threading.Tasks;
-using Clipsal.App.UI.WPF.DALI.Common;
+using Lorsalix.App.UI.WPF.DALI.Common;
 
 namespace DaliBuilding.Applications.ViewModels
 {

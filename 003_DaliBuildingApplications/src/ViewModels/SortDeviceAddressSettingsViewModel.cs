@@ -5,8 +5,8 @@ using System.Waf.Foundation;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
 using Dali.Common;
-using Clipsal.App.UI.WPF.Common;
-using Clipsal.App.UI.WPF.DALI.DaliCWS;
+using Lorsalix.App.UI.WPF.Common;
+using Lorsalix.App.UI.WPF.DALI.DaliCWS;
 using Dali.Logic;
 
 namespace DaliBuilding.Applications.ViewModels

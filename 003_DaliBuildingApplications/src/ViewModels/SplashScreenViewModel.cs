@@ -7,9 +7,9 @@ using Dali.Data;
 using Dali.Logic;
 using Dali.Communication.Handler;
 using Dali.Communication.Conversation;
-using Clipsal.App.UI.WPF.Common;
-using Clipsal.App.UI.WPF.Helper;
-using Clipsal.App.Common;
+using Lorsalix.App.UI.WPF.Common;
+using Lorsalix.App.UI.WPF.Helper;
+using Lorsalix.App.Common;
 using DaliBuilding.Applications.Views;
 using DaliBuilding.Applications.Common;
 using System.Windows;
@@ -58,7 +58,7 @@ namespace DaliBuilding.Applications.ViewModels
             ViewCore.ShowDialog();
         }
 
-        public void StartLoading(Action loadingTask, Clipsal.App.Common.IProgressStatus progressStatus)
+        public void StartLoading(Action loadingTask, Lorsalix.App.Common.IProgressStatus progressStatus)
         {
             CurrentProgressStatus = progressStatus;
 

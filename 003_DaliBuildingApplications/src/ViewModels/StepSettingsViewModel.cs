@@ -6,12 +6,12 @@ using System.ComponentModel.Composition;
 using System.Windows.Input;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
-using Clipsal.App.UI.WPF.Common;
+using Lorsalix.App.UI.WPF.Common;
 using Dali.Data;
 using Dali.Logic;
 using System.ComponentModel;
 using Dali.Common;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 
 
 namespace DaliBuilding.Applications.ViewModels

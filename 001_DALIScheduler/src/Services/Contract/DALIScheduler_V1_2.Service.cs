@@ -1,7 +1,7 @@
 using System;
 using System.ServiceModel;
 using DALIScheduler;
-using Clipsal.App.WebService.Attributes;
+using Lorsalix.App.WebService.Attributes;
 
 namespace DALIScheduler.Services.Contract
 {   

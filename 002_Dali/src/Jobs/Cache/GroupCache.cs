@@ -4,8 +4,6 @@ using Dali.Data;
 
 namespace Dali.Jobs.Cache
 {
-    public delegate void CacheUpdatedHandler(ICacheableObject sender);
-
     public class GroupCache : ICacheableObject
     {
         private object _SyncRoot = new object();

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Waf.Applications;
 using Dali.Data;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 
 #endregion
 

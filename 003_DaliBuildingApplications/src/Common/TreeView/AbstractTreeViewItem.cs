@@ -7,14 +7,12 @@ using System.Windows;
 using System.Windows.Input;
 using System.Waf.Applications;
 using Dali.Data;
-using Clipsal.App.Common;
+using Lorsalix.App.Common;
 
 #endregion
 
 namespace DaliBuilding.Applications.Common.TreeView
 {
-    public delegate void TreeViewItemRemovedHandler(AbstractTreeViewItem item);
-
     /// <summary>
     /// Base for navigation tree items; children are built by the tree master from the controllers
     /// that own this item, and removing a controller prunes the children that depend on it.

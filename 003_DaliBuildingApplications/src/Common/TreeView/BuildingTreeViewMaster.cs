@@ -106,7 +106,7 @@ namespace DaliBuilding.Applications.Common.TreeView
             // The label is set from Description, which is also the sort key used by
             // FindIndexToInsert.
             groupNode.Label = newGroup.Description;
-            AddChild(parent, groupNode, addToMaster:true);
+            AddChild(parent, groupNode, sortByKey:true);
             // Dictionary.Add throws if a node with the same key is already registered, so each
             // group can be added only once.
             _GroupNodes.Add(groupNode.Key, groupNode);
