@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
 using System.Waf.Applications;
-using DaliBuilding.Applications.Presenters;
 using DaliBuilding.Applications.Views;
 
 namespace DaliBuilding.Views

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Waf.Applications;
 using System.ComponentModel.Composition;
 using Dali.Data;
-using DaliBuilding.Applications.Models;
 using DaliBuilding.Applications.Views;
 
 namespace DaliBuilding.Views

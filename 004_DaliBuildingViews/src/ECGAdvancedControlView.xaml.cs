@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
-using DaliBuilding.Applications.Interfaces;
 using DaliBuilding.Applications.Views;
 
 namespace DaliBuilding.Views

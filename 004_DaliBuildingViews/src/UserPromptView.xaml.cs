@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using DaliBuilding.Applications.Views;
 using DaliBuilding.Common;
-using DaliBuilding.Properties;
 
 namespace DaliBuilding.Views
 {

@@ -23,7 +23,6 @@ using DaliBuilding.Applications.ViewModels;
 using Microsoft.SqlServer.Management.Smo;
 using SoftwareUpdater;
 using SoftwareUpdater.Models;
-using Dali.Common.Loggers;
 using Dali.Data.FactorySettings;
 
 namespace DaliBuilding.Applications.Controllers

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Dali.Common;
 using Dali.Common.License.DataProxy;
 using Lorsalix.App.Common.Loggers;
-using Dali.Common.Services;
 using System.ComponentModel.Composition;
 using DaliBuilding.Applications.Views;
 using Dali.Data;

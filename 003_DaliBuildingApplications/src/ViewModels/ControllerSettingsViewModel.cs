@@ -19,7 +19,6 @@ using Dali.LineControllerPrime;
 using Dali.Logic;
 
 using DaliBuilding.Applications.Common;
-using DaliBuilding.Applications.Common.Printing;
 using DaliBuilding.Applications.Common.TreeView;
 using DaliBuilding.Applications.Views;
 

@@ -29,7 +29,6 @@ using AppMessage = DaliBuilding.Applications.Common.MessageServiceHelper;
 using AppDAData = Lorsalix.App.Data;
 using DALICommon = Dali.Common;
 using Dali.Data;
-using Dali.Properties;
 using Point = Dali.Data.Point;
 
 #endregion

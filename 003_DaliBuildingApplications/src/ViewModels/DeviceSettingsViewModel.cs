@@ -3,7 +3,6 @@ using System.Waf.Applications;
 using Lorsalix.App.Common;
 using Dali.Common;
 using Dali.Data;
-using Dali.Data.Management;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
 using RenleLio;

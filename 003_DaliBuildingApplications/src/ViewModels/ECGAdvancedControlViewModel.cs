@@ -8,8 +8,6 @@ using Lorsalix.App.DALI.Common.ProtocolHelpers;
 using DaliBuilding.Applications.Views;
 
 using Dali.Data;
-using Dali.Protocol;
-using Dali.Application;
 
 
 

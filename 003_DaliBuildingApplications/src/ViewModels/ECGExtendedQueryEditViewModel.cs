@@ -3,7 +3,6 @@ using System.Waf.Applications;
 using Lorsalix.App.DALI.Common.ExtendedQuery;
 using DaliBuilding.Applications.Views;
 using Lorsalix.App.DALI.Common.ProtocolHelpers;
-using Dali.Protocol;
 using System.Windows.Input;
 
 namespace DaliBuilding.Applications.ViewModels

@@ -17,7 +17,6 @@ using Dali.LineControllerPrime;
 using DaliBuilding.Applications.Common.TreeView;
 using DaliBuilding.Applications.Views;
 using Lorsalix.App.UI.WPF.Helper;
-using DaliBuilding.Applications.Common.Helpers;
 #endregion
 
 namespace DaliBuilding.Applications.ViewModels

@@ -7,7 +7,6 @@ using Lorsalix.App.Common;
 using Lorsalix.App.UI.WPF.Helper;
 using DaliBuilding.Applications.Common.TreeView;
 using DaliBuilding.Applications.Views;
-using DaliBuilding.Applications.Services;
 
 namespace DaliBuilding.Applications.ViewModels
 {

@@ -6,13 +6,11 @@ using System.Linq.Expressions;
 using System.Text;
 using System.Waf.Applications;
 using System.Windows.Input;
-using Lorsalix.App;
 using Lorsalix.App.Common;
 using Lorsalix.App.Common.Loggers;
 using Lorsalix.App.UI.WPF.Helper;
 using Dali.Common.License.DataProxy;
 using Dali.Data;
-using DaliBuilding.Applications.Commands;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
 

@@ -12,8 +12,6 @@ using Dali.Data;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
 
-using TreeViewModel;
-
 #region DEFINITIONS
 
 /// <summary>

@@ -17,7 +17,6 @@ namespace DaliBuilding.Applications.ViewModels
     using DaliBuilding.Applications.Views;
     using Dali.Data;
     using Dali.Common;
-    using Dali.Common.ExceptionHandling;
     using Dali.LineControllerPrime;
     using System.Collections.ObjectModel;
     using System.Windows.Data;

@@ -11,7 +11,6 @@ using Dali.Common;
 using Dali.Data;
 using Dali.LineControllerPrime;
 using DaliBuilding.Applications.Common;
-using DaliBuilding.Applications.Services;
 using DaliBuilding.Applications.Views;
 
 namespace DaliBuilding.Applications.ViewModels

@@ -10,7 +10,6 @@ namespace DaliBuilding.Applications.ViewModels
     using Dali.Common;
     using Dali.LineControllerPrime;
     using Lorsalix.App.UI.WPF.Helper;
-    using Dali.Common.ExceptionHandling;
 
     /// <summary>
     /// Dialog for legacy mode; only Cancel is wired here, the on and off commands stay null unless

@@ -1,7 +1,6 @@
 using System.Waf.Foundation;
 using System.Collections.Generic;
 using Lorsalix.App.Common;
-using DaliBuilding.Applications.Resources;
 using System.Waf.Applications;
 using Dali.Common;
 using System;

@@ -8,7 +8,6 @@ namespace DaliBuilding.Applications.ViewModels
     using DaliBuilding.Applications.Common.TreeView;
     using DaliBuilding.Applications.Views;
     using Dali.Common;
-    using Dali.Common.ExceptionHandling;
 
     /// <summary>
     /// NonShared: each import gets its own instance, so separate breadcrumb bars keep separate

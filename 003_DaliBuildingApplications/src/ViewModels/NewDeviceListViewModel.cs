@@ -1,7 +1,6 @@
 using Lorsalix.App.Common;
 using Lorsalix.App.UI.WPF.Helper;
 using Lorsalix.App.UI.WPF.ViewModel;
-using Lorsalix.Common.Area51;
 using Dali.Data;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;

@@ -8,7 +8,6 @@ using Dali.Data;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Properties;
 using DaliBuilding.Applications.Views;
-using DaliBuilding.Applications.VM;
 using System.Waf.Foundation;
 using System.Linq.Expressions;
 using Lorsalix.App.Common;

@@ -11,7 +11,6 @@ namespace DaliBuilding.Applications.ViewModels
 	using System.Windows.Input;
     
 	using Dali.Data;
-    using DaliBuilding.Applications;
     using DaliBuilding.Applications.Common;
     using DaliBuilding.Applications.Views;
 	using Lorsalix.App.DALI.Common;

@@ -9,7 +9,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using DaliBuilding.Applications.Common;
-using DaliBuilding.Applications.Services;
 using DaliBuilding.Applications.Views;
 
 namespace DaliBuilding.Applications.ViewModels

@@ -6,8 +6,6 @@ using System.Windows.Input;
 using System.Waf.Applications;
 using Dali.Common;
 using DaliBuilding.Applications.Common;
-using DaliBuilding.Applications.Presenters;
-using DaliBuilding.Applications.Adapters;
 using DaliBuilding.Applications.Views;
 using Lorsalix.App.UI.WPF.Common;
 using Lorsalix.App.UI.WPF.DALI.ViewModels;

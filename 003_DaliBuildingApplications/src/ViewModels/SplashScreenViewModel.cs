@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using Dali.Common;
 using Dali.Data;
 using Dali.Logic;
-using Dali.Communication.Handler;
-using Dali.Communication.Conversation;
 using Lorsalix.App.UI.WPF.Common;
 using Lorsalix.App.UI.WPF.Helper;
 using Lorsalix.App.Common;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Waf.Applications;
 using System.Windows.Input;
 using Lorsalix.App.Common;
-using Dali.Common.Application;
 using Dali.Data;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;

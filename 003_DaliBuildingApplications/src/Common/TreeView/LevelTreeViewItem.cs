@@ -4,8 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using Dali.Data;
-using Dali.Users;
-using Dali.Utilities;
 
 namespace DaliBuilding.Applications.Common.TreeView
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using Dali.Data;
-using Dali.Users;
-using Dali.Utilities;
 
 namespace DaliBuilding.Applications.Common.TreeView
 {

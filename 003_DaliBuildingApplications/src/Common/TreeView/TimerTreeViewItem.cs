@@ -1,6 +1,4 @@
 using Dali.Data;
-using Dali.Users;
-using Dali.Utilities;
 
 namespace DaliBuilding.Applications.Common.TreeView
 {
