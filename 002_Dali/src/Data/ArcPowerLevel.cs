@@ -1,6 +1,5 @@
 using Dali.Common;
 using Lorsalix.App.Common;
-using Lorsalix.App.Logging.Services;
 using Dali.Data;
 
 namespace Dali.Data

@@ -7,7 +7,6 @@ using System.Linq;
 
 using Dali.Common;
 using Lorsalix.App.Common;
-using Lorsalix.App.Module.Base;
 
 namespace Dali.Data
 {
