@@ -7,6 +7,7 @@ using System.Threading;
 using System.Text.RegularExpressions;
 
 using Dali.Data;
+using Group = Dali.Data.Group;
 
 
 namespace DALIUDPData

@@ -425,6 +425,17 @@ namespace Dali.Data
         #endregion
     }
 
+	/// <summary>
+	/// The kind of tree node a GraphicsCache row holds, stored in NodeType.
+	/// </summary>
+	public enum DiagramTypes
+	{
+		Site,
+		BuildingLevel,
+		DeviceAddress,
+		Controller
+	}
+
 	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.GraphicsCache")]
 	public partial class GraphicsCache : INotifyPropertyChanging, INotifyPropertyChanged, IData
 	{

@@ -956,13 +956,13 @@ namespace Dali.Data
             //update mapping
 
             //input
-            var inputNos = InputSelected.Children.Select(item => item.InputNo).ToList();
+            var inputNos = InputSelected.Children.Select(item => (int)item.InputNo).ToList();
             // X8 gives exactly 8 hex digits, which fills the NVarChar(8) column. For example, a
             // mask value of 5 is stored as "00000005".
             _Inputs = DaliFormatHelper.GetSelectionMask(inputNos, true).ToString("X8");
             
             //output
-            var outputNos = OutputSelected.Children.Select(item => item.OutputNo).ToList();
+            var outputNos = OutputSelected.Children.Select(item => (int)item.OutputNo).ToList();
             // X2 gives 2 hex digits, which fits the NVarChar(4) column.
             _Outputs = DaliFormatHelper.GetSelectionMask(outputNos, true).ToString("X2");
 
@@ -975,7 +975,7 @@ namespace Dali.Data
             _Points = DaliFormatHelper.GetSelectionMask(fittingIds, 32, true);
 
             //network value
-            var networkValueNos = NetworkValueSelected.Children.Select(item => item.NetworkValueNo).ToList();
+            var networkValueNos = NetworkValueSelected.Children.Select(item => (int)item.NetworkValueNo).ToList();
             // X8 gives 8 hex digits, matching the NVarChar(8) column.
             _NVs = DaliFormatHelper.GetSelectionMask(networkValueNos, false).ToString("X8");
             

@@ -4,6 +4,16 @@ namespace Dali.Data
 
   using Lorsalix.App.Common;
 
+  /// <summary>
+  /// Where an object's data last came from. Software is 0, so it is the default.
+  /// </summary>
+  public enum SyncSource
+  {
+    Software,
+    Device,
+    Database
+  }
+
   public interface ISyncable
   {
     /// <summary>

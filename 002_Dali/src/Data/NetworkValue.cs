@@ -9,6 +9,24 @@ using Lorsalix.App.Common;
 
 namespace Dali.Data
 {
+    /// <summary>
+    /// Where a network value comes from; the values index SourceTypeDescriptions.
+    /// </summary>
+    public enum NVSourceType : byte
+    {
+        Point = 0,
+        AdvancedFunction = 1,
+        GroupOverride = 2,
+        Group = 3,
+        EthernetNVUDP = 4,
+        AnalogChannel = 5,
+        CorridorLinkingA = 6,
+        CorridorLinkingB = 7,
+        ZoneControl = 8,
+        AndLinkingA = 9,
+        AndLinkingB = 10
+    }
+
     [Table(Name = "dbo.NetworkValue")]
     public class NetworkValue : INotifyPropertyChanging, INotifyPropertyChanged, IData, IControllerItem, ILocatable, IIdentifiable, IEquatable<NetworkValue>
     {

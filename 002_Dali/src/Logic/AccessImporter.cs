@@ -11,6 +11,7 @@ using Lorsalix.App.Common.Loggers;
 using Dali.Common;
 using Dali.Data;
 using AutoMapper;
+using Profile = Dali.Data.Profile;
 
 namespace Dali.Logic
 {

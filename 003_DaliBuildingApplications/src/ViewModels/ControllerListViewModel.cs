@@ -1194,7 +1194,7 @@ namespace DaliBuilding.Applications.ViewModels
                 {
                     AppLoggerService.DefaultService.Debug(
                         string.Format("Updating trace status of Controller '{0}' in database..", controller.ControllerId));
-                    controller.TraceStatus = newTraceStatus ? ControllerInfoTraceStatus.Active : ControllerInfoTraceStatus.NotActive;
+                    controller.TraceStatus = newTraceStatus ? ControllerInfoTraceStatus.On : ControllerInfoTraceStatus.Off;
                     controller.Save();
                 }
                 catch (Exception ex)

@@ -187,8 +187,8 @@ namespace DaliBuilding.Applications.ViewModels {
 		public IList<KeyValuePair<string, ControllerInfoTraceStatus>> TraceStatusOptions {
 			get {
 				return new List<KeyValuePair<string, ControllerInfoTraceStatus>>() {
-					new KeyValuePair<string, ControllerInfoTraceStatus>("ON", ControllerInfoTraceStatus.ON),
-					new KeyValuePair<string, ControllerInfoTraceStatus>("OFF", ControllerInfoTraceStatus.OFF),
+					new KeyValuePair<string, ControllerInfoTraceStatus>("ON", ControllerInfoTraceStatus.On),
+					new KeyValuePair<string, ControllerInfoTraceStatus>("OFF", ControllerInfoTraceStatus.Off),
 				};
 			}
 		}
@@ -196,9 +196,9 @@ namespace DaliBuilding.Applications.ViewModels {
 		public IList<KeyValuePair<string, ControllerInfoBroadcastStatus>> BroadcastStatusOptions {
 			get {
 				return new List<KeyValuePair<string, ControllerInfoBroadcastStatus>>() {
-					new KeyValuePair<string, ControllerInfoBroadcastStatus>("ON", ControllerInfoBroadcastStatus.ON),
-					new KeyValuePair<string, ControllerInfoBroadcastStatus>("OFF", ControllerInfoBroadcastStatus.OFF),
-					new KeyValuePair<string, ControllerInfoBroadcastStatus>("Repeat", ControllerInfoBroadcastStatus.REPEAT),
+					new KeyValuePair<string, ControllerInfoBroadcastStatus>("ON", ControllerInfoBroadcastStatus.On),
+					new KeyValuePair<string, ControllerInfoBroadcastStatus>("OFF", ControllerInfoBroadcastStatus.Off),
+					new KeyValuePair<string, ControllerInfoBroadcastStatus>("Repeat", ControllerInfoBroadcastStatus.Repeat),
 				};
 			}
 		}
@@ -228,9 +228,9 @@ namespace DaliBuilding.Applications.ViewModels {
 		public IList<KeyValuePair<string, ECDDelayDefault>> ECDDelayOptions {
 			get {
 				return new List<KeyValuePair<string, ECDDelayDefault>>() {
-						new KeyValuePair<string, ECDDelayDefault>("SE-Lorsalix (35 ms)", ECDDelayDefault.SE_LORSALIX_CTRL_ECD_DELAY),
-					new KeyValuePair<string, ECDDelayDefault>("Third Party (50 ms)", ECDDelayDefault.THIRD_PARTY_EX_ECD_DELAY),
-					new KeyValuePair<string, ECDDelayDefault>("Custom", ECDDelayDefault.DEFAULT_CUSTOM_ECD_DELAY),
+						new KeyValuePair<string, ECDDelayDefault>("SE-Lorsalix (35 ms)", ECDDelayDefault.Lorsalix),
+					new KeyValuePair<string, ECDDelayDefault>("Third Party (50 ms)", ECDDelayDefault.ThirdParty),
+					new KeyValuePair<string, ECDDelayDefault>("Custom", ECDDelayDefault.Custom),
 				};
 			}
 		}

@@ -521,7 +521,7 @@ namespace DaliBuilding.Applications.ViewModels
         protected bool CanViewErrorDetails()
         {
             // Error details are offered only for entries that finished with device-level errors.
-            return _SelectedControllerInfo != null && _SelectedControllerInfo.ResultState == ControllerSyncInfoResult.CompleteWithDeviceSyncError;
+            return _SelectedControllerInfo != null && _SelectedControllerInfo.ResultState == ControllerSyncInfoResult.Warning;
         }
 
         protected void LinkLicenseService()

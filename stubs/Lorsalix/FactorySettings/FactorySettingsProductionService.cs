@@ -4,6 +4,16 @@ namespace Lorsalix.App.Data.FactorySettings
     using System.Collections.Generic;
     using System.Linq;
 
+    /// <summary>
+    /// The target type a blueprint gives a sensor's targets, numbered as DaliTargetType: an
+    /// ignored target holds no address, an action target addresses any device.
+    /// </summary>
+    public enum Targets
+    {
+        IGNORED = 0,
+        ACTION_TARGET = 1
+    }
+
     /// <summary>An object made from a blueprint.</summary>
     public interface IFactorySettingsItem
     {

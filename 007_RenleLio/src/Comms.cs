@@ -1,0 +1,168 @@
+using System;
+
+using DrameDex;
+
+namespace RenleLio
+{
+    /// <summary>
+    /// Queries the DALI devices of one line of a line controller through its socket (m_DaliSkt,
+    /// whose Loop selects the line). A standard query goes to the short address and answers
+    /// status, value and one spare byte. An enhanced query, for an extended control device (ECD),
+    /// is the same command sent right after ENABLE DEVICE TYPE 0xB5; the device answers an SCI
+    /// message: header 0x51, error (0x01 not found, 0x02 error, 0x03 pending) and value.
+    /// </summary>
+    public class Comms
+    {
+        public const byte ENHANCED_DEVICE_TYPE = 0xB5;
+        public const byte CMD_ENABLE_DEVICE_TYPE = 0xC1;
+        public const byte CMD_DATA_TRANSFER_REGISTER1 = 0xC3;
+        public const byte CMD_READ_MEMORY_LOCATION = 0xC5;
+        public const byte SCI_MESSAGE = 0x51;
+
+        /// <summary>
+        /// The application extended queries of an ECD (device type 0xB5).
+        /// </summary>
+        public const byte CMD_QUERY_SWITCH_COUNT = 0xF0;
+        public const byte CMD_QUERY_SLAVE_TYPE = 0xF1;
+        public const byte CMD_QUERY_VERSION_EXTENDED = 0xF2;
+        public const byte CMD_QUERY_FIRMWARE_LOW = 0xF3;
+        public const byte CMD_QUERY_FIRMWARE_HIGH = 0xF4;
+
+        /// <summary>
+        /// The GTIN is bytes 3 to 8 of memory bank 0, most significant first.
+        /// </summary>
+        private const int GTIN_LOCATION = 3;
+        private const int GTIN_LENGTH = 6;
+
+        public DaliSocket m_DaliSkt;
+
+        public bool IsConnected()
+        {
+            return m_DaliSkt != null && m_DaliSkt.IsOpen();
+        }
+
+        public bool Connect()
+        {
+            return m_DaliSkt != null && m_DaliSkt.Open();
+        }
+
+        public void Disconnect()
+        {
+            if (m_DaliSkt != null)
+            {
+                m_DaliSkt.Close();
+            }
+        }
+
+        /// <summary>
+        /// QUERY STATUS of the device; the reply as it came (three zero bytes when none came).
+        /// </summary>
+        public byte[] QueryBallastExtended(byte address, bool enhanced)
+        {
+            return Query(address, DaliSocket.CMD_QUERY_STATUS, enhanced);
+        }
+
+        /// <summary>
+        /// Whether an enhanced device answers at the address.
+        /// </summary>
+        public bool QueryAddressEnhanced(byte address)
+        {
+            byte[] data = Query(address, DaliSocket.CMD_QUERY_STATUS, true);
+            return data[0] == SCI_MESSAGE && data[1] == 0;
+        }
+
+        public byte QueryEnhancedDeviceType(byte address, bool enhanced, out byte[] data)
+        {
+            data = Query(address, DaliSocket.CMD_QUERY_DEVICETYPE, enhanced);
+            return Value(data, enhanced);
+        }
+
+        public byte QuerySwitchCount(byte address, bool enhanced, out byte[] data)
+        {
+            data = Query(address, CMD_QUERY_SWITCH_COUNT, enhanced);
+            return Value(data, enhanced);
+        }
+
+        public byte QueryEnhancedSlaveType(byte address, out byte[] data)
+        {
+            data = Query(address, CMD_QUERY_SLAVE_TYPE, true);
+            return Value(data, true);
+        }
+
+        public byte QueryEnhancedVersionNumber(byte address, bool enhanced, out byte[] data)
+        {
+            data = Query(address, DaliSocket.CMD_QUERY_VERSIONNUMBER, enhanced);
+            return Value(data, enhanced);
+        }
+
+        /// <summary>
+        /// The device's membership of groups 0 to 7, one bit each.
+        /// </summary>
+        public byte QueryEnhancedGroupLower(byte address, bool enhanced, out byte[] data)
+        {
+            data = Query(address, DaliSocket.CMD_QUERY_GROUPS0_7, enhanced);
+            return Value(data, enhanced);
+        }
+
+        /// <summary>
+        /// The device's membership of groups 8 to 15, one bit each.
+        /// </summary>
+        public byte QueryEnhancedGroupUpper(byte address, bool enhanced, out byte[] data)
+        {
+            data = Query(address, DaliSocket.CMD_QUERY_GROUPS8_15, enhanced);
+            return Value(data, enhanced);
+        }
+
+        /// <summary>
+        /// The firmware version of an enhanced device, in two bytes.
+        /// </summary>
+        public void GetVersion(byte address, out byte lowByte, out byte highByte)
+        {
+            lowByte = Value(Query(address, CMD_QUERY_FIRMWARE_LOW, true), true);
+            highByte = Value(Query(address, CMD_QUERY_FIRMWARE_HIGH, true), true);
+        }
+
+        public byte GetVersionExtended(byte address)
+        {
+            return Value(Query(address, CMD_QUERY_VERSION_EXTENDED, true), true);
+        }
+
+        /// <summary>
+        /// The GTIN of an enhanced device, read from memory bank 0; null when it does not answer.
+        /// </summary>
+        public int? QueryGTIN(byte address)
+        {
+            long gtin = 0;
+            for (int i = 0; i < GTIN_LENGTH; i++)
+            {
+                byte[] data;
+                m_DaliSkt.DaliSend(DaliSocket.AT_COMMAND, DaliSocket.CMD_DATA_TRANSFER_REGISTER, true, (byte)(GTIN_LOCATION + i), out data);
+                m_DaliSkt.DaliSend(DaliSocket.AT_COMMAND, CMD_DATA_TRANSFER_REGISTER1, true, 0, out data);
+                data = Query(address, CMD_READ_MEMORY_LOCATION, true);
+                if (data[0] != SCI_MESSAGE || data[1] != 0)
+                {
+                    return null;
+                }
+                gtin = (gtin << 8) + data[2];
+            }
+
+            return (int)gtin;
+        }
+
+        private byte[] Query(byte address, byte command, bool enhanced)
+        {
+            byte[] data;
+            if (enhanced)
+            {
+                m_DaliSkt.DaliSend(DaliSocket.AT_COMMAND, CMD_ENABLE_DEVICE_TYPE, true, ENHANCED_DEVICE_TYPE, out data);
+            }
+            m_DaliSkt.DaliSendEx(DaliSocket.AT_BALLAST, address, false, command, false, out data);
+            return data;
+        }
+
+        private static byte Value(byte[] data, bool enhanced)
+        {
+            return enhanced ? data[2] : data[1];
+        }
+    }
+}
