@@ -1698,11 +1698,12 @@ namespace DrameDex
             int i, j;
             int k = 0;
             string sTmp;
-            string sMac = GetMACAddress();
+            string sMac;
             string sVal;
             string skeyIn;
             try
             {
+                sMac = GetMACAddress();
                 OpenTextToFile("DaliMon.lic");
                 skeyIn = ReadKey();
                 CloseTextToFile();

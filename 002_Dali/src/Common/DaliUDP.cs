@@ -1,5 +1,6 @@
 using Lorsalix.App.Common;
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -11,7 +12,8 @@ namespace Dali.Common
     /// </summary>
     public class DaliUDP
     {
-        private static IPAddress BROADCAST_ADDRESS = IPAddress.Parse("255.255.255.255");
+        private static IPAddress BROADCAST_ADDRESS = IPAddress.Parse(
+            ConfigurationManager.AppSettings[DaliHelper.ConfigBroadcastAddress] ?? DaliHelper.DefaultConfigBroadcastAddress);
         private static int PORT = 1235;
 
         public static void Send(string message)

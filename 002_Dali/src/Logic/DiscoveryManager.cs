@@ -5,6 +5,7 @@ using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using System.Data;
+using System.Configuration;
 using System.Globalization;
 
 using Lorsalix.App.Common;
@@ -29,7 +30,8 @@ namespace Dali.Logic
         private volatile bool _IsBusy;
         private object SyncRoot = new object();
 
-        static IPAddress BROADCAST_ADDRESS = IPAddress.Parse("255.255.255.255");
+        static IPAddress BROADCAST_ADDRESS = IPAddress.Parse(
+            ConfigurationManager.AppSettings[DaliHelper.ConfigBroadcastAddress] ?? DaliHelper.DefaultConfigBroadcastAddress);
         static int PORT = 1235;
         UdpClient _Listener;
 
