@@ -14,6 +14,7 @@ namespace DaliBuilding.Applications.ViewModels
     using DaliBuilding.Applications.Views;
 
     using Lorsalix.App.Common;
+    using DeviceType = Lorsalix.App.DALI.Common.DeviceType;
 
     /// <summary>
     /// Dialog model for creating one device: the chosen bus type decides which model list is

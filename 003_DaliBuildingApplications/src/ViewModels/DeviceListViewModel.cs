@@ -30,6 +30,7 @@ using AppDAData = Lorsalix.App.Data;
 using DALICommon = Dali.Common;
 using Dali.Data;
 using Point = Dali.Data.Point;
+using DeviceType = Lorsalix.App.DALI.Common.DeviceType;
 
 #endregion
 
