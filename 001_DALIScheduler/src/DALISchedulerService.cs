@@ -2,12 +2,15 @@ using System;
 using System.Configuration;
 using System.ServiceProcess;
 using System.Threading;
+using DALIUDPData;
 
 namespace DALIScheduler
 {
     /// <summary>
     /// The DALIBuildings Background Task Scheduler: sends each overdue schedule to its
-    /// controllers, polling the database at a fixed interval.
+    /// controllers, polling the database at a fixed interval. While it runs it also collects the
+    /// status data controllers send to the data collection port and tells the subscribers of the
+    /// status callback service (UDP 1237) of each change.
     /// </summary>
     public class DALISchedulerService : ServiceBase
     {
@@ -22,6 +25,8 @@ namespace DALIScheduler
         private Schedules m_Schedules;
         private Thread m_Thread;
         private readonly ManualResetEvent m_Stopping = new ManualResetEvent(false);
+        private StatusCallbackMgr m_StatusCallbacks;
+        private StatusUDPData m_StatusData;
 
         public DALISchedulerService()
         {
@@ -40,13 +45,36 @@ namespace DALIScheduler
             m_Schedules.ConnectionString = ConfigurationManager.ConnectionStrings[CONFIG_CONNECTION_STRING].ConnectionString;
             m_Thread = new Thread(Run) { IsBackground = true, Name = "Scheduler" };
             m_Thread.Start();
+            StartDataCollection();
         }
 
         protected override void OnStop()
         {
+            StopDataCollection();
             m_Schedules.m_Run = false;
             m_Stopping.Set();
             m_Thread.Join();
+        }
+
+        /// <summary>
+        /// A port that can't be bound is logged and the schedules are still polled.
+        /// </summary>
+        private void StartDataCollection()
+        {
+            m_StatusCallbacks = new StatusCallbackMgr();
+            if (!m_StatusCallbacks.Connect())
+            {
+                Dali.Common.DaliLogger.Error("The status callback service can't listen on UDP 1237.");
+            }
+
+            m_StatusData = new StatusUDPData(m_StatusCallbacks);
+            m_StatusData.Connect(StatusUDPData.ConfiguredPort);
+        }
+
+        private void StopDataCollection()
+        {
+            m_StatusData.Disconnect();
+            m_StatusCallbacks.Disconnect();
         }
 
         private void Run()

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -6,6 +7,7 @@ using System.Collections;
 using System.Threading;
 using System.Text.RegularExpressions;
 
+using Dali.Common;
 using Dali.Data;
 using Group = Dali.Data.Group;
 
@@ -977,7 +979,8 @@ namespace DALIUDPData
         public const int STATUS_CALLBACK_WATCHDOG = 4;
 
 
-        private static IPAddress GroupAddress = IPAddress.Parse("255.255.255.255");
+        private static IPAddress GroupAddress = IPAddress.Parse(
+            ConfigurationManager.AppSettings[DaliHelper.ConfigBroadcastAddress] ?? DaliHelper.DefaultConfigBroadcastAddress);
         private static object m_Locker = new object();
         private static object m_RunLocker = new object();
 
@@ -986,7 +989,8 @@ namespace DALIUDPData
         private ArrayList m_MsgQueue = new ArrayList();
 
 
-        private IPEndPoint listenerIP = new IPEndPoint(IPAddress.Any, 1237);
+        private IPEndPoint listenerIP = new IPEndPoint(IPAddress.Parse(
+            ConfigurationManager.AppSettings[DaliHelper.ConfigListenAddress] ?? DaliHelper.DefaultConfigListenAddress), 1237);
         public UdpClient listener;
         private CallbackParser m_Parser = new CallbackParser();
 
@@ -1082,11 +1086,18 @@ namespace DALIUDPData
             }
         }
 
+        /// <summary>
+        /// Called from the data collection thread while Parse may change the subscriptions on the
+        /// listen thread, so both hold the same lock.
+        /// </summary>
         public void Update(CallbackItem item)
         {
-            foreach (CallbackCollection callb in m_Callbacks)
+            lock (m_RunLocker)
             {
-                callb.Update(item);
+                foreach (CallbackCollection callb in m_Callbacks)
+                {
+                    callb.Update(item);
+                }
             }
         }
 

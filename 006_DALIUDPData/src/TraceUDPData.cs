@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Dali.Common;
 using Dali.Data;
 
 namespace DALIUDPData
@@ -15,8 +17,10 @@ namespace DALIUDPData
     public class TraceUDPData
     {
         #region "Variables"
-        IPEndPoint listenerIP = new IPEndPoint(IPAddress.Any, 1234);
-        private static IPAddress GroupAddress = IPAddress.Parse("255.255.255.255");
+        IPEndPoint listenerIP = new IPEndPoint(IPAddress.Parse(
+            ConfigurationManager.AppSettings[DaliHelper.ConfigListenAddress] ?? DaliHelper.DefaultConfigListenAddress), 1234);
+        private static IPAddress GroupAddress = IPAddress.Parse(
+            ConfigurationManager.AppSettings[DaliHelper.ConfigBroadcastAddress] ?? DaliHelper.DefaultConfigBroadcastAddress);
         private static object m_Locker = new object();
         public UdpClient listener;
 

@@ -18,6 +18,7 @@ namespace Dali.Common
         private const string CONFIG_ACCESS_DB_FOLDER = "Folder";
         public const string ConfigUseUDPUnicast = "UseUDPUnicast";
         public const string ConfigBroadcastAddress = "BroadcastAddress";
+        public const string ConfigListenAddress = "ListenAddress";
         public const string ConfigUseFasterECDSync = "UseFasterECDSync";
         public const string ConfigDataCollectionPort = "DataCollectionPort";
         public const string ConfigLuxLevelReadingEnabled = "LuxLevelReadingEnabled";
@@ -25,6 +26,7 @@ namespace Dali.Common
         public const string ConfigLuxLevelPollingDelay = "LuxLevelPollingDelay";
         public const bool DefaultConfigUseUDPUnicast = false;
         public const string DefaultConfigBroadcastAddress = "255.255.255.255";
+        public const string DefaultConfigListenAddress = "0.0.0.0";
         public const bool DefaultConfigUseFasterECDSync = true;
         public const int DefaultConfigDataCollectionPort = 1236;
         public const bool DefaultConfigLuxLevelReadingEnabled = false;
