@@ -750,7 +750,7 @@ namespace Dali.Common
             Send((byte)DaliAddressType.Special, 0xA3, true, dtrOffset, out data, false, 3);
 
             // Set DTR1 to the bank ...
-            Send((byte)DaliAddressType.Special, 0xB3, true, bank, out data, false, 3);
+            Send((byte)DaliAddressType.Special, 0xC3, true, bank, out data, false, 3);
             // Four reads of 0xC5 from the same address, which relies on the device advancing DTR0
             // after each read. Each byte is stored at its memory offset, so the buffer of 15 bytes
             // covers offsets up to 0x0B + 3 = 14. A read that is not Ok leaves a zero byte in
