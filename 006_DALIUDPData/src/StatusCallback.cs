@@ -779,7 +779,7 @@ namespace DALIUDPData
 
             string Code;
 
-            Code = TypeCode + (Address + 1).ToString("00");
+            Code = TypeCode + ((Address % 64) + 1).ToString("00");
 
             m_Group = Group.FindByCode(PanelID, Code);
             if (m_Group == null)

@@ -232,11 +232,11 @@ namespace DALIUDPData
 
                     //  Get PanelID
                     uPanelID = int.Parse(sMsg.Substring(offset, offsetIncrease), System.Globalization.NumberStyles.HexNumber);
-                    offset = offset + 4;
+                    offset = offset + offsetIncrease;
 
                     //  Get TransID
                     uTransID = int.Parse(sMsg.Substring(offset, 4));
-                    offset = offset + offsetIncrease;
+                    offset = offset + 4;
 
                     //  Get TraceType
                     uTraceType = int.Parse(sMsg.Substring(offset, 2), System.Globalization.NumberStyles.HexNumber);
