@@ -48,9 +48,7 @@ namespace Lorsalix.App.Common
 
     public enum ControllerRunMode
     {
-        None,
-        Run,
-        Stop
+        None
     }
 
     public enum InvalidDataState
@@ -62,7 +60,6 @@ namespace Lorsalix.App.Common
 
     public enum DataState
     {
-        None,
         Valid,
         Invalid
     }
@@ -78,10 +75,7 @@ namespace Lorsalix.App.Common
 
     public enum UpgradeStatus
     {
-        None,
-        InProgress,
-        Success,
-        Failed
+        None
     }
 
     public enum ActionStatus
