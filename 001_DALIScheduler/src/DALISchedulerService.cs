@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.ServiceProcess;
 using System.Threading;
+using DALIScheduler.Services;
 using DALIUDPData;
 
 namespace DALIScheduler
@@ -10,7 +11,8 @@ namespace DALIScheduler
     /// The DALIBuildings Background Task Scheduler: sends each overdue schedule to its
     /// controllers, polling the database at a fixed interval. While it runs it also collects the
     /// status data controllers send to the data collection port and tells the subscribers of the
-    /// status callback service (UDP 1237) of each change.
+    /// status callback service (UDP 1237) of each change, polls the lux levels of the sensors
+    /// chosen for it, and hosts the IDALIControl web service.
     /// </summary>
     public class DALISchedulerService : ServiceBase
     {
@@ -27,6 +29,8 @@ namespace DALIScheduler
         private readonly ManualResetEvent m_Stopping = new ManualResetEvent(false);
         private StatusCallbackMgr m_StatusCallbacks;
         private StatusUDPData m_StatusData;
+        private LuxLevelPolling m_LuxLevels;
+        private DALIControlHost m_WebService;
 
         public DALISchedulerService()
         {
@@ -46,10 +50,17 @@ namespace DALIScheduler
             m_Thread = new Thread(Run) { IsBackground = true, Name = "Scheduler" };
             m_Thread.Start();
             StartDataCollection();
+            m_LuxLevels = new LuxLevelPolling();
+            m_LuxLevels.Start();
+            // A web service that can't be hosted is logged; the other jobs still run.
+            m_WebService = new DALIControlHost(m_LuxLevels);
+            m_WebService.Open();
         }
 
         protected override void OnStop()
         {
+            m_WebService.Close();
+            m_LuxLevels.Stop();
             StopDataCollection();
             m_Schedules.m_Run = false;
             m_Stopping.Set();

@@ -29,6 +29,13 @@ namespace RenleLio
         public const byte CMD_QUERY_FIRMWARE_HIGH = 0xF4;
 
         /// <summary>
+        /// The lux level a sensor ECD measures, 0 to 65535, in two application extended queries:
+        /// 0xF5 answers its low byte and 0xF6 its high byte, each as the value of an SCI message.
+        /// </summary>
+        public const byte CMD_QUERY_LUX_LOW = 0xF5;
+        public const byte CMD_QUERY_LUX_HIGH = 0xF6;
+
+        /// <summary>
         /// The GTIN is bytes 3 to 8 of memory bank 0, most significant first.
         /// </summary>
         private const int GTIN_LOCATION = 3;
@@ -128,6 +135,22 @@ namespace RenleLio
         }
 
         /// <summary>
+        /// The lux level of a sensor (high byte * 256 + low byte); null when either query is not
+        /// answered.
+        /// </summary>
+        public int? QueryLuxLevel(byte address)
+        {
+            byte[] low = Query(address, CMD_QUERY_LUX_LOW, true);
+            byte[] high = Query(address, CMD_QUERY_LUX_HIGH, true);
+            if (!IsAnswer(low) || !IsAnswer(high))
+            {
+                return null;
+            }
+
+            return (high[2] << 8) + low[2];
+        }
+
+        /// <summary>
         /// The GTIN of an enhanced device, read from memory bank 0; null when it does not answer.
         /// </summary>
         public int? QueryGTIN(byte address)
@@ -158,6 +181,14 @@ namespace RenleLio
             }
             m_DaliSkt.DaliSendEx(DaliSocket.AT_BALLAST, address, false, command, false, out data);
             return data;
+        }
+
+        /// <summary>
+        /// Whether an enhanced reply is an SCI message without error.
+        /// </summary>
+        private static bool IsAnswer(byte[] data)
+        {
+            return data != null && data[0] == SCI_MESSAGE && data[1] == 0;
         }
 
         private static byte Value(byte[] data, bool enhanced)

@@ -36,6 +36,9 @@ namespace LineController
         public ushort Firmware = 0x0100;
         /// <summary>ECD answers to 0xF0 (switch count), 0xF1 (slave type), 0xF2 (extended version).</summary>
         public byte SwitchCount, SlaveType, VersionExtended;
+        /// <summary>The lux level an ECD answers, low byte to 0xF5 and high byte to 0xF6
+        /// (RenleLio.Comms.QueryLuxLevel).</summary>
+        public ushort Lux;
         /// <summary>Answers to a device type's extended queries (0xE0-0xFF after ENABLE DEVICE TYPE
         /// of this device's type), e.g. { 0xFC, 0x01 } for an emergency unit (type 1).</summary>
         public Dictionary<byte, byte> ExtendedQueries = new Dictionary<byte, byte>();
@@ -288,6 +291,8 @@ namespace LineController
                 case 0xF2: v = x0.VersionExtended; break;
                 case 0xF3: v = (byte)x0.Firmware; break;
                 case 0xF4: v = (byte)(x0.Firmware >> 8); break;
+                case 0xF5: v = (byte)x0.Lux; break;
+                case 0xF6: v = (byte)(x0.Lux >> 8); break;
             }
             return v.HasValue ? new byte[] { 0x51, 0x00, v.Value } : new byte[] { 0x51, 0x02, 0 };
         }

@@ -24,14 +24,24 @@ namespace Dali.Common
         public const string ConfigLuxLevelReadingEnabled = "LuxLevelReadingEnabled";
         public const string ConfigLuxLevelPollingPeriod = "LuxLevelPollingPeriod";
         public const string ConfigLuxLevelPollingDelay = "LuxLevelPollingDelay";
+        public const string ConfigWebServiceIpAddress = "WebServiceIpAddress";
+        public const string ConfigWebServicePort = "WebServicePort";
+        public const string ConfigWebServiceNamespace = "WebServiceNamespace";
         public const bool DefaultConfigUseUDPUnicast = false;
         public const string DefaultConfigBroadcastAddress = "255.255.255.255";
         public const string DefaultConfigListenAddress = "0.0.0.0";
         public const bool DefaultConfigUseFasterECDSync = true;
         public const int DefaultConfigDataCollectionPort = 1236;
         public const bool DefaultConfigLuxLevelReadingEnabled = false;
+        /// <summary>
+        /// The lux level polling period is in seconds, the delay between two sensors in
+        /// milliseconds.
+        /// </summary>
         public const int DefaultConfigLuxLevelPollingPeriod = 60;
         public const int DefaultConfigLuxLevelPollingDelay = 5000;
+        public const string DefaultConfigWebServiceIpAddress = "127.0.0.1";
+        public const int DefaultConfigWebServicePort = 1239;
+        public const string DefaultConfigWebServiceNamespace = "http://DALIcontrol/lighting";
         private const string DaliConn = "DALI";
 
         public static string GetConnectionString()

@@ -1176,6 +1176,16 @@ namespace Dali.Data
 				return db.ControllerInfo.FirstOrDefault(c => c.ControllerId == controllerId);
 		}
 
+		/// <summary>
+		/// Returns the controller with this id on this site, or <c>null</c>.
+		/// </summary>
+		public static ControllerInfo FindById(int siteId, int controllerId)
+		{
+			using (Common.ConnectionManager manager = Common.ConnectionManager.GetManager())
+			using (DALIBuildings db = manager.GetDataContext())
+				return db.ControllerInfo.FirstOrDefault(c => c.SiteId == siteId && c.ControllerId == controllerId);
+		}
+
 		public static ControllerInfo FindByIPAddress(string ipAddress)
 		{
 			using (Common.ConnectionManager manager = Common.ConnectionManager.GetManager())

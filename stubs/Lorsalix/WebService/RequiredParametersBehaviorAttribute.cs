@@ -27,15 +27,68 @@ namespace Lorsalix.App.WebService.Attributes
             foreach (DispatchOperation operation in dispatchRuntime.Operations)
             {
                 OperationDescription description = contractDescription.Operations.Find(operation.Name);
-                if (description != null)
+                if (description == null)
                 {
-                    operation.ParameterInspectors.Add(new RequiredParametersInspector(description));
+                    continue;
+                }
+
+                var inspector = new RequiredParametersInspector(description);
+                // Mono never calls parameter inspectors, but it has set the invoker by now: the
+                // check then runs in front of the invoker.
+                if (operation.Invoker != null)
+                {
+                    operation.Invoker = new RequiredParametersInvoker(operation.Invoker, inspector, operation.Name);
+                }
+                else
+                {
+                    operation.ParameterInspectors.Add(inspector);
                 }
             }
         }
 
         public void Validate(ContractDescription contractDescription, ServiceEndpoint endpoint)
         {
+        }
+
+        private class RequiredParametersInvoker : IOperationInvoker
+        {
+            private readonly IOperationInvoker _Inner;
+            private readonly RequiredParametersInspector _Inspector;
+            private readonly string _OperationName;
+
+            public RequiredParametersInvoker(IOperationInvoker inner, RequiredParametersInspector inspector, string operationName)
+            {
+                _Inner = inner;
+                _Inspector = inspector;
+                _OperationName = operationName;
+            }
+
+            public bool IsSynchronous
+            {
+                get { return _Inner.IsSynchronous; }
+            }
+
+            public object[] AllocateInputs()
+            {
+                return _Inner.AllocateInputs();
+            }
+
+            public object Invoke(object instance, object[] inputs, out object[] outputs)
+            {
+                _Inspector.BeforeCall(_OperationName, inputs);
+                return _Inner.Invoke(instance, inputs, out outputs);
+            }
+
+            public IAsyncResult InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state)
+            {
+                _Inspector.BeforeCall(_OperationName, inputs);
+                return _Inner.InvokeBegin(instance, inputs, callback, state);
+            }
+
+            public object InvokeEnd(object instance, out object[] outputs, IAsyncResult result)
+            {
+                return _Inner.InvokeEnd(instance, out outputs, result);
+            }
         }
 
         private class RequiredParametersInspector : IParameterInspector
