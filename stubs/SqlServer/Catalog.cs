@@ -134,11 +134,6 @@ namespace SqlServerStandIn
             }
         }
 
-        public void Remove(sqlite3 db, string name)
-        {
-            lock (gate) { Delete(db, name); tables.Remove(name); }
-        }
-
         static void Delete(sqlite3 db, string name)
         {
             foreach (var table in new[] { "__sqlserver_tables", "__sqlserver_columns", "__sqlserver_constraints" })

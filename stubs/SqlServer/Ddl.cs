@@ -1,4 +1,4 @@
-// Stand-in for SQL Server: DDL. CREATE TABLE/VIEW/INDEX, ALTER TABLE and DROP in T-SQL (as SSMS scripts
+// Stand-in for SQL Server: DDL. CREATE TABLE and CREATE VIEW in T-SQL (as SSMS scripts
 // write them) become SQLite DDL, and the SQL Server definitions go into the catalog.
 using System;
 using System.Collections.Generic;
@@ -31,45 +31,11 @@ namespace SqlServerStandIn
         void DdlStatement(List<Tok> st)
         {
             int i = 1;
-            bool unique = false;
-            if (st[0].Is("TRUNCATE"))
-            {
-                i = 2;
-                string t = TSql.ObjectName(st, ref i);
-                Lite.Exec(db, $"DELETE FROM {TableDef.Q(t)}");
-                if (catalog.Find(t)?.RowidKey == true) Lite.Exec(db, "DELETE FROM sqlite_sequence WHERE name = ?1", t);
-                return;
-            }
-            if (st[1].Is("DATABASE")) return;   // the database is the SQLite file
-            if (st[0].Is("CREATE") && st[1].Is("UNIQUE")) { unique = true; i++; }
-            while (i < st.Count && st[i].IsAny("CLUSTERED", "NONCLUSTERED")) i++;
             string kind = st[i++].Text.ToUpperInvariant();
             switch (st[0].Text.ToUpperInvariant() + " " + kind)
             {
                 case "CREATE TABLE": CreateTable(st, i); break;
                 case "CREATE VIEW": CreateView(st, i); break;
-                case "CREATE INDEX": CreateIndex(st, i, unique); break;
-                case "ALTER TABLE": AlterTable(st, i); break;
-                case "DROP TABLE": case "DROP VIEW":
-                    bool ifExists = i + 1 < st.Count && st[i].Is("IF") && st[i + 1].Is("EXISTS");
-                    if (ifExists) i += 2;
-                    foreach (var part in TSql.SplitCommas(st.Skip(i).ToList()))
-                    {
-                        int k = 0;
-                        string name = TSql.ObjectName(part, ref k);
-                        if (kind == "TABLE" ? catalog.Find(name)?.IsView == true : catalog.Find(name)?.IsView == false)
-                            throw new SqlError(3705, $"Cannot use DROP {kind} with '{name}' because '{name}' is not a {kind}.");
-                        Lite.Exec(db, $"DROP {kind} {(ifExists ? "IF EXISTS " : "")}{TableDef.Q(name)}");
-                        catalog.Remove(db, name);
-                    }
-                    break;
-                case "DROP INDEX":
-                {
-                    var parts = TSql.ReadName(st, ref i);   // "ix ON t" or "t.ix"
-                    Lite.Exec(db, $"DROP INDEX IF EXISTS {TableDef.Q(parts.Count > 1 && !(i < st.Count && st[i].Is("ON")) ? parts[parts.Count - 1] : parts[0])}");
-                    break;
-                }
-                case "DROP PROCEDURE": case "DROP PROC": case "DROP FUNCTION": case "DROP TRIGGER": break;   // none can exist
                 default: throw Unsupported(st[0].Text.ToUpperInvariant() + " " + kind);
             }
         }
@@ -237,117 +203,6 @@ namespace SqlServerStandIn
                 }
             }
             catalog.Save(db, def);
-        }
-
-        // ---- CREATE [UNIQUE] [NON]CLUSTERED INDEX name ON table (cols) [INCLUDE (...)] [WHERE ...] [WITH (...)] [ON ...]
-        void CreateIndex(List<Tok> st, int i, bool unique)
-        {
-            string name = st[i++].Text;
-            if (!st[i++].Is("ON")) throw new SqlError(102, $"Incorrect syntax near '{name}'.");
-            string table = TSql.ObjectName(st, ref i);
-            var cols = TSql.SplitCommas(st[i++].Kids).Select(c => TableDef.Q(c[0].Text) + (c.Count > 1 && c[1].Is("DESC") ? " DESC" : ""));
-            string where = "";
-            int w = st.FindIndex(i, t => t.Is("WHERE"));
-            if (w >= 0)
-            {
-                int end = st.FindIndex(w, t => t.IsAny("WITH", "ON"));
-                where = " WHERE " + TSql.Emit(Rewrite(st.GetRange(w + 1, (end < 0 ? st.Count : end) - w - 1)));
-            }
-            Lite.Exec(db, $"CREATE {(unique ? "UNIQUE " : "")}INDEX {TableDef.Q(name)} ON {TableDef.Q(table)} ({string.Join(", ", cols)}){where}");
-        }
-
-        // ---- ALTER TABLE
-        void AlterTable(List<Tok> st, int i)
-        {
-            string name = TSql.ObjectName(st, ref i);
-            var def = catalog.Find(name) ?? throw new SqlError(4902, $"Cannot find the object \"{name}\" because it does not exist or you do not have permissions.");
-            if (i < st.Count && st[i].Is("WITH")) i += 2;                              // WITH CHECK / WITH NOCHECK
-            var verb = st[i++];
-            if (verb.IsAny("CHECK", "NOCHECK")) return;                                 // (NO)CHECK CONSTRAINT: constraints are always checked
-            if (verb.Is("ADD"))
-            {
-                foreach (var part in TSql.SplitCommas(st.Skip(i).ToList()))
-                {
-                    if (part[0].IsAny("CONSTRAINT", "PRIMARY", "UNIQUE", "FOREIGN", "CHECK", "DEFAULT")) AddConstraint(def, part);
-                    else
-                    {
-                        var col = ColumnDefinition(def, part);
-                        Lite.Exec(db, $"ALTER TABLE {TableDef.Q(def.Name)} ADD COLUMN {def.ColumnSql(col)}");
-                        def.Columns.Add(col);
-                    }
-                }
-            }
-            else if (verb.Is("DROP"))
-            {
-                if (st[i].Is("CONSTRAINT"))
-                {
-                    string c = st[i + 1].Text;
-                    if (def.Constraints.RemoveAll(x => string.Equals(x.Name, c, StringComparison.OrdinalIgnoreCase)) > 0) RewriteTable(def);
-                    else Lite.Exec(db, $"DROP INDEX IF EXISTS {TableDef.Q(c)}");
-                }
-                else
-                {
-                    if (st[i].Is("COLUMN")) i++;
-                    string c = st[i].Text;
-                    Lite.Exec(db, $"ALTER TABLE {TableDef.Q(def.Name)} DROP COLUMN {TableDef.Q(c)}");
-                    def.Columns.RemoveAll(x => x.Name.Equals(c, StringComparison.OrdinalIgnoreCase));
-                }
-            }
-            else if (verb.Is("ALTER") && st[i].Is("COLUMN"))
-            {
-                i++;
-                var col = def.Column(st[i].Text) ?? throw new SqlError(4924, $"ALTER TABLE ALTER COLUMN failed because column '{st[i].Text}' does not exist in table '{def.Name}'.");
-                i++;
-                col.Type = TSql.ReadType(st, ref i);
-                col.NotNull = i + 1 < st.Count && st[i].Is("NOT") && st[i + 1].Is("NULL");
-                RewriteTable(def);
-            }
-            else throw Unsupported("ALTER TABLE ... " + verb.Text);
-            Triggers(def);
-            catalog.Save(db, def);
-        }
-
-        void AddConstraint(TableDef def, List<Tok> p)
-        {
-            int i = 0;
-            string name = null;
-            if (p[0].Is("CONSTRAINT")) { name = p[1].Text; i = 2; }
-            if (p[i].Is("DEFAULT"))
-            {
-                i++;
-                string expr = DefaultExpression(p, ref i);
-                var col = def.Column(p[i + 1].Text) ?? throw new SqlError(1752, $"Column '{p[i + 1].Text}' in table '{def.Name}' is invalid for creating a default constraint.");
-                col.DefaultSql = expr;
-                RewriteTable(def);
-            }
-            else if (p[i].IsAny("PRIMARY", "UNIQUE"))
-            {
-                // a unique index, since SQLite can't add a key to an existing table
-                var cols = p.First(t => t.Kind == K.Group).Kids;
-                var list = TSql.SplitCommas(cols).Select(c => TableDef.Q(c[0].Text));
-                Lite.Exec(db, $"CREATE UNIQUE INDEX {TableDef.Q(name ?? "UQ_" + def.Name)} ON {TableDef.Q(def.Name)} ({string.Join(", ", list)})");
-            }
-            else
-            {
-                TableConstraint(def, p, 0, null);
-                RewriteTable(def);
-            }
-        }
-
-        /// <summary>
-        /// Puts a changed definition (constraints, defaults, column types) into SQLite's schema in place, as SQLite's
-        /// documentation describes for changes that leave the stored rows as they are.
-        /// </summary>
-        void RewriteTable(TableDef def)
-        {
-            long version = (long)Lite.Query(db, "PRAGMA schema_version")[0][0];
-            Lite.Exec(db, "PRAGMA writable_schema = ON");
-            try
-            {
-                Lite.Exec(db, "UPDATE sqlite_master SET sql = ?1 WHERE type = 'table' AND name = ?2 COLLATE NOCASE", def.SqliteDdl(), def.Name);
-                Lite.Exec(db, $"PRAGMA schema_version = {version + 1}");
-            }
-            finally { Lite.Exec(db, "PRAGMA writable_schema = OFF"); }
         }
     }
 }

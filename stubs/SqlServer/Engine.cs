@@ -205,7 +205,7 @@ namespace SqlServerStandIn
                 case "COMMIT": Commit(); return null;
                 case "ROLLBACK": Rollback(st.Count > 2 ? st[2].Text : null); return null;
                 case "SAVE": Save(st[st.Count - 1].Text); return null;
-                case "CREATE": case "ALTER": case "DROP": case "TRUNCATE": Ddl(st); return null;
+                case "CREATE": Ddl(st); return null;
                 case "SELECT": case "INSERT": case "UPDATE": case "DELETE": case "WITH": return Dml(st, pars);
                 case "EXEC": case "EXECUTE": return Exec(st, pars);
                 default: throw Unsupported("the statement " + st[0]);

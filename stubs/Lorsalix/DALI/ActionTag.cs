@@ -13,25 +13,17 @@ namespace Lorsalix.App.DALI.Common
         /// <summary>The options of a slot that takes no action.</summary>
         public static readonly IList<ActionTag> EmptyList = new List<ActionTag>().AsReadOnly();
 
-        private static readonly IList<ActionTag> CustomList = new List<ActionTag> { new ActionTag(CustomId, "Custom", true) }.AsReadOnly();
+        private static readonly IList<ActionTag> CustomList = new List<ActionTag> { new ActionTag(CustomId, true) }.AsReadOnly();
 
-        public ActionTag(int id, string name, bool isCustom)
+        public ActionTag(int id, bool isCustom)
         {
             Id = id;
-            Name = name;
             IsCustom = isCustom;
         }
 
         public int Id { get; private set; }
 
-        public string Name { get; private set; }
-
         public bool IsCustom { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
 
         /// <summary>
         /// The options of action slot <paramref name="actionNo"/> (from 1) of a switch profile
