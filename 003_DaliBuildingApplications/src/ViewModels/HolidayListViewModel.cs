@@ -317,7 +317,7 @@ namespace DaliBuilding.Applications.ViewModels
                 // Attempt to get the controllers that are in the same site
                 if (this.SelectedHoliday.Id.HasValue)
                 {
-                    IDataProxyControllerInfo proxy = DataProxyHelper.DefaultControllerProxy;
+                    IControllerProxy proxy = DataProxyHelper.DefaultControllerProxy;
                     IList<ControllerInfo> controllers =
                         proxy.FindBySite(this.SelectedHoliday.SiteId, false);
                     this.EditMultipleSequenceSettings(controllers, similarOnly);
@@ -342,7 +342,7 @@ namespace DaliBuilding.Applications.ViewModels
                 this.SelectedController != null &&
                 this.SelectedController.BuildingLevel.HasValue)
             {
-                IDataProxyControllerInfo proxy = DataProxyHelper.DefaultControllerProxy;
+                IControllerProxy proxy = DataProxyHelper.DefaultControllerProxy;
                 IList<ControllerInfo> controllers =
                     proxy.FindByLevel(this.SelectedController.BuildingLevel.Value, false);
                 this.EditMultipleSequenceSettings(controllers, similarOnly);
@@ -366,7 +366,7 @@ namespace DaliBuilding.Applications.ViewModels
                 this.SelectedController != null &&
                 this.SelectedController.BuildingLevel.HasValue)
             {
-                IDataProxyControllerInfo proxy = DataProxyHelper.DefaultControllerProxy;
+                IControllerProxy proxy = DataProxyHelper.DefaultControllerProxy;
                 IList<ControllerInfo> controllers =
                     proxy.FindByAddress(this.SelectedController.BuildingLevel.Value, this.SelectedController.Address, false);
                 this.EditMultipleSequenceSettings(controllers, similarOnly);
