@@ -70,6 +70,9 @@ namespace LineController
 
         // State the replies read.
         public bool RunMode = true, TraceEnabled;
+        /// <summary>The last firmware image received whole (command 250, see Dali.Common.ControllerUpgrade).</summary>
+        public byte[] FirmwareImage;
+        private readonly List<byte> _Firmware = new List<byte>();
         /// <summary>Line 0 = A, 1 = B (the frame's loop digit; any other digit reaches both).</summary>
         public DaliBus[] Lines { get; private set; }
         /// <summary>Lock it to change or read several device fields as one step.</summary>
@@ -316,6 +319,11 @@ namespace LineController
                     return Reply(f, first3 + Bank(first3, j => j < 128 ? _GroupStatus[j].ToString("X2") + _GroupTimer[j].ToString("X2") : "0000"));
                 case "042":                                   // ReadLampHours: 16 x 5 hex
                     return Reply(f, first3 + Bank(first3, j => (Math.Min(Point(j) == null ? 0 : Point(j).LampHours, 0xFFFFF)).ToString("X5")));
+                case "250":                                   // firmware: offset (6 hex) + bytes (hex); no bytes ends the image
+                    if (b.StartsWith("000000")) _Firmware.Clear();
+                    for (int i = 6; i + 1 < b.Length; i += 2) _Firmware.Add(Convert.ToByte(b.Substring(i, 2), 16));
+                    if (b.Length == 6) FirmwareImage = _Firmware.ToArray();
+                    return Reply(f, first3);
                 default:                                      // 041 047 048 045 061 071 091 125 131 153 ...: store, ack
                     _Stored[f.Command + ":" + first3] = b;
                     return Reply(f, first3);

@@ -13,7 +13,7 @@ namespace Dali.Common
 			{
 				// Actions are copied by position into existing dest objects, so dest must hold at
 				// least as many actions as src.
-				Mapper.Map(src.Actions[c], dest.Actions[c]);
+				Map(src.Actions[c], dest.Actions[c]);
 			}
 			// Options are refreshed only after every action is copied.
 			dest.UpdateActionOptions(false);
@@ -22,7 +22,7 @@ namespace Dali.Common
 		protected override void CopySensorProfileChildren(ECDSensorProfile src, ECDSensorProfile dest)
 		{
 			if(src.SwitchProfile != null && dest.SwitchProfile != null)
-				Mapper.Map(src.SwitchProfile, dest.SwitchProfile);
+				Map(src.SwitchProfile, dest.SwitchProfile);
 		}
     }
 }

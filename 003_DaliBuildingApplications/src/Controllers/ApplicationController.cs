@@ -434,65 +434,8 @@ namespace DaliBuilding.Applications.Controllers
 
         private void CreateObjectMapping()
         {
-            Mapper.Initialize(cfg =>
-            {
-                //map controller
-                cfg.CreateMap<ControllerInfo, ControllerInfo>();
-                // Holiday is mapped again further down with ControllerInfo ignored. Both calls
-                // configure the same type pair.
-                cfg.CreateMap<Holiday, Holiday>();
-                //map devices and different actions
-                cfg.CreateMap<CommandStep, CommandStep>();
-                cfg.CreateMap<Group, Group>();
-                cfg.CreateMap<PointDeviceTemplate, PointDevice>();
-                cfg.CreateMap<TimerTemplate, Timer>();
-                // The back-reference to the owning controller is not copied, so a mapped copy does not
-                // carry the source's ControllerInfo.
-                cfg.CreateMap<Input, Input>()
-                    .ForMember(inp => inp.ControllerInfo, opt => opt.Ignore());
-                cfg.CreateMap<InputProfile, InputProfile>()
-                    .ForMember(obj => obj.Input, opt => opt.Ignore());
-                cfg.CreateMap<Output, Output>()
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
-                cfg.CreateMap<Dali.Data.Device, Dali.Data.Device>()
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
-                // Live data state and the controller link are excluded. Only the configuration of a
-                // point is copied.
-                cfg.CreateMap<Point, Point>()
-                    .ForMember(obj => obj.CurrentDataState, opt => opt.Ignore())
-                    .ForMember(obj => obj.CurrentInvalidDataState, opt => opt.Ignore())
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
-                cfg.CreateMap<Holiday, Holiday>()
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
-                cfg.CreateMap<Sequence, Sequence>()
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
-                cfg.CreateMap<NetworkValue, NetworkValue>()
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
-                cfg.CreateMap<ActionList, ActionList>()
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
-                cfg.CreateMap<Timer, Timer>()
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
-                cfg.CreateMap<PointDevice, PointDevice>()
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
-                //brand new tables
-                cfg.CreateMap<ECDSwitch, ECDSwitch>();
-                // Parent links in both directions are ignored on these ECD switch types, so copying
-                // one object does not pull its related objects along.
-                cfg.CreateMap<ECDSwitchProfile, ECDSwitchProfile>()
-                    .ForMember(obj => obj.ECDSequence, opt => opt.Ignore())
-                    .ForMember(obj => obj.ECDSwitch, opt => opt.Ignore());
-                cfg.CreateMap<ECDSwitchProfileAction, ECDSwitchProfileAction>()
-                    .ForMember(c => c.ECDSwitchProfile, opt => opt.Ignore());
-                cfg.CreateMap<ECDSwitchProfileTarget, ECDSwitchProfileTarget>()
-                    .ForMember(c => c.ECDSwitchProfile, opt => opt.Ignore());
-                cfg.CreateMap<ECDSwitchTiming, ECDSwitchTiming>()
-                    .ForMember(obj => obj.ECDSwitch, opt => opt.Ignore());
-                cfg.CreateMap<ArcPowerLevel, ArcPowerLevel>();
-
-                cfg.CreateMap<Dali.LineControllerPrime.BMBallast, Dali.LineControllerPrime.BMBallast>();
-            });
-
-
+            // Set up in ObjectMapping, which the tests call too.
+            ObjectMapping.Create();
         }
     }
 }

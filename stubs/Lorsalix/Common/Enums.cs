@@ -75,7 +75,11 @@ namespace Lorsalix.App.Common
 
     public enum UpgradeStatus
     {
-        None
+        None,
+        Queued,
+        InProgress,
+        Completed,
+        Failed
     }
 
     public enum ActionStatus
