@@ -24,7 +24,7 @@ using System.Threading;
 
 namespace LineController
 {
-    public class StandInController : IDisposable
+    public partial class StandInController : IDisposable
     {
         public const int DaliPort = 1001, DiscoveryPort = 1235, TracePort = 1234;
         private static readonly string[] FreeTextCommands = { "091", "125", "153" }; // LEN counts a free-text body
@@ -317,6 +317,8 @@ namespace LineController
                 case "042":                                   // ReadLampHours: 16 x 5 hex
                     return Reply(f, first3 + Bank(first3, j => (Math.Min(Point(j) == null ? 0 : Point(j).LampHours, 0xFFFFF)).ToString("X5")));
                 default:                                      // 041 047 048 045 061 071 091 125 131 153 ...: store, ack
+                    string gateway = GatewayAnswer(f, first3);  // the configuration gateway's requests (StandInGateway.cs)
+                    if (gateway != null) return Reply(f, gateway);
                     _Stored[f.Command + ":" + first3] = b;
                     return Reply(f, first3);
             }
