@@ -28,6 +28,7 @@ namespace DaliBuilding.Tests.Gateway
                 var attempts = new List<CommunicationStatusInfo>();
                 service.CommunicationAttemptFinished += attempts.Add;
 
+                controller.Clock = new DateTime(2025, 6, 7, 8, 0, 0);
                 var status = service.UseController(60);
                 var info = ControllerInfo.FindById(60);
                 var gateway = service.Gateway;
@@ -41,6 +42,8 @@ namespace DaliBuilding.Tests.Gateway
                 Assert.Same(status, attempts.Single());
                 Assert.Equal(60, status.Socket.ControllerId);
                 Assert.Same(status.Socket, gateway.DALISocket);
+                Assert.Equal(new DateTime(2025, 6, 7), service.LastKnownControllerDate.Date);
+                Assert.Equal(DateTime.Today, controller.Clock.Date);
                 var frames = controller.FramesReceived();
                 Assert.Contains(frames, f => f.Command == "002" && f.Id == "060" && f.Body.StartsWith(DateTime.Now.ToString("yyMMdd")));
                 Assert.Contains(frames, f => f.Command == "130" && f.AddressByte == 0x87 && f.DataByte == 5 && f.CheckOk);
@@ -124,11 +127,10 @@ namespace DaliBuilding.Tests.Gateway
             CommunicationStatusInfo reported = null;
             service.CommunicationAttemptFinished += s => reported = s;
 
-            var status = service.UseController(63);
+            Assert.True(service.BeginUseController(63).AsyncWaitHandle.WaitOne(30000));
 
-            Assert.False(status.IsConnected);
-            Assert.Equal(CommunicationStatus.Offline, status.Status);
-            Assert.Same(status, reported);
+            Assert.False(reported.IsConnected);
+            Assert.Equal(CommunicationStatus.Offline, reported.Status);
             Assert.Null(service.Gateway.DALISocket);
         }
 
