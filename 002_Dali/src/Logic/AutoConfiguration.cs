@@ -95,11 +95,10 @@ namespace Dali.Logic
       return false;
     }
 
-    // Match unlocked controllers to Dali files extracted.
-    public bool TryFind(IList<ControllerInfo> controllers)
+    // Match unlocked controllers to Dali files extracted from the given folder.
+    public bool TryFind(IList<ControllerInfo> controllers, string directoryPath)
     {
-      string daliClient = DaliHelper.GetAccessDbFolder();
-      ScanFiles(daliClient);
+      ScanFiles(directoryPath);
       foreach (var controller in controllers)
       {
         var search = Files.Where(xmlFile => xmlFile.ControllerId == controller.ControllerId);

@@ -175,7 +175,7 @@ namespace Dali.Logic
             {
                 // Must run before the filters below, because it may set DeviceDataFileA or
                 // DeviceDataFileB on controllers that lack them.
-                PrimeXMLFiles(controllers);
+                PrimeXMLFiles(controllers, folderPath);
 
                 IList<ControllerInfo> line1Controllers =
                     controllers.Where(c => !string.IsNullOrEmpty(c.DeviceDataFileA)).ToList();
@@ -216,15 +216,15 @@ namespace Dali.Logic
 
         /// <summary>
         /// Passes only controllers that are missing at least one line file to
-        /// WizardFilesHelper.TryFind.
+        /// WizardFilesHelper.TryFind, which looks for them in folderPath.
         /// </summary>
-        protected void PrimeXMLFiles(IList<ControllerInfo> controllers)
+        protected void PrimeXMLFiles(IList<ControllerInfo> controllers, string folderPath)
         {
             IList<ControllerInfo> controllersUpdateXMLFile =
                 controllers.Where(c => string.IsNullOrEmpty(c.DeviceDataFileA) || string.IsNullOrEmpty(c.DeviceDataFileB))
                     .ToList();
             var wizardHelper = new WizardFilesHelper();
-            wizardHelper.TryFind(controllersUpdateXMLFile);
+            wizardHelper.TryFind(controllersUpdateXMLFile, folderPath);
         }
 
         /// <summary>

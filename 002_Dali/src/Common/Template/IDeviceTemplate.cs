@@ -1,0 +1,10 @@
+namespace Dali.Common.Template
+{
+    /// <summary>
+    /// A device template file. Every template is written under the same root element, so a file
+    /// read as another template gives that template with its device left null.
+    /// </summary>
+    public interface IDeviceTemplate
+    {
+    }
+}

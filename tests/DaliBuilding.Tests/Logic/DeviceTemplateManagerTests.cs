@@ -1,0 +1,130 @@
+namespace DaliBuilding.Tests.Logic
+{
+    using System;
+    using System.IO;
+    using System.Linq;
+    using Dali.Common;
+    using Dali.Data;
+    using Dali.Logic;
+    using Lorsalix.App.Common;
+    using Xunit;
+
+    /// <summary>
+    /// Switch and sensor templates saved from one point and loaded onto another, against the SQL
+    /// Server stand-in. The points are on controllers of their own (site 16).
+    /// </summary>
+    [Collection("Database")]
+    public class DeviceTemplateManagerTests : IDisposable
+    {
+        private const int SiteId = 16;
+
+        private readonly string _Folder = Path.Combine(Path.GetTempPath(), "dali-templates-" + Guid.NewGuid().ToString("N"));
+
+        public DeviceTemplateManagerTests()
+        {
+            Directory.CreateDirectory(_Folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_Folder, true);
+        }
+
+        [Fact]
+        public void SwitchTemplateGivesAnotherPointTheSameSettings()
+        {
+            var source = NewDevice(1604, DeviceModel.Switch);
+            var sw = source.Switches.Single();
+            sw.Timing.ShortPress = 30;
+            sw.Profiles[2].FunctionType = 2;
+            sw.Profiles[2].LEDBrightness = 12;
+            sw.UserSequences[1].Delay1 = 4;
+            sw.Save();
+            string template = Path.Combine(_Folder, "switch.xml");
+            Assert.True(DeviceTemplateManager.SerialiseEcdSwitch(Point.FindByPointId(source.PointId), template));
+
+            var target = NewDevice(1605, DeviceModel.Switch);
+            var loaded = DeviceTemplateManager.DeserialiseEcdSwitch(template);
+            foreach (var old in target.Switches)
+            {
+                old.Delete();
+            }
+            loaded.Save();
+            new DeviceSwitch { DeviceId = target.PointId, SwitchId = loaded.SwitchId }.Save();
+
+            var targetSwitch = Point.FindByPointId(target.PointId).Switches.Single();
+            Assert.Equal(30, targetSwitch.Timing.ShortPress);
+            Assert.Equal(12, targetSwitch.Profiles[2].LEDBrightness);
+            Assert.Equal(4, targetSwitch.UserSequences[1].Delay1);
+            AssertSavesTheSameTemplate(template, target, DeviceTemplateManager.SerialiseEcdSwitch);
+        }
+
+        [Fact]
+        public void SensorTemplateGivesAnotherPointTheSameSettings()
+        {
+            var source = NewDevice(1606, DeviceModel.Sensor);
+            var sensor = source.Sensors.Single();
+            sensor.Profiles[1].IdleOffTime = 90;
+            sensor.Profiles[0].TargetLuxHighBytes = 450;
+            sensor.Profiles[0].PESettings.TwilightOn = 120;
+            sensor.Switch.Profiles[0].FunctionType = 2;
+            sensor.Save();
+            string template = Path.Combine(_Folder, "sensor.xml");
+            Assert.True(DeviceTemplateManager.SerialiseEcdSensor(Point.FindByPointId(source.PointId), template));
+
+            var target = NewDevice(1607, DeviceModel.Sensor);
+            var loaded = DeviceTemplateManager.DeserialiseEcdSensor(template, DeviceModel.Sensor);
+            foreach (var old in target.Sensors)
+            {
+                old.Delete();
+            }
+            foreach (var old in target.Switches)
+            {
+                old.Delete();
+            }
+            loaded.Save();
+            new DeviceSensor { DeviceId = target.PointId, SensorId = loaded.SensorId }.Save();
+            new DeviceSwitch { DeviceId = target.PointId, SwitchId = loaded.Switch.SwitchId }.Save();
+
+            var targetSensor = Point.FindByPointId(target.PointId).Sensors.Single();
+            Assert.Equal(90, targetSensor.Profiles[1].IdleOffTime);
+            Assert.Equal(120, targetSensor.Profiles[0].PESettings.TwilightOn);
+            AssertSavesTheSameTemplate(template, target, DeviceTemplateManager.SerialiseEcdSensor);
+        }
+
+        [Fact]
+        public void TemplateOfAnotherModelIsRefused()
+        {
+            string switchTemplate = Path.Combine(_Folder, "switch.xml");
+            string sensorTemplate = Path.Combine(_Folder, "sensor.xml");
+            Assert.True(DeviceTemplateManager.SerialiseEcdSwitch(NewDevice(1608, DeviceModel.Switch), switchTemplate));
+            Assert.True(DeviceTemplateManager.SerialiseEcdSensor(NewDevice(1609, DeviceModel.Sensor), sensorTemplate));
+
+            Assert.Null(DeviceTemplateManager.DeserialiseEcdSwitch(sensorTemplate));
+            Assert.Throws<DaliException>(() => DeviceTemplateManager.DeserialiseEcdSensor(switchTemplate, DeviceModel.Sensor));
+            Assert.Throws<DaliException>(() => DeviceTemplateManager.DeserialiseEcdSensor(sensorTemplate, DeviceModel.SensorPE));
+            Assert.Null(DeviceTemplateManager.DeserialiseEcdSensor(sensorTemplate, DeviceModel.Switch));
+            // A multi-switch device tries a single-switch template as a device template first and
+            // gets nothing, so that it can fall back to the switch template.
+            Assert.Null(DeviceTemplateManager.DeserialiseDevice(switchTemplate));
+            Assert.NotNull(DeviceTemplateManager.DeserialiseEcdSwitch(switchTemplate));
+        }
+
+        /// <summary>
+        /// A point of this model at address 5 of line A of a controller of its own.
+        /// </summary>
+        private static Point NewDevice(int controllerId, DeviceModel model)
+        {
+            var controller = new ControllerInfo { SiteId = SiteId, ControllerId = controllerId, IPAddress = "127.0.0.124" };
+            controller.Save();
+            return new WizardImporter().CreateNewDevice(controller, 5, DaliLine.A, true, (byte)model, 1, false);
+        }
+
+        private void AssertSavesTheSameTemplate(string template, Point target, Func<Point, string, bool> serialise)
+        {
+            string saved = Path.Combine(_Folder, "target.xml");
+            Assert.True(serialise(Point.FindByPointId(target.PointId), saved));
+            Assert.Equal(File.ReadAllText(template), File.ReadAllText(saved));
+        }
+    }
+}
