@@ -11,7 +11,7 @@ export MONO_IOMAP=all
 mkdir -p data
 script=()
 [ -f data/DALIBuildings.db ] || script=(--script 003_DaliBuildingApplications/src/Resources/db/install/DALIBuildings.sql)
-dotnet stubs/SqlServer/bin/Debug/SqlServer.dll --port 1433 --db data/DALIBuildings.db "${script[@]}" &
+dotnet stubs/SqlServer/bin/Debug/SqlServer.dll --port 1433 --db data/DALIBuildings.db --database DALIBuildings "${script[@]}" &
 sql=$!
 mono stubs/LineController/bin/Debug/LineController.exe --controller 127.0.0.2:1:1 --ecg A:0-3 --log &
 controller=$!

@@ -26,19 +26,40 @@ namespace SqlServerStandIn
 
     sealed partial class Engine : IDisposable
     {
-        readonly SqliteConnection connection;
-        readonly sqlite3 db;
-        readonly Catalog catalog;
-        readonly string database;
+        readonly Databases databases;
+        SqliteConnection connection;
+        sqlite3 db;
+        Catalog catalog;
+        string database;
         int tranCount;
         long? lastIdentity;      // SCOPE_IDENTITY(): the identity value of this session's last INSERT into a table with one
         bool ddlInTransaction;
         readonly HashSet<string> savepoints = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        public Engine(string path, Catalog catalog, string database)
+        public Engine(Databases databases, string database)
         {
-            this.catalog = catalog;
-            this.database = database;
+            this.databases = databases;
+            Open(database);
+        }
+
+        /// <summary>The database the session is in (its login's, or the last USE).</summary>
+        public string Database => database;
+
+        /// <summary>USE: the session goes on in another database, on a connection to that database's file.</summary>
+        public void Use(string name)
+        {
+            if (!databases.TryGet(name, out _, out _))
+                throw new SqlError(911, $"Database '{name}' does not exist. Make sure that the name is entered correctly.");
+            connection.Dispose();
+            tranCount = 0;
+            savepoints.Clear();
+            Open(name);
+        }
+
+        void Open(string name)
+        {
+            databases.TryGet(name, out var path, out catalog);
+            database = name;
             connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = path, Pooling = false }.ToString());
             connection.Open();
             db = connection.Handle;
@@ -50,6 +71,7 @@ namespace SqlServerStandIn
             connection.CreateFunction<object, object>("sqlserver_datetime", Values.Normalize, true);
             raw.sqlite3_busy_timeout(db, 10000);
             Lite.Exec(db, "PRAGMA foreign_keys = ON");
+            if (path != databases.MainPath) Lite.Exec(db, "ATTACH DATABASE ?1 AS server", databases.MainPath);
             string q = database.Replace("'", "''");
             foreach (var view in new[]
             {
@@ -67,7 +89,7 @@ namespace SqlServerStandIn
                 "sys_indexes AS SELECT parent_object_id AS object_id, name, object_id AS index_id FROM sys_objects WHERE type IN ('IX', 'PK', 'UQ')",
                 "sys_foreign_keys AS SELECT object_id, name, parent_object_id, type FROM sys_objects WHERE type = 'F'",
                 "sys_columns AS SELECT o.object_id, c.name, c.ordinal + 1 AS column_id, 1 - c.not_null AS is_nullable FROM sys_objects o JOIN main.__sqlserver_columns c ON c.table_name = o.name",
-                $"sys_databases AS SELECT 'master' AS name, 1 AS database_id UNION ALL SELECT '{q}', 5",
+                $"sys_databases AS SELECT name, database_id FROM {(path == databases.MainPath ? "main" : "server")}.__sqlserver_databases",
                 $"INFORMATION_SCHEMA_TABLES AS SELECT '{q}' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, " +
                     "CASE WHEN is_view THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE FROM main.__sqlserver_tables",
                 $"INFORMATION_SCHEMA_COLUMNS AS SELECT '{q}' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, table_name AS TABLE_NAME, name AS COLUMN_NAME, " +
@@ -198,7 +220,9 @@ namespace SqlServerStandIn
                 case "SET":
                     if (st.Count > 1 && st[1].Kind == K.Var) throw Unsupported("T-SQL variables");
                     return null;   // SET NOCOUNT/ANSI_NULLS/QUOTED_IDENTIFIER/IDENTITY_INSERT ...: nothing to do on SQLite
-                case "USE": case "PRINT": case "GRANT": case "DENY": case "REVOKE": case "RETURN": return null;
+                case "USE": { int i = 1; Use(TSql.ReadName(st, ref i).Last()); return null; }
+                case "CREATE" when second == "DATABASE": { int i = 2; databases.Create(TSql.ReadName(st, ref i).Last()); return null; }
+                case "PRINT": case "GRANT": case "DENY": case "REVOKE": case "RETURN": return null;
                 case "BEGIN":
                     if (second is "TRAN" or "TRANSACTION") { Begin(); return null; }
                     throw Unsupported("BEGIN " + second);

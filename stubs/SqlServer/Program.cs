@@ -1,14 +1,13 @@
 // Stand-in for SQL Server: the program. It listens on 127.0.0.1 for TDS clients (Mono's SqlClient, LINQ to
 // SQL) and keeps the data in a SQLite file. See README.md beside this file.
 //
-//   dotnet SqlServer.dll [--port 1433] [--db <sqlite file>] [--script <T-SQL file>]...
+//   dotnet SqlServer.dll [--port 1433] [--db <sqlite file>] [--database <name>] [--script <T-SQL file>]...
 using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn
 {
@@ -19,7 +18,7 @@ namespace SqlServerStandIn
         static int Main(string[] args)
         {
             int port = 1433;
-            string dbPath = null;
+            string dbPath = null, database = "master";
             var scripts = new System.Collections.Generic.List<string>();
             for (int i = 0; i < args.Length; i++)
             {
@@ -28,35 +27,30 @@ namespace SqlServerStandIn
                 {
                     case "--port" when value != null: port = int.Parse(value); i++; break;
                     case "--db" when value != null: dbPath = Path.GetFullPath(value); i++; break;
+                    case "--database" when value != null: database = value; i++; break;
                     case "--script" when value != null: scripts.Add(value); i++; break;
                     default:
-                        Console.Error.WriteLine("usage: SqlServer [--port 1433] [--db <sqlite file>] [--script <T-SQL file>]...");
+                        Console.Error.WriteLine("usage: SqlServer [--port 1433] [--db <sqlite file>] [--database <name>] [--script <T-SQL file>]...");
                         return 2;
                 }
             }
             bool temporary = dbPath == null;
             dbPath ??= Path.Combine(Path.GetTempPath(), $"sqlserver-standin-{Environment.ProcessId}.db");
 
-            try { return Serve(port, dbPath, scripts); }
+            var databases = new Databases(dbPath, database);
+            try { return Serve(port, databases, database, scripts); }
             finally
             {
-                if (temporary) foreach (var suffix in new[] { "", "-wal", "-shm" }) File.Delete(dbPath + suffix);
+                if (temporary)
+                    foreach (var file in databases.Files)
+                        foreach (var suffix in new[] { "", "-wal", "-shm" }) File.Delete(file + suffix);
             }
         }
 
-        static int Serve(int port, string dbPath, System.Collections.Generic.List<string> scripts)
+        static int Serve(int port, Databases databases, string database, System.Collections.Generic.List<string> scripts)
         {
-            var catalog = new Catalog();
-            using (var setup = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = dbPath, Pooling = false }.ToString()))
-            {
-                setup.Open();
-                Lite.Exec(setup.Handle, "PRAGMA journal_mode = WAL");
-                foreach (var sql in Catalog.Setup.Split(';', StringSplitOptions.RemoveEmptyEntries)) Lite.Exec(setup.Handle, sql);
-                catalog.Load(setup.Handle);
-            }
-
             foreach (var script in scripts)
-                if (!RunScript(script, dbPath, catalog)) return 1;
+                if (!RunScript(script, databases, database)) return 1;
 
             var stop = new CancellationTokenSource();
             void Stop(PosixSignalContext ctx) { ctx.Cancel = true; stop.Cancel(); }
@@ -73,7 +67,7 @@ namespace SqlServerStandIn
                 {
                     var client = listener.AcceptTcpClientAsync(stop.Token).AsTask().GetAwaiter().GetResult();
                     client.NoDelay = true;
-                    var session = new Session(client, dbPath, catalog);
+                    var session = new Session(client, databases);
                     new Thread(session.Run) { IsBackground = true, Name = "tds session" }.Start();
                 }
             }
@@ -82,10 +76,10 @@ namespace SqlServerStandIn
             return 0;
         }
 
-        /// <summary>Runs a T-SQL script batch by batch (batches end at lines holding only GO); reports the first error.</summary>
-        static bool RunScript(string path, string dbPath, Catalog catalog)
+        /// <summary>Runs a T-SQL script batch by batch (batches end at lines holding only GO) in the --database; reports the first error.</summary>
+        static bool RunScript(string path, Databases databases, string database)
         {
-            using var engine = new Engine(dbPath, catalog, "master");
+            using var engine = new Engine(databases, database);
             var batches = TSql.SplitBatches(File.ReadAllText(path));
             for (int b = 0; b < batches.Count; b++)
             {

@@ -12,18 +12,17 @@ namespace SqlServerStandIn
     {
         readonly TcpClient client;
         readonly Stream stream;
-        readonly string dbPath;
-        readonly Catalog catalog;
+        readonly Databases databases;
+        string loginDatabase;
         Engine engine;
         byte[] transaction = new byte[8];   // the descriptor the client puts in ALL_HEADERS
         static long transactions;
 
-        public Session(TcpClient client, string dbPath, Catalog catalog)
+        public Session(TcpClient client, Databases databases)
         {
             this.client = client;
             stream = client.GetStream();
-            this.dbPath = dbPath;
-            this.catalog = catalog;
+            this.databases = databases;
         }
 
         public void Run()
@@ -32,7 +31,11 @@ namespace SqlServerStandIn
             {
                 while (Tds.Read(stream) is var (type, status, data))
                 {
-                    if ((status & 0x08) != 0 && engine != null && engine.InTransaction) engine.Rollback();   // RESETCONNECTION
+                    if ((status & 0x08) != 0 && engine != null)   // RESETCONNECTION: back to the login's database, no transaction
+                    {
+                        if (engine.InTransaction) engine.Rollback();
+                        if (!engine.Database.Equals(loginDatabase, StringComparison.OrdinalIgnoreCase)) engine.Use(loginDatabase);
+                    }
                     var w = new TdsWriter();
                     switch (type)
                     {
@@ -94,7 +97,17 @@ namespace SqlServerStandIn
             string database = new TdsReader(data, BitConverter.ToUInt16(data, 68)).Chars(BitConverter.ToUInt16(data, 70));
             if (database.Length == 0) database = "master";
             engine?.Dispose();
-            engine = new Engine(dbPath, catalog, database);
+            engine = null;
+            if (!databases.TryGet(database, out _, out _))
+            {
+                string user = new TdsReader(data, BitConverter.ToUInt16(data, 40)).Chars(BitConverter.ToUInt16(data, 42));
+                w.Error(4060, $"Cannot open database \"{database}\" requested by the login. The login failed.", Program.ServerName);
+                w.Error(18456, $"Login failed for user '{user}'.", Program.ServerName);
+                w.Done(Tds.TokDone, Tds.DoneError, 0, 0);
+                return;
+            }
+            loginDatabase = database;
+            engine = new Engine(databases, database);
             w.EnvChange(1, database, "master");
             w.EnvChangeBytes(7, Tds.Collation, new byte[0]);
             w.EnvChange(2, "us_english", "");

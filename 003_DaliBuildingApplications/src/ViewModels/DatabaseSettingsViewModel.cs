@@ -48,7 +48,7 @@ namespace DaliBuilding.Applications.ViewModels
         protected ICommand _CreateNewDatabaseCommand;
         protected ICommand _ClearDatabaseCommand;
 
-        protected Timer _ServerTimer;
+        protected System.Timers.Timer _ServerTimer;
         protected ObservableCollection<KeyValuePair<String, String>> _LocalServerNamesOptions;
         protected ObservableCollection<KeyValuePair<String, String>> _SelectedServerDatabaseNamesOptions;
         protected SqlConnectionStringBuilder _ConnectionStringBuilder;
@@ -934,7 +934,7 @@ namespace DaliBuilding.Applications.ViewModels
         private void StartServerTimer()
         {
             //after a while, start refresh list of servers, discouraging blocking the dialog view
-            _ServerTimer = new Timer();
+            _ServerTimer = new System.Timers.Timer();
             // A short 100 ms delay lets the command return before the slow server discovery starts
             // on a timer thread.
             _ServerTimer.Interval = 100;

@@ -28,6 +28,7 @@ namespace DaliBuilding.Applications.ViewModels
     public delegate void ControllerFilterUpdatedHandler();
 
     public delegate void DatabaseImportFinishedHandler();
+    public delegate void AllControllerRemovedHandler();
 
     public delegate void NewControllerAddedHandler(ControllerInfo controller);
     public delegate void AllControllerRemovedHandler();

@@ -234,6 +234,14 @@ namespace DaliBuilding.Applications.Views
         void Hide();
     }
 
+    public interface IDatabaseSettingsView : IView
+    {
+    }
+
+    public interface IDatabaseInitialisationView : IView
+    {
+    }
+
     public interface ILegacyModeConfigurationView : IView
     {
         void ShowDialog(object owner);

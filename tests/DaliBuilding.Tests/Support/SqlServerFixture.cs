@@ -19,11 +19,12 @@ namespace DaliBuilding.Tests.Support
         public SqlServerFixture()
         {
             ConnectionString = ConfigurationManager.ConnectionStrings["DALIBuildingsConnectionString"].ConnectionString;
-            string port = new SqlConnectionStringBuilder(ConnectionString).DataSource.Split(',')[1];
+            var builder = new SqlConnectionStringBuilder(ConnectionString);
+            string port = builder.DataSource.Split(',')[1];
             _Server = Process.Start(new ProcessStartInfo("dotnet")
             {
-                Arguments = string.Format("\"{0}\" --port {1} --db \"{2}\" --script \"{3}\"",
-                    Repository.File("stubs", "SqlServer", "bin", "Debug", "SqlServer.dll"), port, _DatabaseFile,
+                Arguments = string.Format("\"{0}\" --port {1} --db \"{2}\" --database {3} --script \"{4}\"",
+                    Repository.File("stubs", "SqlServer", "bin", "Debug", "SqlServer.dll"), port, _DatabaseFile, builder.InitialCatalog,
                     Repository.File("003_DaliBuildingApplications", "src", "Resources", "db", "install", "DALIBuildings.sql")),
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

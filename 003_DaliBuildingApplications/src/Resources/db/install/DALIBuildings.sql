@@ -713,3 +713,12 @@ SELECT p.[PointId], p.[SiteId], p.[ControllerId], p.[Address], p.[Line], p.[Devi
 FROM [dbo].[Point] p
 LEFT JOIN [dbo].[PointDevice] d ON d.[SiteId] = p.[SiteId] AND d.[ControllerId] = p.[ControllerId] AND d.[DeviceId] = p.[DeviceTypeId]
 GO
+
+-- The database version: the Version of install.xml; an upgrade step's scripts set the version they upgrade to.
+CREATE TABLE [dbo].[DatabaseVersion] (
+    [Version] NVARCHAR(50) NOT NULL
+)
+GO
+
+INSERT INTO [dbo].[DatabaseVersion] ([Version]) VALUES (N'1.0.0')
+GO
