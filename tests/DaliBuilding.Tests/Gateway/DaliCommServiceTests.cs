@@ -5,8 +5,10 @@ namespace DaliBuilding.Tests.Gateway
     using System.Linq;
     using Dali.Common;
     using Dali.Common.License;
+    using Dali.Common.License.DataProxy;
     using Dali.Data;
     using Dali.LineControllerPrime;
+    using DaliBuilding.Applications.Common.License.DataProxy;
     using DrameDex;
     using global::LineController;
     using Lorsalix.App.Common;
@@ -140,7 +142,7 @@ namespace DaliBuilding.Tests.Gateway
             using (var controller = Start("127.0.0.64", 64))
             {
                 var service = new DaliCommService();
-                service.UpdateLicenseRestriction(new OneControllerLicence(65));
+                service.UpdateLicenseRestriction(NoDongleLicence());
 
                 var status = service.UseController(64);
                 DaliSocket socket;
@@ -183,27 +185,17 @@ namespace DaliBuilding.Tests.Gateway
         }
 
         /// <summary>
-        /// A licence that allows one controller.
+        /// The licence manager as the desktop program builds it, on a machine with no dongle.
         /// </summary>
-        private class OneControllerLicence : ILicenseManager
+        private static SentinelV1LicenseManager NoDongleLicence()
         {
-            private readonly int _ControllerId;
-
-            public OneControllerLicence(int controllerId) { _ControllerId = controllerId; }
-
-            public void ReEvaluate() { }
-
-            public string RetrieveLicenseName() { return "test"; }
-
-            public LicenseInfo RetrieveLicenseInfo() { return LicenseInfo.licenced; }
-
-            public bool CheckLicense() { return true; }
-
-            public bool CheckLicense(int controllerId) { return controllerId == _ControllerId; }
-
-            public int GetMaximumCapacity() { return 1; }
-
-            public bool IsFullCapacity() { return true; }
+            var dongle = new DongleSupport();
+            dongle.DongleInitialise();
+            dongle.DoChallenge();
+            dongle.DonglePrimeRuntime();
+            var proxy = new ControllerProxy();
+            proxy.SetupFilter(new DongleControllerLicenseDataProxy(dongle));
+            return new SentinelV1LicenseManager { LicenseDongle = dongle, ControllerDataProxy = proxy };
         }
     }
 }
