@@ -17,6 +17,8 @@ namespace RenleLio
         public const byte CMD_ENABLE_DEVICE_TYPE = 0xC1;
         public const byte CMD_DATA_TRANSFER_REGISTER1 = 0xC3;
         public const byte CMD_READ_MEMORY_LOCATION = 0xC5;
+        public const byte CMD_ENABLE_WRITE_MEMORY = 0x81;
+        public const byte CMD_WRITE_MEMORY_LOCATION = 0xC7;
         public const byte SCI_MESSAGE = 0x51;
 
         /// <summary>
@@ -170,6 +172,53 @@ namespace RenleLio
             }
 
             return (int)gtin;
+        }
+
+        /// <summary>
+        /// Reads length bytes of an enhanced device's memory bank from a location (DTR1 = bank, DTR
+        /// = location, then READ MEMORY LOCATION, which moves DTR on); null when a byte is not
+        /// answered.
+        /// </summary>
+        public byte[] ReadMemory(byte address, byte bank, byte location, int length)
+        {
+            byte[] data;
+            m_DaliSkt.DaliSend(DaliSocket.AT_COMMAND, CMD_DATA_TRANSFER_REGISTER1, true, bank, out data);
+            m_DaliSkt.DaliSend(DaliSocket.AT_COMMAND, DaliSocket.CMD_DATA_TRANSFER_REGISTER, true, location, out data);
+            byte[] values = new byte[length];
+            for (int i = 0; i < length; i++)
+            {
+                data = Query(address, CMD_READ_MEMORY_LOCATION, true);
+                if (!IsAnswer(data))
+                {
+                    return null;
+                }
+                values[i] = data[2];
+            }
+            return values;
+        }
+
+        /// <summary>
+        /// Writes bytes into an enhanced device's memory bank from a location: DTR1 = bank, DTR =
+        /// location, ENABLE WRITE MEMORY (sent twice) to the device, then one WRITE MEMORY LOCATION
+        /// per byte, which the device answers with the byte written. False when a byte is not
+        /// answered so.
+        /// </summary>
+        public bool WriteMemory(byte address, byte bank, byte location, byte[] values)
+        {
+            byte[] data;
+            m_DaliSkt.DaliSend(DaliSocket.AT_COMMAND, CMD_DATA_TRANSFER_REGISTER1, true, bank, out data);
+            m_DaliSkt.DaliSend(DaliSocket.AT_COMMAND, DaliSocket.CMD_DATA_TRANSFER_REGISTER, true, location, out data);
+            m_DaliSkt.DaliSend(DaliSocket.AT_COMMAND, CMD_ENABLE_DEVICE_TYPE, true, ENHANCED_DEVICE_TYPE, out data);
+            m_DaliSkt.DaliSendEx(DaliSocket.AT_BALLAST, address, false, CMD_ENABLE_WRITE_MEMORY, true, out data);
+            foreach (byte value in values)
+            {
+                m_DaliSkt.DaliSend(DaliSocket.AT_COMMAND, CMD_WRITE_MEMORY_LOCATION, true, value, out data);
+                if (data == null || (data[0] & 0x03) != 1 || data[1] != value)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         private byte[] Query(byte address, byte command, bool enhanced)

@@ -1,7 +1,6 @@
 // Stand-in for the DALI line controller device: the DALI devices on one of its lines and how they
 // answer the bus frames (command 130) the controller passes on. Devices change state at once (no
-// fades, no timing); random-address commissioning (INITIALISE, COMPARE, SEARCHADDR...) is not
-// modelled and never answers.
+// fades, no timing). Random-address commissioning and memory writes are in DaliCommissioning.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +13,7 @@ namespace LineController
     /// answer only after ENABLE DEVICE TYPE 0xB5. Every other type is control gear (ECG).
     /// Fields may be set by a test at any time; the controller changes them under its lock.
     /// </summary>
-    public class DaliDevice
+    public partial class DaliDevice
     {
         public byte Address;
         public byte DeviceType;
@@ -39,12 +38,20 @@ namespace LineController
         /// <summary>The lux level an ECD answers, low byte to 0xF5 and high byte to 0xF6
         /// (RenleLio.Comms.QueryLuxLevel).</summary>
         public ushort Lux;
+        /// <summary>IDENTIFY DEVICE (enhanced 0x25) commands received.</summary>
+        public int Identified;
         /// <summary>Answers to a device type's extended queries (0xE0-0xFF after ENABLE DEVICE TYPE
         /// of this device's type), e.g. { 0xFC, 0x01 } for an emergency unit (type 1).</summary>
         public Dictionary<byte, byte> ExtendedQueries = new Dictionary<byte, byte>();
         /// <summary>Memory banks set by a test; banks 0 and 1 are otherwise built from Gtin,
         /// Firmware and Serial (most significant byte first).</summary>
         public Dictionary<int, byte[]> MemoryBanks = new Dictionary<int, byte[]>();
+
+        /// <summary>Address 0xFF: the device has no short address.</summary>
+        public const byte NoAddress = 0xFF;
+        /// <summary>Commissioning state: INITIALISE enables it, WITHDRAW leaves it out of COMPARE;
+        /// ENABLE WRITE MEMORY lets WRITE MEMORY LOCATION write the banks.</summary>
+        public bool Initialised, Withdrawn, WriteEnabled;
 
         public DaliDevice(byte address, byte deviceType = 6)
         {
@@ -107,7 +114,7 @@ namespace LineController
 
         private byte[] DefaultBank(int bank)
         {
-            if (bank > 1) return null;
+            if (bank > 1) return IsControlDevice && bank <= 9 ? (MemoryBanks[bank] = new byte[64]) : null;   // ECD settings banks 2-9
             var b = new byte[bank == 0 ? 15 : 13];
             b[0] = (byte)(b.Length - 1);        // last accessible location
             b[1] = 0xFF;                        // reserved
@@ -127,7 +134,7 @@ namespace LineController
     /// or for an enhanced (ECD) frame [0x51, 0x00, value], [0x51, 0x02, 0] for an unknown query, and
     /// [0x40, 0x01, 0] when no ECD is at the address.
     /// </summary>
-    public class DaliBus
+    public partial class DaliBus
     {
         public const byte Link = 0x60;
         public readonly List<DaliDevice> Devices = new List<DaliDevice>();
@@ -144,7 +151,7 @@ namespace LineController
             _EnabledType = null;
 
             if (a >= 0xA0 && a <= 0xFD)
-                return Special(a, d);
+                return Special(a, d, type == 0xB5);
 
             bool enhanced = type == 0xB5;
             List<DaliDevice> targets = Devices.Where(x => x.IsControlDevice == enhanced && Addressed(x, a)).ToList();
@@ -158,7 +165,7 @@ namespace LineController
             else if (query)
                 return Answer(targets.Select(x => Query(x, d, type)).Where(v => v.HasValue).ToList());
             else
-                targets.ForEach(x => Command(x, d));
+                targets.ForEach(x => { x.WriteEnabled = d == 0x81; Command(x, d); });
             return Reply(targets.Count > 0 ? 1 : 0);
         }
 
@@ -169,7 +176,7 @@ namespace LineController
             return x.Address == (a >> 1);                              // short address
         }
 
-        private byte[] Special(byte a, byte d)
+        private byte[] Special(byte a, byte d, bool enhanced)
         {
             switch (a)
             {
@@ -177,15 +184,18 @@ namespace LineController
                 case 0xC3: Devices.ForEach(x => x.Dtr1 = d); break;
                 case 0xC5: Devices.ForEach(x => x.Dtr2 = d); break;
                 case 0xC1: _EnabledType = d; break;
-                case 0xA9: case 0xB9: case 0xBB: return Reply(0); // COMPARE, VERIFY, QUERY SHORT ADDRESS: not modelled
+                default:
+                    byte[] reply = Commission(a, d, Devices.Where(x => x.IsControlDevice == enhanced).ToList());
+                    if (reply != null) return reply;
+                    break;
             }
             return Reply(Devices.Count > 0 ? 1 : 0);
         }
 
-        private static byte[] Reply(int code, byte value = 0) { return new byte[] { (byte)(Link | code), value, 0 }; }
+        internal static byte[] Reply(int code, byte value = 0) { return new byte[] { (byte)(Link | code), value, 0 }; }
 
         /// <summary>No answer: NoReply; one answer, or several equal ones: Ok; differing: Failed.</summary>
-        private static byte[] Answer(List<byte?> answers)
+        internal static byte[] Answer(List<byte?> answers)
         {
             if (answers.Count == 0) return Reply(0);
             if (answers.Distinct().Count() > 1) return Reply(3);
@@ -227,8 +237,9 @@ namespace LineController
                 case 0xC3: return (byte)(x.RandomAddress >> 8);
                 case 0xC4: return (byte)x.RandomAddress;
                 case 0xC5: return x.ReadMemory();
+                case 0x96: return x.Address == DaliDevice.NoAddress ? (byte)0xFF : (byte?)null;
             }
-            return null;                                                         // 0x96 missing short address: no
+            return null;
         }
 
         private static void Command(DaliDevice x, byte c)
@@ -262,7 +273,9 @@ namespace LineController
             }
         }
 
-        /// <summary>A frame after ENABLE DEVICE TYPE 0xB5, to the ECDs.</summary>
+        /// <summary>A frame after ENABLE DEVICE TYPE 0xB5, to the ECDs. Commands: groups, RESET
+        /// (0x20: groups and settings banks cleared), STORE DTR AS SHORT ADDRESS (0x80), ENABLE
+        /// WRITE MEMORY (0x81), IDENTIFY DEVICE (0x25, counted).</summary>
         private static byte[] Enhanced(List<DaliDevice> targets, byte c, bool query)
         {
             if (targets.Count == 0) return new byte[] { 0x40, 0x01, 0 };
@@ -270,8 +283,12 @@ namespace LineController
             {
                 foreach (var x in targets)
                 {
+                    x.WriteEnabled = c == 0x81;
                     if (c >= 0x60 && c <= 0x6F) x.Groups |= (ushort)(1 << (c - 0x60));
                     if (c >= 0x70 && c <= 0x7F) x.Groups &= (ushort)~(1 << (c - 0x70));
+                    if (c == 0x20) { x.Groups = 0; foreach (int b in x.MemoryBanks.Keys.Where(b => b > 1).ToList()) x.MemoryBanks.Remove(b); }
+                    if (c == 0x25) x.Identified++;
+                    if (c == 0x80) Command(x, c);
                 }
                 return new byte[] { 0x51, 0x00, 0 };
             }

@@ -14,7 +14,7 @@ namespace Dali.Data
 	/// A DALI device of a controller's line: a ballast (ECG) or an extended control device (ECD).
 	/// </summary>
 	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.Point")]
-	public partial class Point : INotifyPropertyChanging, INotifyPropertyChanged, Common.IData, Common.IControllerItem, ILocatable, Common.IIdentifiable, Common.IStateAware, ISyncable, IFactorySettingsItem
+	public partial class Point : INotifyPropertyChanging, INotifyPropertyChanged, Common.IData, Common.IControllerItem, ILocatable, Common.IIdentifiable, Common.IStateAware, ISyncable, IFactorySettingsItem, Lorsalix.App.IO.Common.IDALIDevice
 	{
 		private static PropertyChangingEventArgs emptyChangingEventArgs = new PropertyChangingEventArgs(String.Empty);
 
@@ -886,6 +886,8 @@ namespace Dali.Data
 
 		private DaliQueryResult _QueryResult;
 
+		private DeviceModel _ActualModel;
+
 		/// <summary>
 		/// Returns <c>true</c> if this <see cref="Point"/> instance has been persisted to the database.
 		/// </summary>
@@ -951,6 +953,23 @@ namespace Dali.Data
 				{
 					_QueryResult = value;
 					SendPropertyChanged("QueryResult");
+				}
+			}
+		}
+
+		/// <summary>
+		/// The model the device at the address answered with when it was last verified; it is not
+		/// stored.
+		/// </summary>
+		public DeviceModel ActualModel
+		{
+			get { return _ActualModel; }
+			set
+			{
+				if (_ActualModel != value)
+				{
+					_ActualModel = value;
+					SendPropertyChanged("ActualModel");
 				}
 			}
 		}

@@ -1,3 +1,7 @@
+using System;
+using System.Linq;
+using System.Windows.Input;
+
 using Lorsalix.App.Common;
 
 using Dali.Common;
@@ -7,25 +11,45 @@ using RenleLio;
 namespace Dali.Logic
 {
     /// <summary>
-    /// Reads from a sensor ECD on one line of a controller, through the comms given to
-    /// StartUpdateSource.
+    /// Reads from and writes to the sensors of an extended control device on one line of a
+    /// controller, through the comms given to StartUpdateSource. The sensor settings are kept in
+    /// the device's memory banks (ECDSettingsMemory).
     /// </summary>
-    public class ECDSensorManager
+    public class ECDSensorManager : BaseCommsManager, IProgressTrackable
     {
-        private ControllerInfo _Controller;
-        private DaliLine _Line;
-        private Comms _Comms;
+        internal static readonly ECDSettingsMemory<ECDSensor> Memory = new ECDSettingsMemory<ECDSensor>()
+            .Add(4, s => s.SensorTargetRatios, (s, v) => s.SensorTargetRatios = v)
+            .Add(4, s => s.SensorComfortTargets, (s, v) => s.SensorComfortTargets = v)
+            .Add(4, s => s.MotionOn, (s, v) => s.MotionOn = v)
+            .Add(4, s => s.TriggeredByOthers, (s, v) => s.TriggeredByOthers = v)
+            .Add(4, s => s.LastOn, (s, v) => s.LastOn = v)
+            .Add(4, s => s.PEOffOnScene, (s, v) => s.PEOffOnScene = v)
+            .Add(4, s => s.LuxFollowing, (s, v) => s.LuxFollowing = v)
+            .Add(2, s => s.TwilightEnabled ?? -1, (s, v) => s.TwilightEnabled = v == -1 ? (short?)null : (short)v)
+            .Add(2, s => s.Ping, (s, v) => s.Ping = (short)v)
+            .Add(2, s => s.PermissionMode, (s, v) => s.PermissionMode = (short)v)
+            .Add(2, s => s.PowerOnMode, (s, v) => s.PowerOnMode = (short)v)
+            .Add(1, s => s.IsLegacyMode ? 1 : 0, (s, v) => s.IsLegacyMode = v != 0);
 
-        /// <summary>
-        /// The line selects the Loop of the comms' socket; the controller names the reads in the
-        /// log.
-        /// </summary>
-        public void StartUpdateSource(ControllerInfo controller, DaliLine line, Comms commsInterface)
+        #region feature - IProgressTrackable
+        IProgressStatus _CurrentProgressStatus;
+        public IProgressStatus CurrentProgressStatus
         {
-            _Controller = controller;
-            _Line = line;
-            _Comms = commsInterface;
+            get
+            {
+                if (_CurrentProgressStatus == null)
+                    _CurrentProgressStatus = new ProgressStatus();
+
+                return _CurrentProgressStatus;
+            }
+            set
+            {
+                _CurrentProgressStatus = value;
+            }
         }
+
+        public ICommand StopTaskCommand { get { return null; } }
+        #endregion
 
         /// <summary>
         /// The lux level the sensor at this address measures (Comms.QueryLuxLevel); null, and a
@@ -33,14 +57,81 @@ namespace Dali.Logic
         /// </summary>
         public int? ReadLux(byte address)
         {
-            _Comms.m_DaliSkt.Loop = (byte)_Line;
-            int? lux = _Comms.QueryLuxLevel(address);
+            CommsInterface.m_DaliSkt.Loop = (byte)Line;
+            int? lux = CommsInterface.QueryLuxLevel(address);
             if (!lux.HasValue)
             {
                 DaliLogger.Warn(string.Format("The sensor {0} on line {1} of controller {2} did not answer its lux level.",
-                    address, _Line, _Controller.ControllerId));
+                    address, Line, Controller.ControllerId));
             }
             return lux;
+        }
+
+        /// <summary>
+        /// Reads every sensor of the device into device.Sensors; false when the device does not
+        /// answer.
+        /// </summary>
+        public bool Read(Point device)
+        {
+            if (device == null) throw new ArgumentNullException("device");
+
+            IsBusy = true;
+            try
+            {
+                QueryHelper.UpdateLine(device.LineType);
+                QueryHelper.EnsureConnectivity();
+                for (int i = 0; i < device.Sensors.Count; i++)
+                {
+                    CurrentProgressStatus.Update(string.Format("Reading sensor {0}..", i + 1), 100 * i / device.Sensors.Count);
+                    byte[] bytes = CommsInterface.ReadMemory((byte)device.Address, (byte)(ECDSettingsMemory<ECDSensor>.FirstSensorBank + i), 0, Memory.Length);
+                    if (bytes == null)
+                    {
+                        DaliLogger.Warn(string.Format("Sensor {0} of '{1}' did not answer.", i + 1, device.Code));
+                        return false;
+                    }
+                    Memory.Decode(bytes, device.Sensors[i]);
+                }
+                return true;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        /// <summary>
+        /// Writes the sensors that differ from the original device's (all of them when original is
+        /// null). Offline devices are skipped and count as success.
+        /// </summary>
+        public bool Write(Point device, Point original)
+        {
+            if (device == null) throw new ArgumentNullException("device");
+            if (device.IsOffline) return true;
+
+            IsBusy = true;
+            try
+            {
+                QueryHelper.UpdateLine(device.LineType);
+                QueryHelper.EnsureConnectivity();
+                for (int i = 0; i < device.Sensors.Count; i++)
+                {
+                    byte[] bytes = Memory.Encode(device.Sensors[i]);
+                    if (original != null && i < original.Sensors.Count && bytes.SequenceEqual(Memory.Encode(original.Sensors[i])))
+                        continue;
+
+                    CurrentProgressStatus.Update(string.Format("Writing sensor {0}..", i + 1), 100 * i / device.Sensors.Count);
+                    if (!CommsInterface.WriteMemory((byte)device.Address, (byte)(ECDSettingsMemory<ECDSensor>.FirstSensorBank + i), 0, bytes))
+                    {
+                        DaliLogger.Warn(string.Format("Failed to write sensor {0} of '{1}'.", i + 1, device.Code));
+                        return false;
+                    }
+                }
+                return true;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 }

@@ -1,0 +1,222 @@
+namespace DaliBuilding.Tests.Devices
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Threading;
+    using Dali.Common;
+    using Dali.Data;
+    using Dali.LineControllerPrime;
+    using Dali.Logic;
+    using DrameDex;
+    using global::LineController;
+    using Lorsalix.App.Common;
+    using Xunit;
+
+    /// <summary>
+    /// The device jobs on line A of a line controller stand-in that acts as the devices on it.
+    /// </summary>
+    public class DeviceManagerTests
+    {
+        [Fact]
+        public void ScanFindsTheDevicesOnTheLineWithTheirTypes()
+        {
+            using (var controller = Start("127.0.0.80", DaliDevice.Ecg(0), DaliDevice.Ecg(3, 1), DaliDevice.Ecg(DaliDevice.NoAddress),
+                                          DaliDevice.Switch(0), DaliDevice.Sensor(2)))
+            {
+                var manager = Manager(controller, DeviceBusType.All);
+                Run(manager, () => manager.StartScan(true, false, 0, 4, 0, 3));
+
+                Assert.Equal(new[] { "EA00:181", "EA02:182", "PA00:6", "PA03:1" },
+                    manager.DevicesFound.Select(d => d.Code + ":" + d.DeviceType).OrderBy(c => c, StringComparer.Ordinal));
+                Assert.All(manager.DevicesFound, d => Assert.Equal(DaliQueryResult.On, d.QueryResult));
+                Assert.Equal(DeviceBusType.Extended, manager.ActiveBus);
+                Assert.Equal(4, manager.AddressesScanned);
+            }
+        }
+
+        [Fact]
+        public void FindNewGivesTheNewDevicesFreeShortAddressesThatAScanThenFinds()
+        {
+            var first = DaliDevice.Ecg(DaliDevice.NoAddress);
+            var second = DaliDevice.Ecg(DaliDevice.NoAddress, 1);
+            using (var controller = Start("127.0.0.81", DaliDevice.Ecg(0), DaliDevice.Ecg(2), first, second))
+            {
+                var manager = Manager(controller, DeviceBusType.NonExtended);
+                Run(manager, () => manager.StartFindNew(0, DeviceIndentification.None, new List<Point>()));
+
+                Assert.Equal(new[] { 1, 3 }, new[] { first.Address, second.Address }.Select(a => (int)a).OrderBy(a => a));
+                Assert.Equal(new[] { "PA01", "PA03" }, manager.DevicesFound.Select(d => d.Code).OrderBy(c => c));
+                Assert.False(first.Initialised || second.Initialised);
+
+                Run(manager, () => manager.StartScan(true, false, 0, 4, 0, 0));
+                Assert.Equal(new[] { "PA00", "PA01", "PA02", "PA03" }, manager.DevicesFound.Select(d => d.Code).OrderBy(c => c));
+            }
+        }
+
+        [Fact]
+        public void MoveAndSwapChangeTheShortAddressesOnTheLine()
+        {
+            var a = DaliDevice.Ecg(0);
+            var b = DaliDevice.Ecg(1, 1);
+            using (var controller = Start("127.0.0.82", a, b))
+            {
+                var manager = Manager(controller, DeviceBusType.NonExtended);
+
+                Assert.True(manager.MoveAddress(0, 5));
+                Assert.Equal(5, a.Address);
+                Assert.False(manager.MoveAddress(5, 1));
+                Assert.Equal(5, a.Address);
+
+                Assert.True(manager.SwapAddress(5, 1));
+                Assert.Equal(1, a.Address);
+                Assert.Equal(5, b.Address);
+            }
+        }
+
+        [Fact]
+        public void EcgSettingsWrittenWithTheEcgManagerReadBackTheSame()
+        {
+            var ecg = DaliDevice.Ecg(4);
+            using (var controller = Start("127.0.0.83", ecg))
+            {
+                var manager = new ECGManager();
+                manager.StartUpdateSource(new ControllerInfo { IPAddress = "127.0.0.83" }, DaliLine.LineA);
+                var ballast = new BMBallast
+                {
+                    FadeTime = 3, FadeRate = 9,
+                    SystemFail = new ArcPowerLevel(100), PowerOnLevel = new ArcPowerLevel(200),
+                    Maximum = new ArcPowerLevel(250), Minimum = new ArcPowerLevel(20),
+                    Scenes = Enumerable.Range(0, 16).Select(i => new ArcPowerLevel((byte)(i == 5 ? 255 : 30 + i))).ToArray()
+                };
+
+                Assert.True(manager.Write(new Point { Address = 4, Line = 0 }, ballast));
+
+                var query = manager.QueryHelper;
+                Assert.Equal(0x39, query.QueryCommand(4, DaliSocket.CMD_QUERY_FADETIME_FADERATE));
+                Assert.Equal(new byte[] { 250, 20, 200, 100 }, new[] { DaliSocket.CMD_QUERY_MAX_LEVEL, DaliSocket.CMD_QUERY_MIN_LEVEL,
+                    DaliSocket.CMD_QUERY_POWERON_LEVEL, DaliSocket.CMD_QUERY_SYSFAILLEVEL }.Select(c => query.QueryCommand(4, c)));
+                Assert.Equal(ballast.Scenes.Select(s => s.Value),
+                    Enumerable.Range(0, 16).Select(i => query.QueryCommand(4, (byte)(DaliSocket.CMD_QUERY_SCENELEVEL0 + i))));
+                manager.CommsInterface.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void SwitchSettingsWrittenReadBackAndUnchangedOnesAreNotWritten()
+        {
+            using (var controller = Start("127.0.0.84", DaliDevice.Switch(1, 2)))
+            {
+                var manager = new ECDSwitchManager();
+                manager.StartUpdateSource(new ControllerInfo { IPAddress = "127.0.0.84" }, DaliLine.LineA);
+                var written = SwitchPoint(new ECDSwitch { SensorTargetRatios = 0x01020304, OverrideSequence = 0x2211, LEDColor = 0x1B, SlaveType = -1, PowerOnMode = 2 },
+                                          new ECDSwitch { EnableOnAndUp = 5, SensorMode = 0xF0 });
+                Assert.True(manager.Write(written, null));
+
+                var read = SwitchPoint(new ECDSwitch(), new ECDSwitch());
+                Assert.True(manager.Read(read));
+                for (int i = 0; i < 2; i++)
+                    Assert.Equal(Settings(written.Switches[i]), Settings(read.Switches[i]));
+                Assert.Equal(-1, read.Switches[0].SlaveType);
+
+                controller.ClearFrames();
+                read.Switches[1].PowerOnMode = 1;
+                Assert.True(manager.Write(read, written));
+                Assert.Equal(new[] { 3 }, controller.FramesReceived().Where(f => f.AddressByte == global::RenleLio.Comms.CMD_DATA_TRANSFER_REGISTER1).Select(f => (int)f.DataByte));
+                manager.CommsInterface.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void SensorSettingsWrittenReadBackTheSame()
+        {
+            using (var controller = Start("127.0.0.85", DaliDevice.Sensor(6, 0xB7)))
+            {
+                var manager = new ECDSensorManager();
+                manager.StartUpdateSource(new ControllerInfo { IPAddress = "127.0.0.85" }, DaliLine.LineA);
+                var sensor = new ECDSensor { MotionOn = 1, LuxFollowing = 0x0F, TwilightEnabled = null, Ping = 3, PermissionMode = 2, IsLegacyMode = true, PEOffOnScene = 12 };
+                var written = new Point { Address = 6, Line = 0, IsExtended = true, Sensors = new List<ECDSensor> { sensor } };
+                Assert.True(manager.Write(written, null));
+
+                var read = new Point { Address = 6, Line = 0, IsExtended = true, Sensors = new List<ECDSensor> { new ECDSensor { TwilightEnabled = 1 } } };
+                Assert.True(manager.Read(read));
+                Assert.Equal(Settings(sensor), Settings(read.Sensors[0]));
+                Assert.Null(read.Sensors[0].TwilightEnabled);
+
+                read.Address = 7;
+                Assert.False(manager.Read(read));
+                manager.CommsInterface.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void DevicesThatDoNotAnswerAreReportedMissing()
+        {
+            using (var controller = Start("127.0.0.86", DaliDevice.Ecg(2, 0), DaliDevice.Switch(0)))
+            {
+                var manager = Manager(controller, DeviceBusType.NonExtended);
+                var devices = new List<Point>
+                {
+                    new Point { Address = 2, Line = 0 },
+                    new Point { Address = 3, Line = 0 },
+                    new Point { Address = 0, Line = 0, IsExtended = true },
+                    new Point { Address = 1, Line = 0, IsExtended = true }
+                };
+
+                Assert.False(manager.Verify(devices, true, true));
+                Assert.Equal(new[] { DaliQueryResult.On, DaliQueryResult.Missing, DaliQueryResult.On, DaliQueryResult.Missing }, devices.Select(d => d.QueryResult).ToArray());
+                Assert.Equal(DeviceModel.Fluorescent, devices[0].ActualModel);
+                Assert.Equal(DaliQueryResult.Missing, manager.QueryAddressStatus(3, false));
+                Assert.Equal(DaliQueryResult.On, manager.QueryAddressStatus(0, true));
+            }
+        }
+
+        private static object Settings(ECDSwitch s)
+        {
+            return new { s.SensorTargetRatios, s.SensorComfortTargets, s.OverrideSequence, s.SequenceTrigger, s.EnableOnAndUp,
+                         s.EnhancedToggleReset, s.SensorMode, s.SlaveType, s.LEDColor, s.PowerOnMode };
+        }
+
+        private static object Settings(ECDSensor s)
+        {
+            return new { s.SensorTargetRatios, s.SensorComfortTargets, s.MotionOn, s.TriggeredByOthers, s.LastOn, s.PEOffOnScene,
+                         s.LuxFollowing, s.TwilightEnabled, s.Ping, s.PermissionMode, s.PowerOnMode, s.IsLegacyMode };
+        }
+
+        private static Point SwitchPoint(params ECDSwitch[] switches)
+        {
+            return new Point { Address = 1, Line = 0, IsExtended = true, Switches = switches.ToList() };
+        }
+
+        private static AdvancedDeviceManager Manager(StandInController controller, DeviceBusType bus)
+        {
+            var info = new ControllerInfo { IPAddress = controller.IPAddress.ToString(), SiteId = 1, ControllerId = controller.ControllerId };
+            return new AdvancedDeviceManager(info, DaliHelper.GetComms(info, DaliLine.LineA, true)) { SelectedLine = DaliLine.LineA, SelectedBus = bus };
+        }
+
+        /// <summary>Starts a job and waits for its DeviceScanCompleted.</summary>
+        private static void Run(AdvancedDeviceManager manager, Func<bool> start)
+        {
+            var done = new ManualResetEvent(false);
+            bool success = false;
+            Exception error = null;
+            DeviceScanCompletedHandler completed = ok => { success = ok; done.Set(); };
+            DeviceScanErrorHandler failed = ex => { error = ex; done.Set(); };
+            manager.DeviceScanCompleted += completed;
+            manager.DeviceScanError += failed;
+            Assert.True(start());
+            Assert.True(done.WaitOne(60000));
+            manager.DeviceScanCompleted -= completed;
+            manager.DeviceScanError -= failed;
+            Assert.Null(error);
+            Assert.True(success);
+        }
+
+        private static StandInController Start(string ip, params DaliDevice[] lineA)
+        {
+            var controller = new StandInController(ip, int.Parse(ip.Split('.').Last()), 1, lineA: lineA);
+            controller.Start();
+            return controller;
+        }
+    }
+}
