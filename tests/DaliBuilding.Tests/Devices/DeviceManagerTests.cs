@@ -40,17 +40,20 @@ namespace DaliBuilding.Tests.Devices
         {
             var first = DaliDevice.Ecg(DaliDevice.NoAddress);
             var second = DaliDevice.Ecg(DaliDevice.NoAddress, 1);
-            using (var controller = Start("127.0.0.81", DaliDevice.Ecg(0), DaliDevice.Ecg(2), first, second))
+            var third = DaliDevice.Ecg(DaliDevice.NoAddress);
+            using (var controller = Start("127.0.0.81", DaliDevice.Ecg(0), DaliDevice.Ecg(2), first, second, third))
             {
                 var manager = Manager(controller, DeviceBusType.NonExtended);
-                Run(manager, () => manager.StartFindNew(0, DeviceIndentification.None, new List<Point>()));
+                // An offline device recorded at 6 (at or above the start) lends its address first.
+                var offline = new List<Point> { new Point { Address = 6, Line = 0, IsOffline = true }, new Point { Address = 0, Line = 0, IsOffline = true } };
+                Run(manager, () => manager.StartFindNew(1, DeviceIndentification.None, offline));
 
-                Assert.Equal(new[] { 1, 3 }, new[] { first.Address, second.Address }.Select(a => (int)a).OrderBy(a => a));
-                Assert.Equal(new[] { "PA01", "PA03" }, manager.DevicesFound.Select(d => d.Code).OrderBy(c => c));
-                Assert.False(first.Initialised || second.Initialised);
+                Assert.Equal(new[] { 1, 3, 6 }, new[] { first, second, third }.Select(d => (int)d.Address).OrderBy(a => a));
+                Assert.Equal(new[] { "PA01", "PA03", "PA06" }, manager.DevicesFound.Select(d => d.Code).OrderBy(c => c));
+                Assert.False(first.Initialised || second.Initialised || third.Initialised);
 
-                Run(manager, () => manager.StartScan(true, false, 0, 4, 0, 0));
-                Assert.Equal(new[] { "PA00", "PA01", "PA02", "PA03" }, manager.DevicesFound.Select(d => d.Code).OrderBy(c => c));
+                Run(manager, () => manager.StartScan(true, false, 0, 6, 0, 0));
+                Assert.Equal(new[] { "PA00", "PA01", "PA02", "PA03", "PA06" }, manager.DevicesFound.Select(d => d.Code).OrderBy(c => c));
             }
         }
 
