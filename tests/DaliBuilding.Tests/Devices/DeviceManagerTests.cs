@@ -174,6 +174,60 @@ namespace DaliBuilding.Tests.Devices
             }
         }
 
+        [Fact]
+        public void CommandsResetAndClearReachTheDevicesOfTheSelectedBus()
+        {
+            var ecg = DaliDevice.Ecg(1);
+            var ecd = DaliDevice.Switch(1);
+            using (var controller = Start("127.0.0.87", ecg, DaliDevice.Ecg(2), ecd))
+            {
+                var manager = Manager(controller, DeviceBusType.NonExtended);
+                ecg.MaxLevel = 100;
+                manager.SendCommand(255, DaliSocket.CMD_OFF);
+                Assert.Equal(0, controller.Device(0, 2).Level);
+                manager.FactoryResetECG(DaliLine.LineA, 1);
+                Assert.Equal(254, ecg.MaxLevel);
+
+                ecd.MemoryBanks[2] = new byte[] { 1, 2, 3 };
+                manager.FactoryResetECD(DaliLine.LineA, 1);
+                Assert.False(ecd.MemoryBanks.ContainsKey(2));
+
+                var removed = new List<string>();
+                manager.DeviceRemoved += (line, address, extended) => removed.Add(line + ":" + address + ":" + extended);
+                Run(manager, () => manager.StartRemoveShortAddress(1, true));
+                Assert.Equal(DaliDevice.NoAddress, ecg.Address);
+                Assert.Equal(1, ecd.Address);
+                Assert.Equal(new[] { "A:1:False" }, removed);
+            }
+        }
+
+        [Fact]
+        public void IdentifyWiringTestAndPhysicalSelectionRunUntilStopped()
+        {
+            var ecd = DaliDevice.Switch(3);
+            using (var controller = Start("127.0.0.88", DaliDevice.Ecg(0), ecd))
+            {
+                var manager = Manager(controller, DeviceBusType.Extended);
+                manager.StartIdentify(new Point { Address = 3, Line = 0, IsExtended = true }, DeviceIndentification.Flash);
+                Assert.True(controller.WaitForFrame(f => f.DataByte == AdvancedDeviceManager.CMD_IDENTIFY_DEVICE && f.AddressByte == 7));
+                manager.EndIdentify();
+                Assert.True(ecd.Identified > 0);
+
+                var started = DateTime.Now;
+                Assert.True(manager.StartTestWiring());
+                Assert.False(manager.StartScan(true, false, 0, 0, 0, 0));
+                Assert.True(controller.WaitForFrame(f => f.Time > started && f.AddressByte == 0xFF && f.DataByte == DaliSocket.CMD_OFF));
+                manager.StopTestWiring();
+                Assert.False(manager.IsBusy);
+
+                string selected = null;
+                manager.DeviceSelected += (line, address) => selected = line + ":" + address;
+                ecd.StatusFlags = AdvancedDeviceManager.PhysicalSelectionBit;
+                Run(manager, () => manager.StartWaitPhysicalEnhancedIdentification());
+                Assert.Equal("A:3", selected);
+            }
+        }
+
         private static object Settings(ECDSwitch s)
         {
             return new { s.SensorTargetRatios, s.SensorComfortTargets, s.OverrideSequence, s.SequenceTrigger, s.EnableOnAndUp,
