@@ -10,7 +10,7 @@
 //
 // What it does not model: the controller's own logic (timers, sequences, holidays, points and
 // areas are stored as received and never run), DALI timing (fades, the repeat flag, bus
-// collisions other than differing answers), random-address commissioning, the serial (RS-232)
+// collisions other than differing answers), the serial (RS-232)
 // interface, the status-callback and data-collection streams, and unsolicited traces.
 using System;
 using System.Collections.Generic;
