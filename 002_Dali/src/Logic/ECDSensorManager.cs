@@ -13,7 +13,8 @@ namespace Dali.Logic
     /// <summary>
     /// Reads from and writes to the sensors of an extended control device on one line of a
     /// controller, through the comms given to StartUpdateSource. The sensor settings are kept in
-    /// the device's memory banks (ECDSettingsMemory).
+    /// the device's memory banks (ECDSettingsMemory); the settings of loaded profiles travel
+    /// packed in them (EncodeProfiles, DecodeProfiles).
     /// </summary>
     public class ECDSensorManager : BaseCommsManager, IProgressTrackable
     {
@@ -90,6 +91,7 @@ namespace Dali.Logic
                         return false;
                     }
                     Memory.Decode(bytes, device.Sensors[i]);
+                    device.Sensors[i].DecodeProfiles();
                 }
                 return true;
             }
@@ -115,6 +117,7 @@ namespace Dali.Logic
                 QueryHelper.EnsureConnectivity();
                 for (int i = 0; i < device.Sensors.Count; i++)
                 {
+                    device.Sensors[i].EncodeProfiles();
                     byte[] bytes = Memory.Encode(device.Sensors[i]);
                     if (original != null && i < original.Sensors.Count && bytes.SequenceEqual(Memory.Encode(original.Sensors[i])))
                         continue;

@@ -11,7 +11,8 @@ namespace Dali.Logic
 {
     /// <summary>
     /// Reads and writes the settings of the switches of an extended control device, kept in its
-    /// memory banks (ECDSettingsMemory), through the comms given to StartUpdateSource.
+    /// memory banks (ECDSettingsMemory), through the comms given to StartUpdateSource. The settings
+    /// of loaded profiles travel packed in them (EncodeProfiles, DecodeProfiles).
     /// </summary>
     public class ECDSwitchManager : BaseCommsManager, IProgressTrackable
     {
@@ -70,6 +71,7 @@ namespace Dali.Logic
                         return false;
                     }
                     Memory.Decode(bytes, device.Switches[i]);
+                    device.Switches[i].DecodeProfiles();
                 }
                 return true;
             }
@@ -95,6 +97,7 @@ namespace Dali.Logic
                 QueryHelper.EnsureConnectivity();
                 for (int i = 0; i < device.Switches.Count; i++)
                 {
+                    device.Switches[i].EncodeProfiles();
                     byte[] bytes = Memory.Encode(device.Switches[i]);
                     if (original != null && i < original.Switches.Count && bytes.SequenceEqual(Memory.Encode(original.Switches[i])))
                         continue;
