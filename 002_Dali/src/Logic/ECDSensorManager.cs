@@ -69,6 +69,19 @@ namespace Dali.Logic
         }
 
         /// <summary>
+        /// Reads the lux level the sensor measures into the profile, as its target lux level; the
+        /// profile is left as it was when the sensor does not answer.
+        /// </summary>
+        public void ReadLux(byte address, ECDSensorProfile profile)
+        {
+            int? lux = ReadLux(address);
+            if (lux.HasValue)
+            {
+                profile.TargetLuxHighBytes = lux.Value;
+            }
+        }
+
+        /// <summary>
         /// Reads every sensor of the device into device.Sensors; false when the device does not
         /// answer.
         /// </summary>

@@ -146,6 +146,13 @@ namespace DaliBuilding.Tests.Devices
                 Assert.Equal(Settings(sensor), Settings(read.Sensors[0]));
                 Assert.Null(read.Sensors[0].TwilightEnabled);
 
+                controller.Device(0, 6, true).Lux = 420;
+                var profile = new ECDSensorProfile { TargetLuxHighBytes = 100 };
+                manager.ReadLux(6, profile);
+                Assert.Equal(420, profile.TargetLuxHighBytes);
+                manager.ReadLux(7, profile);
+                Assert.Equal(420, profile.TargetLuxHighBytes);
+
                 read.Address = 7;
                 Assert.False(manager.Read(read));
                 manager.CommsInterface.Disconnect();
