@@ -4,7 +4,6 @@ using Lorsalix.App.Common;
 using Dali.Common;
 using Dali.LineControllerPrime;
 using System.Waf.Applications;
-using System.Waf.Presentation;
 using System.ComponentModel.Composition;
 using DaliBuilding.Applications.Views;
 using System.Windows.Input;

@@ -5,7 +5,6 @@ using Lorsalix.App.Common;
 using Dali.Common;
 using Dali.LineControllerPrime;
 using System.Waf.Applications;
-using System.Waf.Presentation;
 using System.Linq.Expressions;
 using DaliBuilding.Applications.Common;
 

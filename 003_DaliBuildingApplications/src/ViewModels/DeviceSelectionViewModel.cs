@@ -5,7 +5,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Waf.Applications;
-using System.Windows;
 using System.Windows.Input;
 using Lorsalix.App.Common;
 using Dali.Data;

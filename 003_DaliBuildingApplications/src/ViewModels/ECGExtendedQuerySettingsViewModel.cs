@@ -13,7 +13,6 @@ namespace DaliBuilding.Applications.ViewModels
     using Dali.Data;
     using DaliBuilding.Applications.Common;
     using DaliBuilding.Applications.Views;
-    using Orders.G5500;
     using System.Threading.Tasks;
     using Dali.LineControllerPrime;
 

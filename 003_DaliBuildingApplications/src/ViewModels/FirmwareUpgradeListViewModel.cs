@@ -13,7 +13,6 @@ using Dali.Logic;
 using System.Waf.Applications;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
-using Dali.Common.Async;
 
 namespace DaliBuilding.Applications.ViewModels
 {

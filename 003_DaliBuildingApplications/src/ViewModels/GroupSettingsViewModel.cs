@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows.Data;
 using System.Windows.Input;
 using Lorsalix.App.Common;
-using Lorsalix.App.UI.Common;
 using Lorsalix.App.UI.WPF.Helper;
 using Dali.Common;
 using Dali.Data;
@@ -18,8 +17,6 @@ using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
 using System.Waf.Applications;
 using System.Waf.Foundation;
-using Lorsalix.App.Common.Helper;
-using Lorsalix.App.UI.WPF;
 using Point = Dali.Data.Point;
 
 namespace DaliBuilding.Applications.ViewModels

@@ -10,7 +10,6 @@ namespace DaliBuilding.Applications.ViewModels
     using System.Waf.Applications;
     using System.Windows.Input;
     using Lorsalix.App.Common;
-    using Lorsalix.App.Configuration;
     using Lorsalix.App.UI.WPF.Helper;
     using DaliBuilding.Applications.Common;
     using DaliBuilding.Applications.Common.TreeView;

@@ -1,6 +1,5 @@
 using Lorsalix.App.Common;
 using Lorsalix.App.UI.WPF.Helper;
-using Lorsalix.App.UI.WPF.ViewModel;
 using Dali.Data;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;

@@ -1,5 +1,4 @@
 using Lorsalix.App.Common;
-using Lorsalix.App.UI.WPF.Command;
 using Lorsalix.App.UI.WPF.Helper;
 using Dali.Common;
 using Dali.Data;
@@ -308,8 +307,8 @@ namespace DaliBuilding.Applications.ViewModels
             bool isGroupExists = ((_ExistingGroups != null) && _ExistingGroups.Any());
             // The loop covers the 64 group slots of the selected line, given as controller indexes
             // from GetControllerIndex.
-            int loopStart = DaliFormatHelper.GetControllerIndex(0, (short)_SelectedLine);
-            int loopEnd = DaliFormatHelper.GetControllerIndex(63, (short)_SelectedLine);
+            int loopStart = DaliFormatHelper.GetControllerIndex(0, (short)_SelectedLine, true);
+            int loopEnd = DaliFormatHelper.GetControllerIndex(63, (short)_SelectedLine, true);
 
             bool isExists;
             for (int index = loopStart; index <= loopEnd; index++)

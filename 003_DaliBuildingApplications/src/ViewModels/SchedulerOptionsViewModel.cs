@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Lorsalix.App.Common;
 using Lorsalix.App.Common.Configurations;
 using Lorsalix.App.Common.Loggers;
-using Lorsalix.App.TreeView;
 using Lorsalix.App.UI.WPF.Helper;
 using Dali.Common;
 using Dali.Data;

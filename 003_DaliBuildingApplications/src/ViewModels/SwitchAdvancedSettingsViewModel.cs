@@ -4,7 +4,6 @@ namespace DaliBuilding.Applications.ViewModels
     using System.ComponentModel.Composition;
     using System.Linq.Expressions;
     using System.Waf.Applications;
-    using System.Windows;
     using System.Windows.Input;
     using Dali.Data;
     using DaliBuilding.Applications.Common;

@@ -21,9 +21,18 @@ namespace Lorsalix.App.Common
         {
         }
 
-        public AsyncObservableCollection(IList<T> list)
-            : base(list)
+        public AsyncObservableCollection(IEnumerable<T> collection)
+            : base(collection)
         {
+        }
+
+        /// <summary>Adds the items at the end, in their order.</summary>
+        public void InsertRange(IEnumerable<T> items)
+        {
+            foreach (T item in items)
+            {
+                Add(item);
+            }
         }
 
         protected override void InsertItem(int index, T item)

@@ -36,7 +36,7 @@ namespace Lorsalix.App.Common
         }
     }
 
-    public static class UtilHelper
+    public static partial class UtilHelper
     {
         /// <summary>Keeps the value within [min, max].</summary>
         public static int Limit(int value, int min, int max)

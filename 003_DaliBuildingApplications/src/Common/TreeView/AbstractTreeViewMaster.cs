@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using Lorsalix.App.Common;
 
 using DaliBuilding.Applications.ViewModels;
-using Lorsalix.App.Common.Interfaces;
 using System.Threading;
 
 namespace DaliBuilding.Applications.Common.TreeView

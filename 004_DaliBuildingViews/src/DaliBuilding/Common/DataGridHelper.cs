@@ -6,14 +6,14 @@ using System.Windows.Threading;
 
 namespace DaliBuilding.Common
 {
-    public class DataGridHelper
+    public static class DataGridHelper
     {
         /// <summary>
         /// Makes one click act like editing. A checkbox cell gets its cell or row selected, and a
         /// combo box cell enters edit mode with its drop-down opened. Cells that are null,
         /// read-only or already editing are left alone.
         /// </summary>
-        public static void GridColumnFastEdit(DataGridCell cell, RoutedEventArgs e)
+        public static void GridColumnFastEdit(this DataGridCell cell, RoutedEventArgs e)
         {
             if (cell == null || cell.IsEditing || cell.IsReadOnly)
                 return;

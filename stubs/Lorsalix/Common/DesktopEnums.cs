@@ -1,0 +1,78 @@
+// Stand-in for the maker's application library (Lorsalix.App): the enums of Lorsalix.App.Common
+// that only the desktop program uses, with the member names it uses. Where it uses several names
+// for one value, they are aliases of that value.
+namespace Lorsalix.App.Common
+{
+    /// <summary>What a select-all button does next: select every item, or clear them.</summary>
+    public enum SelectionMode
+    {
+        Select,
+        Deselect,
+        All = Select,
+        SelectAll = Select,
+        None = Deselect,
+        SelectNone = Deselect
+    }
+
+    /// <summary>The outcome of a quick search: none made yet, found, or not found.</summary>
+    public enum SearchResult
+    {
+        None,
+        Positive,
+        Negative
+    }
+
+    /// <summary>
+    /// The devices of a DALI line a list shows: all, the extended ones (ECD, control devices; the
+    /// enhanced DALI bus, also Dali and Type2) or the others (ECG, control gear; also Standard).
+    /// </summary>
+    public enum DeviceBusType
+    {
+        All,
+        Extended,
+        NonExtended,
+        Dali = Extended,
+        Type2 = Extended,
+        Standard = NonExtended
+    }
+
+    /// <summary>The controllers a controller list shows: those of a site, of a level, or of an address.</summary>
+    public enum ControllerListType
+    {
+        Site,
+        Level,
+        Address,
+        SiteView = Site,
+        LevelView = Level,
+        AddressView = Address
+    }
+
+    /// <summary>The groups a group list shows.</summary>
+    public enum GroupListType
+    {
+        AllZonesOfSite,
+        GroupsOfSite,
+        GroupsOfLevel,
+        GroupsOfCustomZone,
+        ControllerView = AllZonesOfSite,
+        SiteView = GroupsOfSite,
+        LevelView = GroupsOfLevel
+    }
+
+    /// <summary>How a settings view works on controllers: by hand, in bulk, or editing one.</summary>
+    public enum ControllerOperationMode
+    {
+        Manual,
+        Normal,
+        Bulk,
+        Edit
+    }
+
+    /// <summary>How the source of a network variable is entered.</summary>
+    public enum NVSourceInputType
+    {
+        Dropdown,
+        Textbox,
+        GroupSelection
+    }
+}
