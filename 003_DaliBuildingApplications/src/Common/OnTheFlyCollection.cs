@@ -221,8 +221,6 @@ namespace DaliBuilding.Applications.Common
         {
             lock (SyncRoot)
             {
-                _IsDirty = false;
-
                 _AddedObjects.Clear();
                 _DeletedObjects.Clear();
 
@@ -230,6 +228,9 @@ namespace DaliBuilding.Applications.Common
                 {
                     modifiedData.CancelEdit();
                 }
+
+                // Cleared last: restoring the modified items raises their PropertyChanged.
+                _IsDirty = false;
             }
            
         }

@@ -1,0 +1,105 @@
+namespace DaliBuilding.Tests.Applications
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using AutoMapper;
+    using Dali.Data;
+    using DaliBuilding.Applications.Common;
+    using Xunit;
+
+    public class DataModelTests
+    {
+        private static readonly object MappingLock = new object();
+        private static bool _MappingInitialised;
+
+        public DataModelTests()
+        {
+            // The desktop program maps Group onto Group at start-up (ApplicationController.CreateObjectMapping).
+            lock (MappingLock)
+            {
+                if (!_MappingInitialised)
+                {
+                    Mapper.Initialize(cfg => cfg.CreateMap<Group, Group>());
+                    _MappingInitialised = true;
+                }
+            }
+        }
+
+        [Fact]
+        public void EditMarksTheModelDirtyAndCancelRestoresTheCopy()
+        {
+            var group = new Group { Code = "G01", Description = "Foyer", Enabled = true };
+            var model = new DataModel<Group>(group);
+            var changed = new List<string>();
+            model.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            Assert.False(model.IsDirty);
+
+            group.Description = "Lobby";
+            group.Enabled = false;
+
+            Assert.True(model.IsDirty);
+            Assert.Contains("IsDirty", changed);
+
+            model.CancelEdit();
+
+            Assert.False(model.IsDirty);
+            Assert.Same(group, model.Data);
+            Assert.Equal("Foyer", group.Description);
+            Assert.True(group.Enabled);
+            Assert.Equal("Foyer", model.CachedData.Description);
+        }
+
+        [Fact]
+        public void SuspendedTrackingAndMonitoredChildren()
+        {
+            var group = new Group { Description = "Foyer" };
+            var child = new Group { Description = "Stairs" };
+            var model = new DataModel<Group>(group);
+
+            model.SuspendTracking();
+            group.Description = "Lobby";
+            Assert.False(model.IsDirty);
+            model.ResumeTracking();
+
+            model.MonitorChild(child);
+            child.Description = "Lift";
+            Assert.True(model.IsDirty);
+
+            model.CancelEdit();
+            model.UnmonitorChild(child);
+            child.Description = "Ramp";
+            Assert.False(model.IsDirty);
+        }
+
+        [Fact]
+        public void OnTheFlyCollectionTracksAddedDeletedAndModifiedItems()
+        {
+            var first = new Group { Description = "First" };
+            var second = new Group { Description = "Second" };
+            var collection = new OnTheFlyCollection<Group>(new List<Group> { first, second });
+            Assert.False(collection.IsDirty);
+
+            var added = new Group { Description = "Added" };
+            collection.Objects.Add(added);
+            collection.Objects.Remove(first);
+            second.Description = "Renamed";
+
+            Assert.True(collection.IsDirty);
+            Assert.Equal(new[] { added }, collection.AddedObjects);
+            Assert.Equal(new[] { first }, collection.DeletedObjects);
+            Assert.Same(second, collection.ModifiedObjects.Single().Data);
+
+            // An item added and removed again leaves no trace; a deleted item added back is no longer deleted.
+            collection.Objects.Remove(added);
+            collection.Objects.Add(first);
+            Assert.Empty(collection.AddedObjects);
+            Assert.Empty(collection.DeletedObjects);
+
+            collection.Reset();
+
+            Assert.False(collection.IsDirty);
+            Assert.Equal("Second", second.Description);
+            Assert.Empty(collection.ModifiedObjects);
+        }
+    }
+}
