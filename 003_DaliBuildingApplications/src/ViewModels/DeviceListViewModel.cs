@@ -23,7 +23,6 @@ using Lorsalix.App.UI.WPF.Helper;
 using AppCommon = Lorsalix.App.Common;
 using AppIOCommon = Lorsalix.App.IO.Common;
 using AppDALICommon = Lorsalix.App.DALI.Common;
-using App = Lorsalix.App.Common.Properties.Resources;
 using AppLoggers = Lorsalix.App.Common.Loggers.AppLoggerService;
 using AppMessage = DaliBuilding.Applications.Common.MessageServiceHelper;
 using AppDAData = Lorsalix.App.Data;

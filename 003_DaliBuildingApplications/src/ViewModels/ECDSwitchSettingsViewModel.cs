@@ -9,7 +9,6 @@ using System.Waf.Applications;
 using System.Windows.Input;
 
 using Lorsalix.App.Common;
-using Lorsalix.App.Common.Constants;
 using Lorsalix.App.Common.Loggers;
 using Lorsalix.App.UI.WPF.Helper;
 using Dali.Data;

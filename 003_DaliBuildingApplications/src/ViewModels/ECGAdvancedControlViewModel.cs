@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.ComponentModel.Composition;
 using System.Waf.Applications;
 using Lorsalix.App.DALI.Common.ExtendedQuery;
-using Lorsalix.App.DALI.Common.ProtocolHelpers;
 using DaliBuilding.Applications.Views;
 
 using Dali.Data;

@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using System.Waf.Applications;
 using Lorsalix.App.DALI.Common.ExtendedQuery;
 using DaliBuilding.Applications.Views;
-using Lorsalix.App.DALI.Common.ProtocolHelpers;
 using System.Windows.Input;
 
 namespace DaliBuilding.Applications.ViewModels

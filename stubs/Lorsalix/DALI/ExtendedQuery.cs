@@ -1,8 +1,10 @@
 // Stand-in for the maker's application library (Lorsalix.App.DALI.Common.ExtendedQuery): the
-// results of the extended (device type specific) DALI queries and the codes DaliSend takes and
-// gives for them.
+// results of the extended (device type specific) DALI queries, their command names, and the codes
+// DaliSend takes and gives for them.
 namespace Lorsalix.App.DALI.Common.ExtendedQuery
 {
+    using System.Collections.Generic;
+
     /// <summary>One value an extended query read from a device.</summary>
     public interface IExtendedQueryResult
     {
@@ -85,5 +87,69 @@ namespace Lorsalix.App.DALI.Common.ExtendedQuery
     {
         D2i_DeviceCannotSendNoData = 0,
         D2i_CommandNotPresentCheckIt = 2
+    }
+
+    /// <summary>
+    /// The extended (application extended, device type specific) commands of DALI devices. Only
+    /// the emergency lighting gear (device type 1, DALI part 202) is supported.
+    /// </summary>
+    public static class ExtendedQueryHelper
+    {
+        public const byte EmergencyDeviceType = 1;
+
+        public static bool IsExtendedQuerySupported(byte deviceType)
+        {
+            return deviceType == EmergencyDeviceType;
+        }
+
+        /// <summary>
+        /// The name of the device type's command. For the queries that read bits (0xFA to 0xFD)
+        /// or are read through the DTR (0xF2), param 0 to 7 names that bit or DTR value, any other
+        /// param the query.
+        /// </summary>
+        public static string GetCommandText(byte deviceType, byte command, byte param = 0xFF)
+        {
+            if (deviceType != EmergencyDeviceType)
+            {
+                return string.Format("Command {0}", command);
+            }
+            string[] names;
+            if (param < 8 && BitNames.TryGetValue(command, out names))
+            {
+                return names[param];
+            }
+            string name;
+            return EmergencyCommands.TryGetValue(command, out name) ? name : "Reserved";
+        }
+
+        private static readonly Dictionary<byte, string> EmergencyCommands = new Dictionary<byte, string>
+        {
+            { 0xE0, "Rest" }, { 0xE1, "Inhibit" }, { 0xE2, "Re-light/Reset Inhibit" }, { 0xE3, "Start Function Test" },
+            { 0xE4, "Start Duration Test" }, { 0xE5, "Stop Test" }, { 0xE6, "Reset Function Test Done Flag" },
+            { 0xE7, "Reset Duration Test Done Flag" }, { 0xE8, "Reset Lamp Time" }, { 0xE9, "Store DTR as Emergency Level" },
+            { 0xEA, "Store Test Delay Time high-byte" }, { 0xEB, "Store Test Delay Time low-byte" },
+            { 0xEC, "Store Function Test Interval" }, { 0xED, "Store Duration Test Interval" },
+            { 0xEE, "Store Test Execution Timeout" }, { 0xEF, "Store Prolong Time" }, { 0xF0, "Identify" },
+            { 0xF1, "Battery Charge" }, { 0xF2, "Timing" }, { 0xF3, "Duration Test Result" }, { 0xF4, "Lamp Emergency Time" },
+            { 0xF5, "Lamp Total Operation Time" }, { 0xF6, "Emergency Level" }, { 0xF7, "Emergency Minimum Level" },
+            { 0xF8, "Emergency Maximum Level" }, { 0xF9, "Rated Duration" }, { 0xFA, "Emergency Mode" }, { 0xFB, "Features" },
+            { 0xFC, "Failure Status" }, { 0xFD, "Emergency Status" }, { 0xFE, "Store DTR selected function" },
+            { 0xFF, "Extended Version Number" }
+        };
+
+        private static readonly Dictionary<byte, string[]> BitNames = new Dictionary<byte, string[]>
+        {
+            { 0xF2, new[] { "Next Function Test", "Next Function Test", "Next Duration Test", "Next Duration Test",
+                "Function Test Interval", "Duration Test Interval", "Test Execution Timeout", "Prolong Time" } },
+            { 0xFA, new[] { "Rest mode", "Normal (Standby) mode", "Emergency mode", "Extended Emergency Mode",
+                "Function Test in progress", "Duration Test in progress", "Hard-wired Inhibit active", "Hard-wired Switch is on" } },
+            { 0xFB, new[] { "Integral emergency control gear", "Maintained control gear", "Switched maintained control gear",
+                "Auto-test capability", "Adjustable emergency level", "Hardwired inhibit supported", "Physical selection supported",
+                "Re-light in rest mode supported" } },
+            { 0xFC, new[] { "Circuit failure", "Battery duration failure", "Battery failure", "Emergency Lamp failure",
+                "Function Test max delay exceeded", "Duration Test max delay exceeded", "Function Test failed", "Duration Test failed" } },
+            { 0xFD, new[] { "Inhibit mode", "Function Test done", "Duration Test done", "Battery fully charged",
+                "Function Test request pending", "Duration Test request pending", "Identification active", "Physically selected" } }
+        };
     }
 }
