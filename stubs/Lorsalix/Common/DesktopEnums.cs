@@ -75,4 +75,34 @@ namespace Lorsalix.App.Common
         Textbox,
         GroupSelection
     }
+
+    /// <summary>
+    /// The type of an input profile action under the names the desktop program gives them: the
+    /// values are those of InputProfileActionType.
+    /// </summary>
+    public enum InputActionType
+    {
+        Do_Nothing = InputProfileActionType.Empty,
+        Command = InputProfileActionType.Command,
+        Scene = InputProfileActionType.Level,
+        StartSequence = InputProfileActionType.StartSequence,
+        Move = InputProfileActionType.MoveStep,
+        EmergencyLevel = InputProfileActionType.Emergency,
+        Command_List = InputProfileActionType.CommandList,
+        InputProfile = InputProfileActionType.SetProfile,
+        InputControl = InputProfileActionType.InputControl,
+        GuardOverride = InputProfileActionType.GuardOverride,
+        Group_Setting = InputProfileActionType.GroupSettings,
+        Timer = InputProfileActionType.ExternalTimer,
+        EnhancedSwitch = InputProfileActionType.EnhancedSwitch,
+        EnhancedSequence = InputProfileActionType.EnhancedSequence,
+        EnhancedTriggerProfile = InputProfileActionType.EnhancedProfile,
+        AltFunction = InputProfileActionType.EnhancedExtended
+    }
+
+    /// <summary>How a device is identified on its line; None turns identification off.</summary>
+    public enum DeviceIndentification
+    {
+        None
+    }
 }

@@ -3,7 +3,7 @@ namespace Lorsalix.App.Common
 {
     using System.Globalization;
 
-    public static class FormatHelper
+    public static partial class FormatHelper
     {
         /// <summary>Cuts the text to at most <paramref name="maxLength"/> characters.</summary>
         public static string LimitTextLength(string text, int maxLength)

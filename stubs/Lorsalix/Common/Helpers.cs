@@ -1,9 +1,10 @@
 // Stand-in for the maker's application library (Lorsalix.App): small helpers for tasks, the
-// program's version, files and numbers.
+// program's version, files, firmware numbers and numbers.
 namespace Lorsalix.App.Common
 {
     using System;
     using System.Diagnostics;
+    using System.Globalization;
     using System.IO;
     using System.Reflection;
     using System.Threading.Tasks;
@@ -70,6 +71,15 @@ namespace Lorsalix.App.Common
                 errorMessage = string.Format("The image file '{0}' could not be opened: {1}", fileName, ex.Message);
                 return false;
             }
+        }
+    }
+
+    public static partial class FormatHelper
+    {
+        /// <summary>A firmware number (major &lt;&lt; 8) + minor as "major.minor": 514 gives "2.2".</summary>
+        public static string GetDeviceFirmwareText(int firmwareNo)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0}.{1}", firmwareNo >> 8, firmwareNo & 0xFF);
         }
     }
 

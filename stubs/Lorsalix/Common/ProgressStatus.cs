@@ -33,6 +33,8 @@ namespace Lorsalix.App.Common
 
         void Complete(ActionStatus result);
 
+        void Complete(string status);
+
         void Update(string status, int percentCompleted);
 
         void Complete(string status, ActionStatus result);
@@ -54,6 +56,15 @@ namespace Lorsalix.App.Common
         private string _Message = string.Empty;
         private int _Step;
         private int _TotalSteps;
+
+        public ProgressStatus()
+        {
+        }
+
+        public ProgressStatus(string taskTitle)
+        {
+            _TaskTitle = taskTitle;
+        }
 
         public string TaskTitle
         {
@@ -147,6 +158,12 @@ namespace Lorsalix.App.Common
             PercentCompleted = 100;
             Result = result;
             IsProgressing = false;
+        }
+
+        /// <summary>Completes the task with a message and no verdict on it.</summary>
+        public void Complete(string status)
+        {
+            Complete(status, ActionStatus.Complete);
         }
 
         public void Update(string status, int percentCompleted)

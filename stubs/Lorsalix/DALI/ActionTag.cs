@@ -5,7 +5,7 @@ namespace Lorsalix.App.DALI.Common
 {
     using System.Collections.Generic;
 
-    public class ActionTag
+    public partial class ActionTag
     {
         /// <summary>The id that stands for a custom action.</summary>
         public const int CustomId = 150;
