@@ -8,8 +8,6 @@ using Dali.Common;
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
 using Lorsalix.App.UI.WPF.Common;
-using Lorsalix.App.UI.WPF.DALI.ViewModels;
-using Lorsalix.App.UI.Common;
 using Dali.Data;
 using Lorsalix.App.IO.Common;
 using Lorsalix.App.DALI.Logic;
@@ -18,7 +16,6 @@ using Lorsalix.App.Common;
 using Dali.Logic;
 using System.Collections;
 using System.Threading.Tasks;
-using Lorsalix.App.UI.WPF.DALI.Common;
 
 namespace DaliBuilding.Applications.ViewModels
 {

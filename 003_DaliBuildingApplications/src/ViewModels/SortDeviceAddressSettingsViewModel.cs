@@ -6,7 +6,6 @@ using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
 using Dali.Common;
 using Lorsalix.App.UI.WPF.Common;
-using Lorsalix.App.UI.WPF.DALI.DaliCWS;
 using Dali.Logic;
 
 namespace DaliBuilding.Applications.ViewModels

@@ -3,7 +3,7 @@ namespace Lorsalix.App.Common
 {
     using System.Globalization;
 
-    public static class FormatHelper
+    public static partial class FormatHelper
     {
         /// <summary>Cuts the text to at most <paramref name="maxLength"/> characters.</summary>
         public static string LimitTextLength(string text, int maxLength)
@@ -36,7 +36,7 @@ namespace Lorsalix.App.Common
         }
     }
 
-    public static class UtilHelper
+    public static partial class UtilHelper
     {
         /// <summary>Keeps the value within [min, max].</summary>
         public static int Limit(int value, int min, int max)
