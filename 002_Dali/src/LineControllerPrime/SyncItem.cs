@@ -274,6 +274,7 @@ namespace Dali.LineControllerPrime
             else
             {
                 _Socket.IPAddress = _Info.IPAddress;
+                _Socket.ControllerId = _Info.ControllerId;
                 if (!_Socket.Open())
                 {
                     return false;
