@@ -1,30 +1,35 @@
 namespace Dali.LineControllerPrime
 {
-  using System.Threading;
-
   using Lorsalix.App.Common;
 
   using Dali.Common;
   using Dali.Data;
+  using Dali.Logic;
   using DrameDex;
   using Comms = RenleLio.Comms;
 
   /// <summary>
   /// Writes the stored configuration of one device of a controller to it, through the socket
-  /// SyncItem opened: an ECG's settings, scenes and groups with the DALI configuration commands,
-  /// an ECD's groups with the same commands sent as enhanced commands (after ENABLE DEVICE TYPE
-  /// 0xB5). A device that does not answer throws a DaliException.
+  /// SyncItem opened: an ECG's settings and scenes (ECGManager) and its groups with the DALI
+  /// commands; an ECD's groups with the same commands sent as enhanced commands (after ENABLE
+  /// DEVICE TYPE 0xB5), and its switches' and sensors' settings (ECDSwitchManager,
+  /// ECDSensorManager). A device that does not answer throws a DaliException.
   /// </summary>
   public class DeviceSyncManager
   {
     private ControllerInfo _Controller;
     private Comms _Comms;
-    private DaliQueryHelper _QueryHelper;
     private DCBMPrime _Prime;
+    private readonly ECGManager _ECGManager = new ECGManager();
+    private readonly ECDSwitchManager _SwitchManager = new ECDSwitchManager();
+    private readonly ECDSensorManager _SensorManager = new ECDSensorManager();
 
     public DeviceSyncManager()
     {
       CurrentProgressStatus = new ProgressStatus();
+      _ECGManager.CurrentProgressStatus = CurrentProgressStatus;
+      _SwitchManager.CurrentProgressStatus = CurrentProgressStatus;
+      _SensorManager.CurrentProgressStatus = CurrentProgressStatus;
     }
 
     public IProgressStatus CurrentProgressStatus { get; protected set; }
@@ -33,13 +38,15 @@ namespace Dali.LineControllerPrime
     {
       _Controller = controller;
       _Comms = new Comms { m_DaliSkt = socket };
-      _QueryHelper = new DaliQueryHelper(_Comms);
       _Prime = new DCBMPrime { DALISocket = socket };
+      _ECGManager.UpdateSource(controller, DaliLine.LineA, _Comms);
+      _SwitchManager.UpdateSource(controller, DaliLine.LineA, _Comms);
+      _SensorManager.UpdateSource(controller, DaliLine.LineA, _Comms);
     }
 
     public void UpdateLine(DaliLine line)
     {
-      _QueryHelper.UpdateLine(line);
+      _ECGManager.QueryHelper.UpdateLine(line);
     }
 
     /// <summary>
@@ -57,18 +64,18 @@ namespace Dali.LineControllerPrime
 
     public bool Sync(Point device, bool isEcg)
     {
-      _QueryHelper.UpdateLine(device.LineType);
+      _ECGManager.QueryHelper.UpdateLine(device.LineType);
       return isEcg ? SyncECG(device) : SyncECD(device);
     }
 
     /// <summary>
-    /// The stored ECGSettings (none stored: none written), in ECGManager's order, then the groups.
+    /// The stored ECGSettings (none stored: none written), then the groups.
     /// </summary>
     protected bool SyncECG(Point device)
     {
       byte address = (byte)device.Address;
       byte[] data;
-      if (_QueryHelper.QueryBallast(address, out data) != DaliQueryResult.Ok)
+      if (_ECGManager.QueryHelper.QueryBallast(address, out data) != DaliQueryResult.Ok)
       {
         throw new DaliException(string.Format("Failed to sync '{0}': device not found.", device.Code), true);
       }
@@ -76,32 +83,24 @@ namespace Dali.LineControllerPrime
       var settings = ECGSettings.FindByPointId(device.PointId);
       if (settings != null)
       {
-        CurrentProgressStatus.Status = "Writing settings..";
-        var ballast = settings.Extract();
-        StoreConfiguration(address, TerminalAction.FadeTime, ballast.FadeTime);
-        StoreConfiguration(address, TerminalAction.FadeRate, ballast.FadeRate);
-        StoreConfiguration(address, TerminalAction.SystemFailureLevel, ballast.SystemFail.Value);
-        StoreConfiguration(address, TerminalAction.PowerOnLevel, ballast.PowerOnLevel.Value);
-        StoreConfiguration(address, TerminalAction.MaximumLevel, ballast.Maximum.Value);
-        StoreConfiguration(address, TerminalAction.MinimumLevel, ballast.Minimum.Value);
-
-        CurrentProgressStatus.Status = "Writing scenes..";
-        for (int i = 0; i < 16; i++)
+        CurrentProgressStatus.Status = "Writing settings and scenes..";
+        if (!_ECGManager.Write(device, settings.Extract()))
         {
-          StoreConfiguration(address, TerminalAction.SceneLevels + i, ballast.Scenes[i].Value);
+          return false;
         }
       }
 
       CurrentProgressStatus.Status = "Writing groups..";
       for (int group = 0; group < 16; group++)
       {
-        _QueryHelper.Send((byte)AddressType.SingleShortAddress, address, false, GroupCommand(device, group), false);
+        _ECGManager.QueryHelper.Send((byte)AddressType.SingleShortAddress, address, false, GroupCommand(device, group), false);
       }
       return true;
     }
 
     /// <summary>
-    /// The device's groups, each as an enhanced command to the device.
+    /// The groups, each as an enhanced command to the device, then the stored switches and
+    /// sensors.
     /// </summary>
     protected bool SyncECD(Point device)
     {
@@ -118,24 +117,14 @@ namespace Dali.LineControllerPrime
         _Comms.m_DaliSkt.DaliSend(DaliSocket.AT_COMMAND, Comms.CMD_ENABLE_DEVICE_TYPE, true, Comms.ENHANCED_DEVICE_TYPE, out data);
         _Comms.m_DaliSkt.DaliSendEx(DaliSocket.AT_BALLAST, address, false, GroupCommand(device, group), false, out data);
       }
-      return true;
+
+      return _SwitchManager.Write(device, null) && _SensorManager.Write(device, null);
     }
 
     private static byte GroupCommand(Point device, int group)
     {
       bool member = (device.Groups & (1 << group)) != 0;
       return (byte)((member ? DaliSocket.CMD_ADD_TO_GROUP0 : DaliSocket.CMD_REMOVE_FROM_GROUP0) + group);
-    }
-
-    /// <summary>
-    /// The value goes to the data register (special command 0xA3), then the configuration command
-    /// to the device stores it, as ECGManager.StoreConfiguration sends them.
-    /// </summary>
-    private void StoreConfiguration(byte address, TerminalAction command, byte value)
-    {
-      _QueryHelper.Send((byte)DaliAddressType.Special, DaliSocket.CMD_DATA_TRANSFER_REGISTER, true, value, false);
-      _QueryHelper.Send((byte)AddressType.SingleShortAddress, address, false, (byte)command, false);
-      Thread.Sleep(10);
     }
   }
 }

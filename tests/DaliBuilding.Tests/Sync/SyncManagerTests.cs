@@ -29,7 +29,10 @@ namespace DaliBuilding.Tests.Sync
             {
                 var ecgPoint = NewPoint(0, 5, false, 0x0005);
                 var missing = NewPoint(0, 6, false, 0);
-                NewPoint(0, 8, true, 0x0100);
+                var ecdPoint = NewPoint(0, 8, true, 0x0100);
+                var switchSettings = new ECDSwitch { SensorTargetRatios = 0x01020304, PowerOnMode = 2 };
+                switchSettings.Save();
+                new DeviceSwitch { DeviceId = ecdPoint.PointId, SwitchId = switchSettings.SwitchId }.Save();
                 var settings = ECGSettings.CreateDefaultSettings();
                 settings.PointId = ecgPoint.PointId;
                 settings.MaxLevel = 200;
@@ -84,6 +87,7 @@ namespace DaliBuilding.Tests.Sync
                 Assert.Equal(0xFF, ecg.Scenes[0]);
                 Assert.Equal(0x0005, ecg.Groups);
                 Assert.Equal(0x0100, ecd.Groups);
+                Assert.Equal(new byte[] { 1, 2, 3, 4 }, ecd.MemoryBanks[2].Take(4));
             }
         }
 
