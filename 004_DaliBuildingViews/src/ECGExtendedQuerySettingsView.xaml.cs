@@ -7,13 +7,9 @@ namespace DaliBuilding.Views
     /// <summary>
     /// Interaction logic for ECGExtendedQuerySettingsView.xaml
     /// </summary>
-    [Export(typeof(IECGExtendedSettingsView))]
-    public partial class ECGExtendedQuerySettingsView : UserControl, IECGExtendedSettingsView
+    [Export(typeof(IECGExtendedQuerySettingsView))]
+    public partial class ECGExtendedQuerySettingsView : UserControl, IECGExtendedQuerySettingsView
     {
-        /// <summary>
-        /// Exported as IECGExtendedSettingsView, not a name matching this class; imports must
-        /// request that interface.
-        /// </summary>
         public ECGExtendedQuerySettingsView()
         {
             InitializeComponent();

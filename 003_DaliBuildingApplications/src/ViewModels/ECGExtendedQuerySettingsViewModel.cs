@@ -20,7 +20,7 @@ namespace DaliBuilding.Applications.ViewModels
     /// Used to manage ECG Extended Queries.
     /// </summary>
     [Export]
-    public class ECGExtendedQuerySettingsViewModel : CommsDerivedViewModel<IECGExtendedSettingsView>, IProgressTrackable
+    public class ECGExtendedQuerySettingsViewModel : CommsDerivedViewModel<IECGExtendedQuerySettingsView>, IProgressTrackable
     {
         /* Fields */
         private readonly IDictionary<byte, IList<IExtendedQueryResult>> _ResultsCache;
@@ -45,9 +45,9 @@ namespace DaliBuilding.Applications.ViewModels
         /// <summary>
         /// Default constructor for ECGExtendedQuerySettingsViewModel
         /// </summary>
-        /// <param name="view">IECGExtendedSettingsView</param>
+        /// <param name="view">IECGExtendedQuerySettingsView</param>
         [ImportingConstructor]
-        public ECGExtendedQuerySettingsViewModel(IECGExtendedSettingsView view)
+        public ECGExtendedQuerySettingsViewModel(IECGExtendedQuerySettingsView view)
             : base(view)
         {
             _ResultsCache = new Dictionary<byte, IList<IExtendedQueryResult>>();

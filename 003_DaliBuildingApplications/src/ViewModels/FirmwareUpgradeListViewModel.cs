@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Collections.Generic;
 
 using Dali.Common;
+using Dali.Common.Async;
 using Dali.Data;
 using Lorsalix.App.Common;
 using Lorsalix.App.UI.WPF.Helper;

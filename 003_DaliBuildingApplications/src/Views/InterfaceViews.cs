@@ -261,4 +261,146 @@ namespace DaliBuilding.Applications.Views
         void ShowDialog(object owner);
         void Hide();
     }
+
+    /// <summary>
+    /// Views the view models call no member of beyond IView.
+    /// </summary>
+    public interface IAboutView : IView
+    {
+    }
+    public interface IArcPowerEditorView : IView
+    {
+    }
+    public interface IBallastSceneEditorView : IView
+    {
+    }
+    public interface IBallastSettingsEditorView : IView
+    {
+    }
+    public interface ICommandListView : IView
+    {
+    }
+    public interface ICommandSettingsView : IView
+    {
+    }
+    public interface IControllerFilterView : IView
+    {
+    }
+    public interface IControllerListView : IView
+    {
+    }
+    public interface ICustomZoneListView : IView
+    {
+    }
+    public interface ICustomZoneSettingsView : IView
+    {
+    }
+    public interface IDALICommandSelectorView : IView
+    {
+    }
+    public interface IDatabaseImportView : IView
+    {
+    }
+    public interface IDeviceListView : IView
+    {
+    }
+    public interface IDeviceTypeSettingsView : IView
+    {
+    }
+    public interface IDiscoveryResultView : IView
+    {
+    }
+    public interface IECGAdvancedControlView : IView
+    {
+    }
+    public interface IECGExtendedQuerySettingsView : IView
+    {
+    }
+    public interface IECGListView : IView
+    {
+    }
+    public interface IEmptyView : IView
+    {
+    }
+    public interface IFirmwareUpgradeListView : IView
+    {
+    }
+    public interface IGroupListView : IView
+    {
+    }
+    public interface IHolidayListView : IView
+    {
+    }
+    public interface IHolidaySettingsView : IView
+    {
+    }
+    public interface IInputProfileActionView : IView
+    {
+    }
+    public interface IInputProfileView : IView
+    {
+    }
+    public interface IIOListView : IView
+    {
+    }
+    public interface IMainToolbarView : IView
+    {
+    }
+    public interface INavigationPathView : IView
+    {
+    }
+    public interface INVListView : IView
+    {
+    }
+    public interface INVSettingsView : IView
+    {
+    }
+    public interface IOfflineMapSummaryView : IView
+    {
+    }
+    public interface IOutputSettingsView : IView
+    {
+    }
+    public interface IProfileQuickSettingsView : IView
+    {
+    }
+    public interface IScheduledActionView : IView
+    {
+    }
+    public interface ISchedulerOptionsView : IView
+    {
+    }
+    public interface ISearchGroupByLocationView : IView
+    {
+    }
+    public interface ISequenceListView : IView
+    {
+    }
+    public interface ISequenceSelectorView : IView
+    {
+    }
+    public interface ISettingsView : IView
+    {
+    }
+    public interface ISiteLocationSettingsView : IView
+    {
+    }
+    public interface ISortDeviceAddressSettingsView : IView
+    {
+    }
+    public interface IStepSettingsView : IView
+    {
+    }
+    public interface ISwitchProfileSettingsView : IView
+    {
+    }
+    public interface ISyncListView : IView
+    {
+    }
+    public interface ITargetControllerListView : IView
+    {
+    }
+    public interface ITimerListView : IView
+    {
+    }
 }
