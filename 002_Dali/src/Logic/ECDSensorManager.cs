@@ -87,31 +87,8 @@ namespace Dali.Logic
         /// </summary>
         public bool Read(Point device)
         {
-            if (device == null) throw new ArgumentNullException("device");
-
-            IsBusy = true;
-            try
-            {
-                QueryHelper.UpdateLine(device.LineType);
-                QueryHelper.EnsureConnectivity();
-                for (int i = 0; i < device.Sensors.Count; i++)
-                {
-                    CurrentProgressStatus.Update(string.Format("Reading sensor {0}..", i + 1), 100 * i / device.Sensors.Count);
-                    byte[] bytes = CommsInterface.ReadMemory((byte)device.Address, (byte)(ECDSettingsMemory<ECDSensor>.FirstSensorBank + i), 0, Memory.Length);
-                    if (bytes == null)
-                    {
-                        DaliLogger.Warn(string.Format("Sensor {0} of '{1}' did not answer.", i + 1, device.Code));
-                        return false;
-                    }
-                    Memory.Decode(bytes, device.Sensors[i]);
-                    device.Sensors[i].DecodeProfiles();
-                }
-                return true;
-            }
-            finally
-            {
-                IsBusy = false;
-            }
+            return ReadSettings(device, device == null ? null : device.Sensors, Memory, ECDSettingsMemory<ECDSensor>.FirstSensorBank, "sensor",
+                                CurrentProgressStatus, item => item.DecodeProfiles());
         }
 
         /// <summary>
@@ -120,34 +97,8 @@ namespace Dali.Logic
         /// </summary>
         public bool Write(Point device, Point original)
         {
-            if (device == null) throw new ArgumentNullException("device");
-            if (device.IsOffline) return true;
-
-            IsBusy = true;
-            try
-            {
-                QueryHelper.UpdateLine(device.LineType);
-                QueryHelper.EnsureConnectivity();
-                for (int i = 0; i < device.Sensors.Count; i++)
-                {
-                    device.Sensors[i].EncodeProfiles();
-                    byte[] bytes = Memory.Encode(device.Sensors[i]);
-                    if (original != null && i < original.Sensors.Count && bytes.SequenceEqual(Memory.Encode(original.Sensors[i])))
-                        continue;
-
-                    CurrentProgressStatus.Update(string.Format("Writing sensor {0}..", i + 1), 100 * i / device.Sensors.Count);
-                    if (!CommsInterface.WriteMemory((byte)device.Address, (byte)(ECDSettingsMemory<ECDSensor>.FirstSensorBank + i), 0, bytes))
-                    {
-                        DaliLogger.Warn(string.Format("Failed to write sensor {0} of '{1}'.", i + 1, device.Code));
-                        return false;
-                    }
-                }
-                return true;
-            }
-            finally
-            {
-                IsBusy = false;
-            }
+            return WriteSettings(device, device == null ? null : device.Sensors, original == null ? null : original.Sensors, Memory,
+                                 ECDSettingsMemory<ECDSensor>.FirstSensorBank, "sensor", CurrentProgressStatus, item => item.EncodeProfiles());
         }
     }
 }

@@ -54,31 +54,8 @@ namespace Dali.Logic
         /// </summary>
         public bool Read(Point device)
         {
-            if (device == null) throw new ArgumentNullException("device");
-
-            IsBusy = true;
-            try
-            {
-                QueryHelper.UpdateLine(device.LineType);
-                QueryHelper.EnsureConnectivity();
-                for (int i = 0; i < device.Switches.Count; i++)
-                {
-                    CurrentProgressStatus.Update(string.Format("Reading switch {0}..", i + 1), 100 * i / device.Switches.Count);
-                    byte[] bytes = CommsInterface.ReadMemory((byte)device.Address, (byte)(ECDSettingsMemory<ECDSwitch>.FirstSwitchBank + i), 0, Memory.Length);
-                    if (bytes == null)
-                    {
-                        DaliLogger.Warn(string.Format("Switch {0} of '{1}' did not answer.", i + 1, device.Code));
-                        return false;
-                    }
-                    Memory.Decode(bytes, device.Switches[i]);
-                    device.Switches[i].DecodeProfiles();
-                }
-                return true;
-            }
-            finally
-            {
-                IsBusy = false;
-            }
+            return ReadSettings(device, device == null ? null : device.Switches, Memory, ECDSettingsMemory<ECDSwitch>.FirstSwitchBank, "switch",
+                                CurrentProgressStatus, item => item.DecodeProfiles());
         }
 
         /// <summary>
@@ -87,34 +64,8 @@ namespace Dali.Logic
         /// </summary>
         public bool Write(Point device, Point original)
         {
-            if (device == null) throw new ArgumentNullException("device");
-            if (device.IsOffline) return true;
-
-            IsBusy = true;
-            try
-            {
-                QueryHelper.UpdateLine(device.LineType);
-                QueryHelper.EnsureConnectivity();
-                for (int i = 0; i < device.Switches.Count; i++)
-                {
-                    device.Switches[i].EncodeProfiles();
-                    byte[] bytes = Memory.Encode(device.Switches[i]);
-                    if (original != null && i < original.Switches.Count && bytes.SequenceEqual(Memory.Encode(original.Switches[i])))
-                        continue;
-
-                    CurrentProgressStatus.Update(string.Format("Writing switch {0}..", i + 1), 100 * i / device.Switches.Count);
-                    if (!CommsInterface.WriteMemory((byte)device.Address, (byte)(ECDSettingsMemory<ECDSwitch>.FirstSwitchBank + i), 0, bytes))
-                    {
-                        DaliLogger.Warn(string.Format("Failed to write switch {0} of '{1}'.", i + 1, device.Code));
-                        return false;
-                    }
-                }
-                return true;
-            }
-            finally
-            {
-                IsBusy = false;
-            }
+            return WriteSettings(device, device == null ? null : device.Switches, original == null ? null : original.Switches, Memory,
+                                 ECDSettingsMemory<ECDSwitch>.FirstSwitchBank, "switch", CurrentProgressStatus, item => item.EncodeProfiles());
         }
     }
 }
