@@ -14,7 +14,7 @@ namespace Dali.Data
 	/// A DALI device of a controller's line: a ballast (ECG) or an extended control device (ECD).
 	/// </summary>
 	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.Point")]
-	public partial class Point : INotifyPropertyChanging, INotifyPropertyChanged, Common.IData, Common.IControllerItem, ILocatable, Common.IIdentifiable, Common.IStateAware, ISyncable, IFactorySettingsItem, Lorsalix.App.IO.Common.IDALIDevice
+	public partial class Point : AbstractData, INotifyPropertyChanging, INotifyPropertyChanged, Common.IData, Common.IControllerItem, ILocatable, Common.IIdentifiable, Common.IStateAware, ISyncable, IFactorySettingsItem, Lorsalix.App.IO.Common.IDALIDevice
 	{
 		private static PropertyChangingEventArgs emptyChangingEventArgs = new PropertyChangingEventArgs(String.Empty);
 
@@ -1038,7 +1038,7 @@ namespace Dali.Data
 		/// <summary>
 		/// Saves the changes to entity instance inside the specific record in the database.
 		/// </summary>
-		public bool Save()
+		public override bool Save()
 		{
 			using (Common.ConnectionManager manager = Common.ConnectionManager.GetManager())
 			{
