@@ -24,6 +24,7 @@ using Microsoft.SqlServer.Management.Smo;
 using SoftwareUpdater;
 using SoftwareUpdater.Models;
 using Dali.Data.FactorySettings;
+using Settings = DaliBuilding.Applications.Properties.Settings;
 
 namespace DaliBuilding.Applications.Controllers
 {
