@@ -385,6 +385,9 @@ namespace DaliBuilding.Applications.Views
     public interface ISiteLocationSettingsView : IView
     {
     }
+    public interface ISortDeviceAddressDialView : IView
+    {
+    }
     public interface ISortDeviceAddressSettingsView : IView
     {
     }
