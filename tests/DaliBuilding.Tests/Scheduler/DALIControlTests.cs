@@ -1,6 +1,7 @@
 namespace DaliBuilding.Tests.Scheduler
 {
     using System;
+    using System.Configuration;
     using System.Linq;
     using System.ServiceModel;
     using System.Threading;
@@ -215,7 +216,8 @@ namespace DaliBuilding.Tests.Scheduler
 
         private static void Call(Action<IDALIControl_V1_3> calls)
         {
-            var factory = new ChannelFactory<IDALIControl_V1_3>(new BasicHttpBinding(), new EndpointAddress("http://127.0.0.1:12390/"));
+            var factory = new ChannelFactory<IDALIControl_V1_3>(new BasicHttpBinding(), new EndpointAddress(string.Format("http://{0}:{1}/",
+                ConfigurationManager.AppSettings["WebServiceIpAddress"], ConfigurationManager.AppSettings["WebServicePort"])));
             try
             {
                 IDALIControl_V1_3 client = factory.CreateChannel();
