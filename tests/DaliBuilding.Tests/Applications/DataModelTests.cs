@@ -2,27 +2,16 @@ namespace DaliBuilding.Tests.Applications
 {
     using System.Collections.Generic;
     using System.Linq;
-    using AutoMapper;
     using Dali.Data;
     using DaliBuilding.Applications.Common;
+    using DaliBuilding.Tests.Support;
     using Xunit;
 
     public class DataModelTests
     {
-        private static readonly object MappingLock = new object();
-        private static bool _MappingInitialised;
-
         public DataModelTests()
         {
-            // The desktop program maps Group onto Group at start-up (ApplicationController.CreateObjectMapping).
-            lock (MappingLock)
-            {
-                if (!_MappingInitialised)
-                {
-                    Mapper.Initialize(cfg => cfg.CreateMap<Group, Group>());
-                    _MappingInitialised = true;
-                }
-            }
+            ProgramMaps.Ensure();
         }
 
         [Fact]

@@ -1,10 +1,9 @@
 namespace DaliBuilding.Tests.Common
 {
     using System;
-    using AutoMapper;
     using Dali.Common;
     using Dali.Data;
-    using DaliBuilding.Applications.Controllers;
+    using DaliBuilding.Tests.Support;
     using Xunit;
 
     /// <summary>
@@ -16,9 +15,7 @@ namespace DaliBuilding.Tests.Common
     {
         public DataCopierTests()
         {
-            // AutoMapper 8 takes one Initialize per process unless it is reset first.
-            Mapper.Reset();
-            ObjectMapping.Create();
+            ProgramMaps.Ensure();
             DataCopierService.Initialise();
         }
 
