@@ -369,6 +369,25 @@ namespace Dali.Data
 		public string IdentificationId { get { return string.Format("SITE:{0}/CTRL:{1}/{2}", SiteId, ControllerId, Code); } }
 
 		/// <summary>
+		/// The number of steps of a command list.
+		/// </summary>
+		public const int StepCount = 20;
+
+		/// <summary>
+		/// The steps decoded from <see cref="Actions"/>; setting them encodes them back and sets
+		/// <see cref="Length"/>, the number of steps the controller runs, to the last enabled one.
+		/// </summary>
+		public IList<CommandStep> Steps
+		{
+			get { return CommandStep.Decode(Actions, StepCount); }
+			set
+			{
+				Actions = CommandStep.Encode(value, StepCount);
+				Length = (short)(value == null ? 0 : value.Take(StepCount).Select((step, i) => step.IsEnabled ? i + 1 : 0).DefaultIfEmpty(0).Max());
+			}
+		}
+
+		/// <summary>
 		/// Returns the list with this number on the controller, or <c>null</c>.
 		/// </summary>
 		public static ActionList FindById(int siteId, int controllerId, byte id)
@@ -377,5 +396,14 @@ namespace Dali.Data
 			using (DALIBuildings db = manager.GetDataContext())
 				return db.ActionList.FirstOrDefault(l => l.SiteId == siteId && l.ControllerId == controllerId && l.Id == id);
 		}
+	}
+
+	/// <summary>
+	/// The flags of a command list (ActionList.Flags), sent with it to the controller. The value
+	/// is stated nowhere in the code.
+	/// </summary>
+	public enum ActionListFlags
+	{
+		FirstCommand = 1
 	}
 }

@@ -974,6 +974,52 @@ namespace Dali.Data
 			}
 		}
 
+		/// <summary>
+		/// The firmware revision as "major.minor": 514 gives "2.2".
+		/// </summary>
+		public string FirmwareRevisionText { get { return FormatHelper.GetDeviceFirmwareText(FirmwareRevision); } }
+
+		/// <summary>
+		/// The datasheet of the device type the point is assigned to, or <c>null</c>.
+		/// </summary>
+		public string Datasheet
+		{
+			get
+			{
+				PointDevice device = DeviceInformation;
+				return device == null ? null : device.Datasheet;
+			}
+		}
+
+		/// <summary>
+		/// Whether the program can configure the device: control gear always; an extended device
+		/// unless its firmware is newer than the latest the program knows for its device type (2.0
+		/// for the switch and the DALI IO, 2.2 for the sensors, as the device list gives new devices).
+		/// </summary>
+		public bool IsConfigurationSupported
+		{
+			get
+			{
+				if (!IsExtended)
+				{
+					return true;
+				}
+
+				switch (DeviceType)
+				{
+					case 0xB5:
+					case 0xEB:
+						return FirmwareRevision <= 512;
+					case 0xB6:
+					case 0xB7:
+					case 0xFD:
+						return FirmwareRevision <= 514;
+				}
+
+				return true;
+			}
+		}
+
 		public DataState CurrentDataState
 		{
 			get { return _CurrentInvalidDataState == InvalidDataState.None ? DataState.Valid : DataState.Invalid; }

@@ -321,6 +321,20 @@ namespace Dali.Data
 		public string IdentificationId { get { return string.Format("SITE:{0}/CTRL:{1}/{2}", SiteId, ControllerId, Code); } }
 
 		/// <summary>
+		/// The number of steps of a sequence.
+		/// </summary>
+		public const int StepCount = 8;
+
+		/// <summary>
+		/// The steps decoded from <see cref="Steps"/>; setting them encodes them back.
+		/// </summary>
+		public IList<CommandStep> CommandSteps
+		{
+			get { return CommandStep.Decode(Steps, StepCount); }
+			set { Steps = CommandStep.Encode(value, StepCount); }
+		}
+
+		/// <summary>
 		/// The code of the sequence number: SEQ01.
 		/// </summary>
 		public static string GenerateCode(int id)

@@ -61,13 +61,13 @@ namespace DaliBuilding.Applications.ViewModels
         new KeyValuePair<string, int>("Switch (DCDAL31M)",
             46204004),
         new KeyValuePair<string, int>(
-            string.Format("{0} (DCDAL31MOD)", DeviceModelHelper.GetDescription(DeviceModel.DCDAL31MOD)),
+            string.Format("{0} (DCDAL31MOD)", DeviceModelHelper.GetDescription(DeviceModel.SensorPIR)),
             46204020),
         new KeyValuePair<string, int>(
-            string.Format("{0}  (DCDALMS360)", DeviceModelHelper.GetDescription(DeviceModel.DCDALMS360)),
+            string.Format("{0}  (DCDALMS360)", DeviceModelHelper.GetDescription(DeviceModel.Sensor)),
             46204006),
         new KeyValuePair<string, int>(
-            string.Format("{0}  (DCDAL31MPE)", DeviceModelHelper.GetDescription(DeviceModel.DCDAL31MPE)),
+            string.Format("{0}  (DCDAL31MPE)", DeviceModelHelper.GetDescription(DeviceModel.SensorPE)),
             46204021),
         new KeyValuePair<string, int>("DC0402 (DCDALIO-0402)",
             46204008)

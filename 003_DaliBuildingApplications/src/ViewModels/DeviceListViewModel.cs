@@ -2448,11 +2448,11 @@ namespace DaliBuilding.Applications.ViewModels
         {
             switch (model)
             {
-                case DeviceModel.CorridorDLI:
+                case DeviceModel.Sensor:
                     return 46204006;
-                case DeviceModel.OccupancyWideField:
+                case DeviceModel.SensorPIR:
                     return 46204020;
-                case DeviceModel.OccupancyWideField_Lux:
+                case DeviceModel.SensorPE:
                     return 46204021;
             }
 
@@ -3442,13 +3442,13 @@ namespace DaliBuilding.Applications.ViewModels
                             AppLoggers.DefaultService.Debug(string.Format("Copying configuration to '{0}'..", dev.Code));
                             switch (source.Model)
                             {
-                                case (DeviceModel.OccupancySlimLine):
-                                case (DeviceModel.OccupancyIP65):
+                                case (DeviceModel.Switch):
+                                case (DeviceModel.DC0402):
                                     PasteSwitch(source, dev, out messageBox);
                                     break;
-                                case (DeviceModel.CorridorDLI):
-                                case (DeviceModel.OccupancyWideField):
-                                case (DeviceModel.OccupancyWideField_Lux):
+                                case (DeviceModel.Sensor):
+                                case (DeviceModel.SensorPIR):
+                                case (DeviceModel.SensorPE):
                                     PasteSensor(source, dev, out messageBox);
                                     break;
                                 default:

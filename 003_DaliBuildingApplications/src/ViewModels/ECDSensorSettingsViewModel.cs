@@ -82,12 +82,12 @@ namespace DaliBuilding.Applications.ViewModels
                     switch (_ECDModel.Data.Model)
                     {
                             // All-In-One SB2/3 and Outdoor Sensor V2
-                        case DeviceModel.SBLOD:
+                        case DeviceModel.Sensor:
                             return (int)HelpIdentifier.V2SensorSettings;
                             // Outdoor Sensor V1
-                        case DeviceModel.DSLOD:
+                        case DeviceModel.SensorPIR:
                             return (int)HelpIdentifier.V1SensorSettings;
-                        case DeviceModel.SBDWO:
+                        case DeviceModel.SensorPE:
                             return (int)HelpIdentifier.V1SensorSettings;
                     }
                 }
@@ -525,19 +525,19 @@ namespace DaliBuilding.Applications.ViewModels
                 switch (ecdModel.Data.Model)
                 {
                     // All-In-One SB2/3 and Outdoor Sensor V2
-                    case DeviceModel.SBLOD:
+                    case DeviceModel.Sensor:
                         SupportPIR = true;
                         SupportPE = true;
                         SupportSwitch = true;
                         break;
                     // Outdoor Sensor V1
-                    case DeviceModel.DSLOD:
+                    case DeviceModel.SensorPIR:
                         SupportPIR = true;
                         SupportPE = false;
                         SupportSwitch = false;
                         break;
                     // SBDWO
-                    case DeviceModel.SBDWO:
+                    case DeviceModel.SensorPE:
                         SupportPIR = false;
                         SupportPE = true;
                         SupportSwitch = false;

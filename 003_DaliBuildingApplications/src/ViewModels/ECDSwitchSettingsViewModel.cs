@@ -73,7 +73,7 @@ namespace DaliBuilding.Applications.ViewModels
                     {
                         case DeviceModel.DC0402:
                             return 21884;
-                        case DeviceModel.DC0404:
+                        case DeviceModel.Switch:
                             return 21886;
                     }
                 }
@@ -922,7 +922,7 @@ namespace DaliBuilding.Applications.ViewModels
                             else
                                 isSerialisationSuccessful = DeserialiseSwitch(result.SelectedPath);
                         }
-                        else if (_ECDModel.Data.Model == DeviceModel.DC0404)
+                        else if (_ECDModel.Data.Model == DeviceModel.Switch)
                         {
                             isSerialisationSuccessful = DeserialiseDc0402(result.SelectedPath);
                         }
@@ -1032,7 +1032,7 @@ namespace DaliBuilding.Applications.ViewModels
                                         DeviceTemplateManager.SerialiseEcdSwitch(_ECDModel.Data, result.SelectedPath);
                                     break;
 
-                                case DeviceModel.DC0404:
+                                case DeviceModel.Switch:
                                     isSerialisationSuccessful = DeviceTemplateManager.SerialiseDevice(_ECDModel.Data, result.SelectedPath);
                                     break;
                             }

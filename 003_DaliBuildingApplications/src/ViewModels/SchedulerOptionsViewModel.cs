@@ -64,7 +64,7 @@ namespace DaliBuilding.Applications.ViewModels
                 new KeyValuePair<string, string>("Version 1.3 (April 2015)", "http://DALIcontrol/lighting/2015/04"),
 			};
 
-			_AllowedSensorModels = new List<DeviceModel>() { DeviceModel.ECD_SENSOR, DeviceModel.ECDE_MOTION_SENSOR };
+			_AllowedSensorModels = new List<DeviceModel>() { DeviceModel.SensorPE, DeviceModel.Sensor };
 
 			_SensorSelectionViewModel = ViewModelFactory.DefaultFactory.Get<DeviceSelectionViewModel>();
 			_SensorSelectionViewModel.Title = "Select Sensors to be included in the Lux Level Polling";
@@ -678,10 +678,10 @@ namespace DaliBuilding.Applications.ViewModels
 				// The selection dialog receives SelectedSensors itself, so picks made in the
 				// dialog change this list directly. ApplyDeviceSelection only hides the dialog.
 				_SensorSelectionViewModel.InitSelection(
-					isMultipleSelection: true,
+					isExtendedDevice: true,
 					allDevices: selectableDevices,
-					selectedDevices: SelectedSensors,
-					allowedModels: _AllowedSensorModels);
+					selectedObjects: SelectedSensors,
+					allowedDeviceModels: _AllowedSensorModels);
 
 				var mainView = ViewModelFactory.DefaultFactory.MainView;
 				_SensorSelectionViewModel.ShowDialog(mainView);

@@ -378,10 +378,10 @@ namespace DaliBuilding.Applications.ViewModels
        		get
        		{
         		return new List<KeyValuePair<string, int>> {
-        			new KeyValuePair<string, int>("Broadcast", (int)ETargetType.Broadcast),
-        			new KeyValuePair<string, int>("Group", (int)ETargetType.Group),
-        			new KeyValuePair<string, int>("Address", (int)ETargetType.Address),
-        			new KeyValuePair<string, int>("Disabled", (int)ETargetType.Disabled)
+        			new KeyValuePair<string, int>("Broadcast", (int)SwitchTargetType.Broadcast),
+        			new KeyValuePair<string, int>("Group", (int)SwitchTargetType.Group),
+        			new KeyValuePair<string, int>("Address", (int)SwitchTargetType.Address),
+        			new KeyValuePair<string, int>("Disabled", (int)SwitchTargetType.Disabled)
         		};
        		}
         }
@@ -761,14 +761,14 @@ namespace DaliBuilding.Applications.ViewModels
 	    		// Targets form a chain: disabling Target1 disables Targets 2 to 4 in both the view
 	    		// flags and the profile data. Writing TargetType on those targets raises their own
 	    		// change handlers, which cascade the same way.
-	    		if (target.TargetType == (int)ETargetType.Disabled)
+	    		if (target.TargetType == (int)SwitchTargetType.Disabled)
 	    		{
 	    			IsTarget2Enabled = IsTarget3Enabled = IsTarget4Enabled = false;
 	    			if (_SensorProfileModel != null)
 	    			{
 	    				_SensorProfileModel.Data.Target2.TargetType = 
 	    				_SensorProfileModel.Data.Target3.TargetType = 
-	    				_SensorProfileModel.Data.Target4.TargetType = (int)ETargetType.Disabled;
+	    				_SensorProfileModel.Data.Target4.TargetType = (int)SwitchTargetType.Disabled;
 	    			}
 	    		}
 	        	else
@@ -801,13 +801,13 @@ namespace DaliBuilding.Applications.ViewModels
 	        	Target2AddressNeeded = IsTargetAddressNeeded(target);
 	        		
 	    		// Disabling Target2 forces Targets 3 and 4 to Disabled. Target1 is left as it is.
-	    		if (target.TargetType == (int)ETargetType.Disabled)
+	    		if (target.TargetType == (int)SwitchTargetType.Disabled)
 	    		{
 	    			IsTarget3Enabled = IsTarget4Enabled = false;
 	    			if (_SensorProfileModel != null)
 	    			{
 	    				_SensorProfileModel.Data.Target3.TargetType = 
-	    				_SensorProfileModel.Data.Target4.TargetType = (int)ETargetType.Disabled;
+	    				_SensorProfileModel.Data.Target4.TargetType = (int)SwitchTargetType.Disabled;
 	    			}
 	    		}
 	        	else
@@ -838,12 +838,12 @@ namespace DaliBuilding.Applications.ViewModels
 	        	Target3AddressNeeded = IsTargetAddressNeeded(target);
 	        		
 	    		// Disabling Target3 forces only Target4 to Disabled.
-	    		if (target.TargetType == (int)ETargetType.Disabled)
+	    		if (target.TargetType == (int)SwitchTargetType.Disabled)
 	    		{
 	    			IsTarget4Enabled = false;
 	    			if (_SensorProfileModel != null)
 	    			{
-	    				_SensorProfileModel.Data.Target4.TargetType = (int)ETargetType.Disabled;
+	    				_SensorProfileModel.Data.Target4.TargetType = (int)SwitchTargetType.Disabled;
 	    			}
 	    		}
 	        	else
@@ -887,9 +887,9 @@ namespace DaliBuilding.Applications.ViewModels
         {
         	switch (target.TargetType)
 			{
-    			case (int)ETargetType.Group:
+    			case (int)SwitchTargetType.Group:
     				return GROUP_OPTIONS;
-    			case (int)ETargetType.Address:
+    			case (int)SwitchTargetType.Address:
     				return ADDRESS_OPTIONS;
     			default:
     				return null;
@@ -900,8 +900,8 @@ namespace DaliBuilding.Applications.ViewModels
         {
 			switch (target.TargetType)
 			{
-    			case (int)ETargetType.Address:
-    			case (int)ETargetType.Group:
+    			case (int)SwitchTargetType.Address:
+    			case (int)SwitchTargetType.Group:
     				return true;
     			
     			default:

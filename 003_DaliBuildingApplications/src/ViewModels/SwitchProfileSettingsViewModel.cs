@@ -918,7 +918,7 @@ namespace DaliBuilding.Applications.ViewModels
                 Target1AddressNeeded = IsTargetAddressNeeded(target);
 
                 // If T1 is set to disabled, T2-T4 are to be disabled.
-                if (target.TargetType == (int) ECDProfileTargetType.TARGET_TYPE_DISABLED)
+                if (target.TargetType == (int) SwitchTargetType.Disabled)
                 {
                     IsTarget2Enabled = IsTarget3Enabled = IsTarget4Enabled = false;
 
@@ -930,7 +930,7 @@ namespace DaliBuilding.Applications.ViewModels
                         // there.
                         _SwitchProfileEdited.Data.Target2.TargetType =
                             _SwitchProfileEdited.Data.Target3.TargetType =
-                            _SwitchProfileEdited.Data.Target4.TargetType = (int) ECDProfileTargetType.TARGET_TYPE_DISABLED;
+                            _SwitchProfileEdited.Data.Target4.TargetType = (int) SwitchTargetType.Disabled;
                     }
                 }
                 else
@@ -967,7 +967,7 @@ namespace DaliBuilding.Applications.ViewModels
                 Target2AddressNeeded = IsTargetAddressNeeded(target);
 
                 // If T2 is set to disabled, T3-T4 are to be disabled.
-                if (target.TargetType == (int) ECDProfileTargetType.TARGET_TYPE_DISABLED)
+                if (target.TargetType == (int) SwitchTargetType.Disabled)
                 {
                     IsTarget3Enabled = IsTarget4Enabled = false;
 
@@ -975,7 +975,7 @@ namespace DaliBuilding.Applications.ViewModels
                     if (_SwitchProfileEdited != null)
                     {
                         _SwitchProfileEdited.Data.Target3.TargetType =
-                            _SwitchProfileEdited.Data.Target4.TargetType = (int) ECDProfileTargetType.TARGET_TYPE_DISABLED;
+                            _SwitchProfileEdited.Data.Target4.TargetType = (int) SwitchTargetType.Disabled;
                     }
                 }
                 else
@@ -1010,14 +1010,14 @@ namespace DaliBuilding.Applications.ViewModels
                 Target3AddressNeeded = IsTargetAddressNeeded(target);
 
                 // If T3 is set to disabled, T4s to be disabled.
-                if (target.TargetType == (int) ECDProfileTargetType.TARGET_TYPE_DISABLED)
+                if (target.TargetType == (int) SwitchTargetType.Disabled)
                 {
                     IsTarget4Enabled = false;
 
                     // No need to set the target type onChecked function because it is xxx to the disabling code.
                     if (_SwitchProfileEdited != null)
                     {
-                        _SwitchProfileEdited.Data.Target4.TargetType = (int) ECDProfileTargetType.TARGET_TYPE_DISABLED;
+                        _SwitchProfileEdited.Data.Target4.TargetType = (int) SwitchTargetType.Disabled;
                     }
                 }
                 else
@@ -1065,12 +1065,12 @@ namespace DaliBuilding.Applications.ViewModels
             switch (target.TargetType)
             {
                 // Broadcast: no options needed.
-                case (int) ECDProfileTargetType.TARGET_TYPE_GROUP:
+                case (int) SwitchTargetType.Group:
                     // Group values are 0 to 15 shown as 1 to 16; e.g. the entry labelled "1"
                     // stores 0.
                     return GROUP_OPTIONS;
 
-                case (int) ECDProfileTargetType.TARGET_TYPE_ADDRESS:
+                case (int) SwitchTargetType.Address:
                     return ADDRESS_OPTIONS;
 
                 default:
@@ -1082,8 +1082,8 @@ namespace DaliBuilding.Applications.ViewModels
         {
             switch (target.TargetType)
             {
-                case (int) ECDProfileTargetType.TARGET_TYPE_ADDRESS:
-                case (int) ECDProfileTargetType.TARGET_TYPE_GROUP:
+                case (int) SwitchTargetType.Address:
+                case (int) SwitchTargetType.Group:
                     return true;
 
                 // Broadcast and disabled don't need to specify an address.
@@ -1130,7 +1130,7 @@ namespace DaliBuilding.Applications.ViewModels
 
                 // Display "Maintained input" option only if assigning switch is an OLD International switch. 
                 // Action type = ECD_ACTION_MAINTAINED_DIGITAL_INPUT + ECD_ACTION_SENSOR
-                if (SwitchEdited.Data.Model == DeviceModel.OccupancySensor)
+                if (SwitchEdited.Data.Model == DeviceModel.Sensor)
                 {
                     // These three options are only offered for the OccupancySensor model.
                     switchtypeOptions.Add(new KeyValuePair<string, int>("Maintained Input",

@@ -302,9 +302,9 @@ namespace DaliBuilding.Applications.ViewModels
 			{
 				// LED Indicator is only configurable/applicable to switch with multiprofile feature only
 				DeviceModel? model = this._EditedSwitch.Data.Model;
-				// LED is enabled only for the XP470N model, and then only when the switch is not a
+				// LED is enabled only for the Switch model, and then only when the switch is not a
 				// slave or its slave type is STANDALONE.
-				isLedApplicable = (model == DeviceModel.XP470N &&
+				isLedApplicable = (model == DeviceModel.Switch &&
 				                   (model != null && (!this.IsSlaveSwitch ||
 				                                      (this.ConfiguredSlaveType == SwitchSlaveType.STANDALONE))));
 

@@ -1206,10 +1206,10 @@ namespace DaliBuilding.Applications.ViewModels
                     Point ecd = Point.FindById(item.Data.SiteId, item.Data.ControllerId, (int)item.Data.Address, item.Data.IsExtended, item.Data.LineType);
                     DeviceModel deviceModel = ecd.Model;
                 
-                    // Switch models open the switch editor, and DT6, AMBAZ and GP7 models open the
+                    // Switch models open the switch editor, and sensor models open the
                     // sensor editor. Any other model gives no view.
-                    if (deviceModel == DeviceModel.SS12Switch ||
-                        deviceModel == DeviceModel.DT8Switch)
+                    if (deviceModel == DeviceModel.Switch ||
+                        deviceModel == DeviceModel.DC0402)
                     {
                         IList<ECDSwitch> switches = ecd.Switches;
 
@@ -1230,9 +1230,9 @@ namespace DaliBuilding.Applications.ViewModels
                             viewModel = sviewModel;
                         }
                     }
-                    else if (deviceModel == DeviceModel.DT6Sensor ||
-                             deviceModel == DeviceModel.AMBAZ ||
-                             deviceModel == DeviceModel.GP7Sensor)
+                    else if (deviceModel == DeviceModel.Sensor ||
+                             deviceModel == DeviceModel.SensorPIR ||
+                             deviceModel == DeviceModel.SensorPE)
                     {
                         // Start building
                         ECDSensorSettingsViewModel sviewModel = ViewModelFactory.DefaultFactory.Get<ECDSensorSettingsViewModel>();

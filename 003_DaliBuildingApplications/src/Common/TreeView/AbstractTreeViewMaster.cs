@@ -1354,7 +1354,7 @@ namespace DaliBuilding.Applications.Common.TreeView
                 {
                     IList<CustomZone> czs = CustomZone.FindBySite(siteId);
 
-                    DaliBuilding.Applications.Contracts.IView view = ViewModelFactory.DefaultFactory.MainView;
+                    IView view = (IView)ViewModelFactory.DefaultFactory.MainView;
                     customZoneList.SelectedSiteId = siteId;
                     customZoneList.CustomZones = new AsyncObservableCollection<CustomZone>(czs);
                     customZoneList.ViewTitle = string.Format("Custom Zone(s) for 'SITE:{0}'", siteId);
