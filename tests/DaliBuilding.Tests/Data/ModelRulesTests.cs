@@ -44,5 +44,33 @@ namespace DaliBuilding.Tests.Data
             Assert.True(CommandStep.IsDelayMeasuredInMinute(System.TimeSpan.FromSeconds(90)));
             Assert.False(CommandStep.IsDelayMeasuredInMinute(System.TimeSpan.FromSeconds(59)));
         }
+
+        [Fact]
+        public void StepsAreEncodedAsTheControllerTakesThem()
+        {
+            var sequence = new Sequence();
+            var steps = sequence.CommandSteps;
+            Assert.Equal(Sequence.StepCount, steps.Count);
+            Assert.All(steps, step => Assert.False(step.IsEnabled));
+
+            steps[1].ActionType = (int)InputProfileActionType.Command;
+            steps[1].ActionValue = 5;
+            steps[1].Delay = 90;
+            steps[1].IsEnabled = true;
+            sequence.CommandSteps = steps;
+
+            Assert.Equal("00000000" + "8105" + "005A", sequence.Steps.Substring(0, 16));
+            Assert.Equal(64, sequence.Steps.Length);
+            int flags, type, value;
+            Dali.Common.DaliFormatHelper.ExtractInputProfileAction(System.Convert.ToInt32(sequence.Steps.Substring(8, 4), 16).ToString(), out flags, out type, out value);
+            Assert.Equal(new[] { 8, 1, 5 }, new[] { flags, type, value });
+            var read = sequence.CommandSteps[1];
+            Assert.Equal(new[] { 2, 1, 5, 90 }, new[] { read.StepNo, read.ActionType, read.ActionValue, read.Delay });
+            Assert.True(read.IsEnabled);
+
+            var list = new ActionList { Steps = steps };
+            Assert.Equal(160, list.Actions.Length);
+            Assert.Equal(2, list.Length);
+        }
     }
 }
