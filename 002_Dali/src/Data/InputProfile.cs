@@ -405,6 +405,27 @@ namespace Dali.Data
 		}
 
 		/// <summary>
+		/// The names of the input types (the InputType table, imported with a controller's
+		/// database), in the order of their numbers: <see cref="InputType"/> is a position in it.
+		/// </summary>
+		public static IList<string> ProfileTypes
+		{
+			get { return Data.InputType.FindAll().Select(t => t.Description).ToList(); }
+		}
+
+		/// <summary>
+		/// The name of this profile's input type, or an empty text when the type is not known.
+		/// </summary>
+		public string InputProfileType
+		{
+			get
+			{
+				IList<string> types = ProfileTypes;
+				return InputType >= 0 && InputType < types.Count ? types[InputType] : string.Empty;
+			}
+		}
+
+		/// <summary>
 		/// The first action, unpacked from <see cref="Param1"/>. The same instance is returned on every
 		/// read; a change to it is packed back into Param1 at once (so the profile raises its own
 		/// change), and a new Param1 is unpacked into it.
@@ -534,5 +555,28 @@ namespace Dali.Data
 
 			return true;
 		}
+	}
+
+	/// <summary>
+	/// The type of a controller input profile (InputProfile.InputType). No status is 0 (the
+	/// profile editor's "no change"); the other values are stated nowhere in the code: they are
+	/// numbered in the order the input profile editors name them.
+	/// </summary>
+	public enum InputProfileInputType
+	{
+		NoStatus = 0,
+		SwitchOn = 1,
+		KeyPress = 2,
+		KeyCLick = 3,
+		KeyHold = 4,
+		KeyRelease = 5,
+		MsoPress = 6,
+		Active = 7,
+		SwitchPair = 8,
+		ThreeWay = 9,
+		Auto_Paired = 10,
+		Momentary = 11,
+		PushButton = 12,
+		ResetAction = 13
 	}
 }

@@ -1020,6 +1020,24 @@ namespace Dali.Data
 			}
 		}
 
+		/// <summary>
+		/// Whether the next download of the point to its controller asks it to reset the lamp hours
+		/// or to clear the emergency test dates; neither is stored.
+		/// </summary>
+		public bool IsResetLampHourFlagged { get; private set; }
+
+		public bool IsClearEmergencyDateFlagged { get; private set; }
+
+		public void FlagToResetLampHour(bool flag)
+		{
+			IsResetLampHourFlagged = flag;
+		}
+
+		public void FlagToClearEmergencyDate(bool flag)
+		{
+			IsClearEmergencyDateFlagged = flag;
+		}
+
 		public DataState CurrentDataState
 		{
 			get { return _CurrentInvalidDataState == InvalidDataState.None ? DataState.Valid : DataState.Invalid; }

@@ -83,6 +83,7 @@ namespace DaliBuilding.Applications.ViewModels
         private ICommand _ShowNewDeviceListCommand;
         private ICommand _SaveToDatabaseCommand;
         private ICommand _PollStatusCommand;
+        private ICommand _StopCommand;
         private ICommand _ViewDatasheetCommand;
         private ICommand _DeleteCommand;
         private ICommand _CreateNewDeviceCommand;
@@ -3847,6 +3848,22 @@ namespace DaliBuilding.Applications.ViewModels
                 AppLoggers.DefaultService.Error("Fail to update Legacy Mode status.", ex);
                 CurrentProgressStatus.Complete("Fail to update Legacy Mode status.", AppCommon.ActionStatus.Failed);
                 AppMessage.DefaultService.ShowError("Fail to update Legacy Mode status.");
+            }
+        }
+
+        /// <summary>
+        /// Stores the legacy mode broadcast to a line on the sensors of that line's extended
+        /// devices.
+        /// </summary>
+        private void UpdateLegacyModeInDatabase(bool isLegacyMode, AppCommon.DaliLine line)
+        {
+            foreach (var point in Point.FindByLine(_SelectedController.SiteId, _SelectedController.ControllerId, line, true))
+            {
+                foreach (var sensor in point.Sensors)
+                {
+                    sensor.IsLegacyMode = isLegacyMode;
+                    sensor.Save();
+                }
             }
         }
 

@@ -563,7 +563,7 @@ namespace DaliBuilding.Applications.ViewModels
         {
             if (propertyChangedEventArgs.PropertyName == "PermissionMode" && _SensorModel != null)
             {
-                var isStandaloneMode = _SensorModel.Data.PermissionMode == PermissionMode.Standalone;
+                var isStandaloneMode = _SensorModel.Data.PermissionMode == (short)EPermissionMode.Standalone;
                 UpdateStandaloneMode(isStandaloneMode);
             }
         }

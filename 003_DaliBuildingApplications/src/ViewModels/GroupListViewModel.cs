@@ -201,6 +201,8 @@ namespace DaliBuilding.Applications.ViewModels
 				}
 			}
 		}
+
+		public ICommand StopAllCommand { get; protected set; }
 		
         public ICommand DeleteCommand
         {
