@@ -993,8 +993,9 @@ namespace Dali.Data
 
 		/// <summary>
 		/// Whether the program can configure the device: control gear always; an extended device
-		/// unless its firmware is newer than the latest the program knows for its device type (2.0
-		/// for the switch and the DALI IO, 2.2 for the sensors, as the device list gives new devices).
+		/// unless its firmware is of a newer major version than the latest the program knows for
+		/// its device type (2.0 for the switch and the DALI IO, 2.2 for the sensors, as the device
+		/// list gives new devices; the features of 2.10 are known).
 		/// </summary>
 		public bool IsConfigurationSupported
 		{
@@ -1009,11 +1010,11 @@ namespace Dali.Data
 				{
 					case 0xB5:
 					case 0xEB:
-						return FirmwareRevision <= 512;
+						return (FirmwareRevision >> 8) <= (512 >> 8);
 					case 0xB6:
 					case 0xB7:
 					case 0xFD:
-						return FirmwareRevision <= 514;
+						return (FirmwareRevision >> 8) <= (514 >> 8);
 				}
 
 				return true;

@@ -46,6 +46,14 @@ namespace DaliBuilding.Tests.Data
         }
 
         [Fact]
+        public void ExtendedDeviceOfANewerMajorFirmwareIsNotConfigurable()
+        {
+            Assert.True(new Point { DeviceType = (int)DeviceModel.LED, FirmwareRevision = 0x0500 }.IsConfigurationSupported);
+            Assert.True(new Point { IsExtended = true, DeviceType = (int)DeviceModel.Switch, FirmwareRevision = (2 << 8) + 10 }.IsConfigurationSupported);
+            Assert.False(new Point { IsExtended = true, DeviceType = (int)DeviceModel.SensorPE, FirmwareRevision = 3 << 8 }.IsConfigurationSupported);
+        }
+
+        [Fact]
         public void StepsAreEncodedAsTheControllerTakesThem()
         {
             var sequence = new Sequence();
