@@ -221,6 +221,16 @@ namespace RenleLio
             return true;
         }
 
+        /// <summary>
+        /// Writes a sensor's legacy mode (1 on, 0 off) where ECDSensorManager keeps it, the last
+        /// byte of the first sensor's settings; address 255 writes it to every device of the line.
+        /// </summary>
+        public bool SensorLegacyModeWrite(byte address, byte value)
+        {
+            return WriteMemory(address, Dali.Logic.ECDSettingsMemory<Dali.Data.ECDSensor>.FirstSensorBank,
+                (byte)(Dali.Logic.ECDSensorManager.Memory.Length - 1), new[] { value });
+        }
+
         private byte[] Query(byte address, byte command, bool enhanced)
         {
             byte[] data;
