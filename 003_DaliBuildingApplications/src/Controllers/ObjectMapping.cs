@@ -41,12 +41,15 @@ namespace DaliBuilding.Applications.Controllers
                     .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
                 cfg.CreateMap<Holiday, Holiday>()
                     .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
+                // The steps are copied as stored (Steps, Actions), not through their decoded views.
                 cfg.CreateMap<Sequence, Sequence>()
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
+                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore())
+                    .ForMember(obj => obj.CommandSteps, opt => opt.Ignore());
                 cfg.CreateMap<NetworkValue, NetworkValue>()
                     .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
                 cfg.CreateMap<ActionList, ActionList>()
-                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
+                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore())
+                    .ForMember(obj => obj.Steps, opt => opt.Ignore());
                 cfg.CreateMap<Timer, Timer>()
                     .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
                 cfg.CreateMap<PointDevice, PointDevice>()
