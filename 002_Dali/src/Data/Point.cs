@@ -974,6 +974,71 @@ namespace Dali.Data
 			}
 		}
 
+		/// <summary>
+		/// The firmware revision as "major.minor": 514 gives "2.2".
+		/// </summary>
+		public string FirmwareRevisionText { get { return FormatHelper.GetDeviceFirmwareText(FirmwareRevision); } }
+
+		/// <summary>
+		/// The datasheet of the device type the point is assigned to, or <c>null</c>.
+		/// </summary>
+		public string Datasheet
+		{
+			get
+			{
+				PointDevice device = DeviceInformation;
+				return device == null ? null : device.Datasheet;
+			}
+		}
+
+		/// <summary>
+		/// Whether the program can configure the device: control gear always; an extended device
+		/// unless its firmware is of a newer major version than the latest the program knows for
+		/// its device type (2.0 for the switch and the DALI IO, 2.2 for the sensors, as the device
+		/// list gives new devices; the features of 2.10 are known).
+		/// </summary>
+		public bool IsConfigurationSupported
+		{
+			get
+			{
+				if (!IsExtended)
+				{
+					return true;
+				}
+
+				switch (DeviceType)
+				{
+					case 0xB5:
+					case 0xEB:
+						return (FirmwareRevision >> 8) <= (512 >> 8);
+					case 0xB6:
+					case 0xB7:
+					case 0xFD:
+						return (FirmwareRevision >> 8) <= (514 >> 8);
+				}
+
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// Whether the next download of the point to its controller asks it to reset the lamp hours
+		/// or to clear the emergency test dates; neither is stored.
+		/// </summary>
+		public bool IsResetLampHourFlagged { get; private set; }
+
+		public bool IsClearEmergencyDateFlagged { get; private set; }
+
+		public void FlagToResetLampHour(bool flag)
+		{
+			IsResetLampHourFlagged = flag;
+		}
+
+		public void FlagToClearEmergencyDate(bool flag)
+		{
+			IsClearEmergencyDateFlagged = flag;
+		}
+
 		public DataState CurrentDataState
 		{
 			get { return _CurrentInvalidDataState == InvalidDataState.None ? DataState.Valid : DataState.Invalid; }

@@ -83,6 +83,7 @@ namespace DaliBuilding.Applications.ViewModels
         private ICommand _ShowNewDeviceListCommand;
         private ICommand _SaveToDatabaseCommand;
         private ICommand _PollStatusCommand;
+        private ICommand _StopCommand;
         private ICommand _ViewDatasheetCommand;
         private ICommand _DeleteCommand;
         private ICommand _CreateNewDeviceCommand;
@@ -2448,11 +2449,11 @@ namespace DaliBuilding.Applications.ViewModels
         {
             switch (model)
             {
-                case DeviceModel.CorridorDLI:
+                case DeviceModel.Sensor:
                     return 46204006;
-                case DeviceModel.OccupancyWideField:
+                case DeviceModel.SensorPIR:
                     return 46204020;
-                case DeviceModel.OccupancyWideField_Lux:
+                case DeviceModel.SensorPE:
                     return 46204021;
             }
 
@@ -3442,13 +3443,13 @@ namespace DaliBuilding.Applications.ViewModels
                             AppLoggers.DefaultService.Debug(string.Format("Copying configuration to '{0}'..", dev.Code));
                             switch (source.Model)
                             {
-                                case (DeviceModel.OccupancySlimLine):
-                                case (DeviceModel.OccupancyIP65):
+                                case (DeviceModel.Switch):
+                                case (DeviceModel.DC0402):
                                     PasteSwitch(source, dev, out messageBox);
                                     break;
-                                case (DeviceModel.CorridorDLI):
-                                case (DeviceModel.OccupancyWideField):
-                                case (DeviceModel.OccupancyWideField_Lux):
+                                case (DeviceModel.Sensor):
+                                case (DeviceModel.SensorPIR):
+                                case (DeviceModel.SensorPE):
                                     PasteSensor(source, dev, out messageBox);
                                     break;
                                 default:
@@ -3847,6 +3848,22 @@ namespace DaliBuilding.Applications.ViewModels
                 AppLoggers.DefaultService.Error("Fail to update Legacy Mode status.", ex);
                 CurrentProgressStatus.Complete("Fail to update Legacy Mode status.", AppCommon.ActionStatus.Failed);
                 AppMessage.DefaultService.ShowError("Fail to update Legacy Mode status.");
+            }
+        }
+
+        /// <summary>
+        /// Stores the legacy mode broadcast to a line on the sensors of that line's extended
+        /// devices.
+        /// </summary>
+        private void UpdateLegacyModeInDatabase(bool isLegacyMode, AppCommon.DaliLine line)
+        {
+            foreach (var point in Point.FindByLine(_SelectedController.SiteId, _SelectedController.ControllerId, line, true))
+            {
+                foreach (var sensor in point.Sensors)
+                {
+                    sensor.IsLegacyMode = isLegacyMode;
+                    sensor.Save();
+                }
             }
         }
 
