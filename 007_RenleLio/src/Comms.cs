@@ -1,5 +1,8 @@
 using System;
 
+using Dali.Common;
+using Dali.Data;
+using Dali.Logic;
 using DrameDex;
 
 namespace RenleLio
@@ -10,6 +13,8 @@ namespace RenleLio
     /// status, value and one spare byte. An enhanced query, for an extended control device (ECD),
     /// is the same command sent right after ENABLE DEVICE TYPE 0xB5; the device answers an SCI
     /// message: header 0x51, error (0x01 not found, 0x02 error, 0x03 pending) and value.
+    /// Settings an ECD keeps (its active profile, a sensor's legacy mode) are written and read in
+    /// its memory banks (WriteMemory, ReadMemory); address 255 broadcasts a write to every ECD.
     /// </summary>
     public class Comms
     {
@@ -42,6 +47,14 @@ namespace RenleLio
         /// </summary>
         private const int GTIN_LOCATION = 3;
         private const int GTIN_LENGTH = 6;
+
+        /// <summary>
+        /// The active profile of an ECD (0 to 3) is location 0 of memory bank 10, the bank after
+        /// the four sensor banks (Dali.Logic.ECDSettingsMemory).
+        /// </summary>
+        private const byte PROFILE_BANK = 10;
+        private const byte PROFILE_LOCATION = 0;
+        private const int SENSOR_BANKS = 4;
 
         public DaliSocket m_DaliSkt;
 
@@ -219,6 +232,49 @@ namespace RenleLio
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// Makes a profile (0 to 3) the active profile of the ECD at the address.
+        /// </summary>
+        public void ProfileSet(byte address, byte profile)
+        {
+            if (!WriteMemory(address, PROFILE_BANK, PROFILE_LOCATION, new[] { profile }))
+            {
+                throw new DaliException(string.Format("The device {0} did not store profile {1}.", address, profile));
+            }
+        }
+
+        /// <summary>
+        /// The active profile (0 to 3) of the ECD at the address.
+        /// </summary>
+        public byte ProfileGet(byte address)
+        {
+            byte[] values = ReadMemory(address, PROFILE_BANK, PROFILE_LOCATION, 1);
+            if (values == null)
+            {
+                throw new DaliException(string.Format("The device {0} did not answer its profile.", address));
+            }
+            return values[0];
+        }
+
+        /// <summary>
+        /// Writes the legacy mode (1 on, 0 off) of every sensor of the ECD at the address (255:
+        /// every ECD on the line) in its sensor's memory bank, where ECDSensorManager reads it.
+        /// A device answers for the sensors it has; it fails when no sensor bank is written.
+        /// </summary>
+        public void SensorLegacyModeWrite(byte address, byte value)
+        {
+            byte location = (byte)(ECDSensorManager.Memory.Length - 1);
+            bool written = false;
+            for (int i = 0; i < SENSOR_BANKS; i++)
+            {
+                written |= WriteMemory(address, (byte)(ECDSettingsMemory<ECDSensor>.FirstSensorBank + i), location, new[] { value });
+            }
+            if (!written)
+            {
+                throw new DaliException(string.Format("The legacy mode of device {0} was not written.", address));
+            }
         }
 
         private byte[] Query(byte address, byte command, bool enhanced)

@@ -114,7 +114,7 @@ namespace LineController
 
         private byte[] DefaultBank(int bank)
         {
-            if (bank > 1) return IsControlDevice && bank <= 9 ? (MemoryBanks[bank] = new byte[64]) : null;   // ECD settings banks 2-9
+            if (bank > 1) return IsControlDevice && bank <= 10 ? (MemoryBanks[bank] = new byte[64]) : null;   // ECD settings banks 2-9, active profile bank 10
             var b = new byte[bank == 0 ? 15 : 13];
             b[0] = (byte)(b.Length - 1);        // last accessible location
             b[1] = 0xFF;                        // reserved

@@ -61,7 +61,7 @@ namespace LineController
 
     public partial class DaliDevice
     {
-        /// <summary>Writes a byte at location DTR of bank DTR1 (banks 2-9 of an ECD), then moves DTR
+        /// <summary>Writes a byte at location DTR of bank DTR1 (banks 2-10 of an ECD), then moves DTR
         /// on; the answer is the byte written, null where the bank can't be written.</summary>
         public byte? WriteMemory(byte value)
         {

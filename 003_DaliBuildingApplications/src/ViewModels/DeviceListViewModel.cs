@@ -1020,7 +1020,7 @@ namespace DaliBuilding.Applications.ViewModels
             _SetDeviceCommand = new DelegateCommand(SetDevice, IsSimilarDeviceSelected);
             _SetLocationCommand = new DelegateCommand(SetLocation, IsAnyDeviceSelected);
             _SelectedControllersChangedCommand = new DelegateCommand(SelectionControllersChanged);
-            _StopCommand = new DelegateCommand(Stop);
+            _StopTaskCommand = new DelegateCommand(Stop);
             _TestWiringCommand = new DelegateCommand(TestWiring, IsConnectedToController);
             _SortCommand = new DelegateCommand(StartSort, IsConnectedToController);
 
@@ -3880,6 +3880,22 @@ namespace DaliBuilding.Applications.ViewModels
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Stores the legacy mode just broadcast on the line in the sensors of the devices found
+        /// on that line.
+        /// </summary>
+        private void UpdateLegacyModeInDatabase(bool isLegacyMode, AppCommon.DaliLine line)
+        {
+            foreach (var device in _Devices.Where(d => d.LineType == line && d.IsExtended && !d.IsOffline).ToList())
+            {
+                foreach (var sensor in device.Sensors)
+                {
+                    sensor.IsLegacyMode = isLegacyMode;
+                    sensor.Save();
+                }
+            }
         }
 
         private void ShowProfileQuickSettings()

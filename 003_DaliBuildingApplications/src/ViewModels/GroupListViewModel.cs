@@ -290,7 +290,7 @@ namespace DaliBuilding.Applications.ViewModels
 			_PollStatusCommand = new DelegateCommand(PollStatus, IsConnectedToController);
 			_AllOnCommand = new DelegateCommand(AllMax, CanSendAllCommand);
 			_AllOffCommand = new DelegateCommand(AllOff, CanSendAllCommand);
-			StopAllCommand = new DelegateCommand(StopSendAllCommand);
+			StopTaskCommand = new DelegateCommand(StopSendAllCommand);
 		}
 
 		protected void RefreshCollectionView()

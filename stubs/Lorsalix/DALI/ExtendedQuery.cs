@@ -75,6 +75,33 @@ namespace Lorsalix.App.DALI.Common.ExtendedQuery
         }
     }
 
+    /// <summary>
+    /// The extended commands and queries of emergency lighting gear (device type 1, DALI part 202)
+    /// the settings screen offers. Part 202 names no command for five of them:
+    /// ConformEmergencyMode takes RE-LIGHT/RESET INHIBIT and ConformEmergencyLightingFunction
+    /// START IDENTIFICATION, the nearest in meaning; QueryStoreTimingReferencePoint,
+    /// PerformDurationTestTimed and SetLampFailureLine take the commands left over, in order.
+    /// The screen shows each by the part 202 name of its value (GetCommandText).
+    /// </summary>
+    public enum EmergencyExtendedQueryCommand : byte
+    {
+        ReturnRest = 0xE0,
+        QueryStoreTimingReferencePoint = 0xE1,
+        ConformEmergencyMode = 0xE2,
+        PerformFunctionTest = 0xE3,
+        PerformDurationTest = 0xE4,
+        PerformDurationTestTimed = 0xE5,
+        ResetFunctionTestDoneBit = 0xE6,
+        ResetDurationTestDoneBit = 0xE7,
+        SetLampFailureLine = 0xE8,
+        ConformEmergencyLightingFunction = 0xF0,
+        QueryBatteryDurationTestTimingAndDurationResult = 0xF2,
+        QueryPinNumberStatus = 0xFA,
+        QueryHardwareStatus = 0xFB,
+        QueryLampFailureStatus = 0xFC,
+        QueryPhysicalSelectionStatus = 0xFD
+    }
+
     /// <summary>The address type DaliSend is given: a special command (3) or a device's short address (2).</summary>
     public enum TransferMode
     {

@@ -235,6 +235,29 @@ namespace DaliBuilding.Tests.Devices
             }
         }
 
+        [Fact]
+        public void ProfileSetIsReadBackAndLegacyModeBroadcastReachesTheSensors()
+        {
+            using (var controller = Start("127.0.0.118", DaliDevice.Switch(1), DaliDevice.Sensor(6)))
+            {
+                var info = new ControllerInfo { IPAddress = "127.0.0.118" };
+                var comms = DaliHelper.GetComms(info, DaliLine.LineA, true);
+                comms.ProfileSet(1, 2);
+                Assert.Equal(2, comms.ProfileGet(1));
+                Assert.Equal(0, comms.ProfileGet(6));
+                Assert.Throws<DaliException>(() => comms.ProfileGet(9));
+
+                comms.SensorLegacyModeWrite(255, 1);
+                var manager = new ECDSensorManager();
+                manager.StartUpdateSource(info, DaliLine.LineA);
+                var read = new Point { Address = 6, Line = 0, IsExtended = true, Sensors = new List<ECDSensor> { new ECDSensor() } };
+                Assert.True(manager.Read(read));
+                Assert.True(read.Sensors[0].IsLegacyMode);
+                manager.CommsInterface.Disconnect();
+                comms.Disconnect();
+            }
+        }
+
         private static object Settings(ECDSwitch s)
         {
             return new { s.SensorTargetRatios, s.SensorComfortTargets, s.OverrideSequence, s.SequenceTrigger, s.EnableOnAndUp,
