@@ -260,7 +260,8 @@ namespace RenleLio
 
         /// <summary>
         /// Writes the legacy mode (1 on, 0 off) of every sensor of the ECD at the address (255:
-        /// every ECD on the line) in its sensor's memory bank, where ECDSensorManager reads it.
+        /// every ECD on the line) in its sensors' memory banks, at the last location of the layout
+        /// ECDSensorManager reads (IsLegacyMode).
         /// A device answers for the sensors it has; it fails when no sensor bank is written.
         /// </summary>
         public void SensorLegacyModeWrite(byte address, byte value)
