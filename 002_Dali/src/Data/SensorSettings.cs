@@ -81,4 +81,33 @@ namespace Dali.Data
     CollaborativeNonDimming = 1,
     Standalone = 2
   }
+
+  // The three values below are stated nowhere in the code. When a profile's detection mode turns
+  // to one that uses the PIR, the sensor settings screen forces the PIR settings onto it: these
+  // are the PIR sensor's factory settings (ECDSensorPIRV514Blueprint: Mode 2 without motion-on,
+  // that is absence detection; OffMode 18; OnMode 1).
+
+  /// <summary>
+  /// The detection mode (ECDSensorProfile.DetectionMode) the PIR settings are forced on.
+  /// </summary>
+  public static class DetectionMode
+  {
+    public const int BothPIREnable = ECDSensorProfile.MODE_ABSENCE_DETECTION;
+  }
+
+  /// <summary>
+  /// The off mode (ECDSensorProfile.OffMode) of the forced PIR settings.
+  /// </summary>
+  public static class OffMode
+  {
+    public const int SwitchOffAndPIREnable = 18;
+  }
+
+  /// <summary>
+  /// The on mode (ECDSensorProfile.OnMode) of the forced PIR settings.
+  /// </summary>
+  public static class OnMode
+  {
+    public const int PIREnableOnlyAndSwitchOffOnPhotoSensorEnable = 1;
+  }
 }

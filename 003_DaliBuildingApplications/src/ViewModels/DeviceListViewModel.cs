@@ -83,7 +83,6 @@ namespace DaliBuilding.Applications.ViewModels
         private ICommand _ShowNewDeviceListCommand;
         private ICommand _SaveToDatabaseCommand;
         private ICommand _PollStatusCommand;
-        private ICommand _StopCommand;
         private ICommand _ViewDatasheetCommand;
         private ICommand _DeleteCommand;
         private ICommand _CreateNewDeviceCommand;
@@ -1021,7 +1020,7 @@ namespace DaliBuilding.Applications.ViewModels
             _SetDeviceCommand = new DelegateCommand(SetDevice, IsSimilarDeviceSelected);
             _SetLocationCommand = new DelegateCommand(SetLocation, IsAnyDeviceSelected);
             _SelectedControllersChangedCommand = new DelegateCommand(SelectionControllersChanged);
-            _StopCommand = new DelegateCommand(Stop);
+            _StopTaskCommand = new DelegateCommand(Stop);
             _TestWiringCommand = new DelegateCommand(TestWiring, IsConnectedToController);
             _SortCommand = new DelegateCommand(StartSort, IsConnectedToController);
 

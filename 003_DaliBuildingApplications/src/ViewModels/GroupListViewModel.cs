@@ -201,8 +201,6 @@ namespace DaliBuilding.Applications.ViewModels
 				}
 			}
 		}
-
-		public ICommand StopAllCommand { get; protected set; }
 		
         public ICommand DeleteCommand
         {
@@ -292,7 +290,7 @@ namespace DaliBuilding.Applications.ViewModels
 			_PollStatusCommand = new DelegateCommand(PollStatus, IsConnectedToController);
 			_AllOnCommand = new DelegateCommand(AllMax, CanSendAllCommand);
 			_AllOffCommand = new DelegateCommand(AllOff, CanSendAllCommand);
-			StopAllCommand = new DelegateCommand(StopSendAllCommand);
+			StopTaskCommand = new DelegateCommand(StopSendAllCommand);
 		}
 
 		protected void RefreshCollectionView()
