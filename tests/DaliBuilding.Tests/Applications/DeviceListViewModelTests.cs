@@ -25,8 +25,17 @@ namespace DaliBuilding.Tests.Applications
     /// CommsActivatableViewModel check its StartScan runs first.
     /// </summary>
     [Collection("Database")]
-    public class DeviceListViewModelTests
+    public class DeviceListViewModelTests : IDisposable
     {
+        /// <summary>
+        /// The comms service is process-wide: a sync run by another test opens its own socket only
+        /// while none is set (SyncItem.Connect).
+        /// </summary>
+        public void Dispose()
+        {
+            DaliCommServiceHelper.Initialise((IDaliCommService)null);
+        }
+
         private class DeviceListView : IDeviceListView, IMainView
         {
             public object DataContext { get; set; }
