@@ -141,7 +141,6 @@ namespace Lorsalix.App.Common
     public enum DaliAddressType
     {
         Broadcast = 0,
-        Group = 1,
         Short = 2,
         Special = 3
     }

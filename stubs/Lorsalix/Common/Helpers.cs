@@ -14,9 +14,9 @@ namespace Lorsalix.App.Common
         /// <summary>
         /// After the task: onError with what it threw (if it failed), then onFinally; either may be null.
         /// </summary>
-        public static Task Finally(Task task, Action<Exception> onError, Action onFinally)
+        public static void Finally(Task task, Action<Exception> onError, Action onFinally)
         {
-            return task.ContinueWith(t =>
+            task.ContinueWith(t =>
             {
                 try
                 {

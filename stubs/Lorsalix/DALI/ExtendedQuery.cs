@@ -35,12 +35,12 @@ namespace Lorsalix.App.DALI.Common.ExtendedQuery
 
         public byte Result { get; set; }
 
-        public virtual bool IsEditable
+        public bool IsEditable
         {
             get { return false; }
         }
 
-        public virtual bool IsClearable
+        public bool IsClearable
         {
             get { return false; }
         }

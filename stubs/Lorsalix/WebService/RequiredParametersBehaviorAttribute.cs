@@ -11,7 +11,7 @@ namespace Lorsalix.App.WebService.Attributes
     /// On a service contract: refuses every call of its operations in which a parameter is
     /// missing (null), with a fault that names the parameter.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class)]
+    [AttributeUsage(AttributeTargets.Interface)]
     public class RequiredParametersBehaviorAttribute : Attribute, IContractBehavior
     {
         public void AddBindingParameters(ContractDescription contractDescription, ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)

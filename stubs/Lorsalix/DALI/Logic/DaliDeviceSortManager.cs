@@ -67,16 +67,16 @@ namespace Lorsalix.App.DALI.Logic
         /// address (OnDeviceAddressSwapped, with both devices at their new addresses). Then the
         /// next address, or the end of the sort when no device is left.
         /// </summary>
-        public bool Assign(IDALIDevice device)
+        public void Assign(IDALIDevice device)
         {
-            if (!IsSorting) return false;
+            if (!IsSorting) return;
 
             if (device.Address != TargetAddress)
             {
                 if (!_DeviceManager.SwapAddress((byte)device.Address, TargetAddress))
                 {
                     Complete(false, string.Format("Failed to give address {0} to the device at {1}.", TargetAddress, device.Address));
-                    return false;
+                    return;
                 }
 
                 var other = _Unsorted.FirstOrDefault(d => d.Address == TargetAddress);
@@ -94,12 +94,11 @@ namespace Lorsalix.App.DALI.Logic
             if (!_Unsorted.Any())
             {
                 Complete(true, "Sorting completed.");
-                return true;
+                return;
             }
 
             TargetAddress++;
             _Dial.ShowTarget(TargetAddress, _Unsorted);
-            return true;
         }
 
         public void StopSort()

@@ -30,8 +30,6 @@ namespace Lorsalix.App.DALI.Logic
             _Devices = devices;
         }
 
-        public bool IsHushed { get; private set; }
-
         public void SendCommand(byte address, byte command)
         {
             _Devices.SendCommand(address, command);
@@ -45,7 +43,6 @@ namespace Lorsalix.App.DALI.Logic
         public void Hush()
         {
             _Devices.SendCommand(Broadcast, CommandOff);
-            IsHushed = true;
         }
 
         /// <summary>
@@ -54,7 +51,6 @@ namespace Lorsalix.App.DALI.Logic
         public void DisableHush()
         {
             _Devices.SendCommand(Broadcast, CommandRecallMax);
-            IsHushed = false;
         }
     }
 }

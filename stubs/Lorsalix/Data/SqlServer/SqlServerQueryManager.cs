@@ -8,15 +8,15 @@ namespace Lorsalix.App.Data.SqlServer
 
     public class SqlServerQueryManager
     {
-        /// <summary>Runs one statement with its parameters and returns the number of rows it changed.</summary>
-        public int ExecuteNonQuery(SqlServerConnectionInfo connectionInfo, string sql, params SqlParameter[] parameters)
+        /// <summary>Runs one statement with its parameters.</summary>
+        public void ExecuteNonQuery(SqlServerConnectionInfo connectionInfo, string sql, params SqlParameter[] parameters)
         {
             using (var connection = new SqlConnection(connectionInfo.GetConnectionString()))
             using (var command = new SqlCommand(sql, connection))
             {
                 command.Parameters.AddRange(parameters);
                 connection.Open();
-                return command.ExecuteNonQuery();
+                command.ExecuteNonQuery();
             }
         }
 
