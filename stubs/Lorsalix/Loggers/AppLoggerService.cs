@@ -10,6 +10,8 @@ namespace Lorsalix.App.Common.Loggers
 
         void Debug(string message);
 
+        void Info(string message);
+
         void Warn(string message);
 
         void Error(string message);
@@ -40,6 +42,8 @@ namespace Lorsalix.App.Common.Loggers
             public void Trace(string message) { System.Diagnostics.Trace.WriteLine(message, "Trace"); }
 
             public void Debug(string message) { System.Diagnostics.Trace.WriteLine(message, "Debug"); }
+
+            public void Info(string message) { System.Diagnostics.Trace.TraceInformation(message); }
 
             public void Warn(string message) { System.Diagnostics.Trace.TraceWarning(message); }
 

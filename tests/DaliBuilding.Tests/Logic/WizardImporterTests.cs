@@ -177,6 +177,8 @@ namespace DaliBuilding.Tests.Logic
 
             public void Debug(string message) { Next.Debug(message); }
 
+            public void Info(string message) { Next.Info(message); }
+
             public void Warn(string message) { Next.Warn(message); }
 
             public void Error(string message) { lock (Messages) { Messages.Add(message); } Next.Error(message); }
