@@ -8,6 +8,7 @@ namespace Dali.Common
   using Lorsalix.App.Common;
 
   using Dali.Data;
+  using Dali.LineControllerPrime;
 
   /// <summary>
   /// A line controller in the firmware upgrade queue. Upgrade sends the firmware file to the
@@ -23,7 +24,7 @@ namespace Dali.Common
     /// frame with no bytes after the offset ends the image. The controller acknowledges each
     /// frame with one reply.
     /// </summary>
-    public const string FirmwareCommand = "250";
+    public const int FirmwareCommand = 250;
 
     public const int FirmwareChunkSize = 256;
 
@@ -178,7 +179,7 @@ namespace Dali.Common
     private static string FirmwareFrame(byte[] image, int offset)
     {
       string body = offset.ToString("X6") + string.Concat(image.Skip(offset).Take(FirmwareChunkSize).Select(b => b.ToString("X2")));
-      return "$000" + FirmwareCommand + body.Length.ToString("000") + body + "00*";
+      return DCBMPrime.Frame(FirmwareCommand, body);
     }
 
     private UpgradeStatus UpdateStatus(UpgradeStatus status, string text)

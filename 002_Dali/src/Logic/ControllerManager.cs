@@ -6,6 +6,7 @@ using Lorsalix.App.Common.Exceptions;
 
 using Dali.Common;
 using Dali.Data;
+using Dali.LineControllerPrime;
 
 namespace Dali.Logic
 {
@@ -76,7 +77,7 @@ namespace Dali.Logic
                 + LittleEndian(port) + LittleEndian(controller.ControllerId) + "000"
                 + Fit(controller.Description, 30) + Fit(controller.Address, 10) + controller.SiteId.ToString("0000000000")
                 + Fit(controller.LineA, 10) + Fit(controller.LineB, 10);
-            return "$000" + CMD_SET_DETAILS.ToString("000") + body.Length.ToString("000") + body + "00*";
+            return DCBMPrime.Frame(CMD_SET_DETAILS, body);
         }
 
         private static void CheckIpAddress(string value, string name, bool required)

@@ -151,14 +151,8 @@ namespace DaliBuilding.Applications.ViewModels
                 {
                     _GroupTimerModel = value;
                     RaisePropertyChanged(() => GroupTimerModel);
-                    RaisePropertyChanged(() => IsGroupTimer);
                 }
             }
-        }
-
-        public bool IsGroupTimer
-        {
-            get { return _GroupTimerModel != null; }
         }
 
         /// <summary>
