@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using System.Windows.Input;
 
 using Lorsalix.App.Common;
