@@ -1082,6 +1082,7 @@ namespace DaliBuilding.Applications.ViewModels
         {
             GroupedDevices = new ListCollectionView(_Devices);
 
+            GroupedDevices.GroupDescriptions.Add(_GroupByLineDescriptor);
             GroupedDevices.SortDescriptions.Add(_SortDescriptor);
             GroupedDevices.Filter = FilterDevices;
 
