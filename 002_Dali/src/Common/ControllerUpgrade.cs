@@ -131,8 +131,11 @@ namespace Dali.Common
       {
         byte[] image = File.ReadAllBytes(FirmwareFileName);
 
+        // As SyncItem.Connect: through the comms service (and its licence restriction) when
+        // there is one, otherwise a socket of its own.
         socket = new DaliSocket { IPAddress = Data.IPAddress };
-        if (!socket.Open())
+        var commService = DaliCommServiceHelper.DefaultService;
+        if (commService != null ? !commService.GetOpenedSocket(Data.ControllerId, out socket) : !socket.Open())
         {
           return UpdateStatus(UpgradeStatus.Failed, string.Format("Unable to connect to controller at {0}.", Data.IPAddress));
         }

@@ -111,11 +111,22 @@ namespace Dali.Common
       return socket.Open() ? CommunicationStatus.Ready : CommunicationStatus.Offline;
     }
 
+    /// <summary>
+    /// Opens (or reuses) the stored controller's socket; a controller the licence restriction
+    /// refuses is not opened.
+    /// </summary>
     public bool GetOpenedSocket(int controllerId, out DaliSocket openedSocket)
     {
+      openedSocket = null;
+      var controller = ControllerInfo.FindById(controllerId);
+      if (controller == null || (_LicenseRestriction != null && !_LicenseRestriction.CheckLicense(controllerId)))
+      {
+        return false;
+      }
       lock (_SyncRoot)
       {
-        return _Sockets.TryGetValue(controllerId, out openedSocket) && openedSocket.IsOpen();
+        openedSocket = GetSocket(controller);
+        return EnsureDuplexConnection(openedSocket);
       }
     }
 

@@ -260,8 +260,8 @@ namespace Dali.LineControllerPrime
         protected bool Connect()
         {
             CurrentProgressStatus.StartProgressing("Connecting to Controller..");
-            // When the shared communication service exists, its already-open socket for this
-            // controller is reused. Otherwise this instance opens its own socket by IP address.
+            // When the shared communication service exists, it opens (or reuses) its socket for
+            // this controller. Otherwise this instance opens its own socket by IP address.
             if (DaliCommServiceHelper.DefaultService != null)
             {
                 DaliSocket socket;

@@ -56,9 +56,8 @@ namespace Dali.Logic
             byte[] modelBytes;
             DaliQueryResult res = QueryHelper.QueryBallast((byte)device.Address, out modelBytes);
 
-            // Both outcomes, a response and no response, mean the bus handled the query. Only
-            // other results are treated as the device being missing.
-            if (res != DaliQueryResult.ResponseReceived && res != DaliQueryResult.NoResponseReceived)
+            // Anything but a response means no device answers at this address.
+            if (res != DaliQueryResult.ResponseReceived)
                 throw new DaliException(string.Format("Failed to sync '{0}': device not found.", device.Code), true);
 
             // === update ballast

@@ -30,7 +30,6 @@ namespace Lorsalix.App.Common
         On = 5,
         OnThenOff = 6,
         Missing = 7,
-        NoResponseReceived = NoReply,
         ResponseReceived = Ok
     }
 

@@ -2,11 +2,13 @@ namespace DaliBuilding.Tests.Applications
 {
     using System.Collections.Generic;
     using System.ComponentModel.Composition.Hosting;
+    using System.Linq;
     using System.Threading;
     using Dali.Common;
     using Dali.Common.License;
     using Dali.Common.License.DataProxy;
     using Dali.Data;
+    using Dali.LineControllerPrime;
     using DaliBuilding.Applications.Common;
     using DaliBuilding.Applications.Common.License.DataProxy;
     using DaliBuilding.Applications.ViewModels;
@@ -20,7 +22,8 @@ namespace DaliBuilding.Tests.Applications
     /// The sync queue, handed a controller as the sync prompt queues it
     /// (SyncSettingsViewModel.AddToQueue; the prompt then selects the queue in the tree, which
     /// needs DeviceListViewModel and so WPF's CollectionView), with the licence the program builds
-    /// on a machine with no dongle (controller 145 on 127.0.0.145).
+    /// on a machine with no dongle (controller 145 on 127.0.0.145), or with the comms service
+    /// (controllers 152 and 153 on 127.0.0.152-153).
     /// </summary>
     [Collection("Database")]
     public class SyncListViewModelTests
@@ -79,11 +82,55 @@ namespace DaliBuilding.Tests.Applications
             }
         }
 
+        [Fact]
+        public void QueuedSyncsReachControllersNeverUsedBeforeAndOneQueuedAgain()
+        {
+            using (var first = new StandInController("127.0.0.152", 152, 1))
+            using (var second = new StandInController("127.0.0.153", 153, 1))
+            {
+                first.Start();
+                second.Start();
+                ProgramFactory.Initialise(new CompositionContainer());
+                var viewModel = new SyncListViewModel(new SyncListView());
+                var completed = new SemaphoreSlim(0);
+                viewModel.SyncCompleted += (site, id, success, message, errors) => completed.Release();
+                new ControllerInfo { SiteId = 1, ControllerId = 152, IPAddress = "127.0.0.152" }.Save();
+                new ControllerInfo { SiteId = 1, ControllerId = 153, IPAddress = "127.0.0.153" }.Save();
+                var infos = new[] { 152, 153, 153 }.Select(id => new ControllerSyncInfo
+                {
+                    Controller = ControllerInfo.FindById(id),
+                    IncludeControllerLocation = true,
+                    LinesIncluded = new List<DaliLine> { DaliLine.LineA }
+                }).ToList();
+                string failure;
+
+                var previous = DaliCommServiceHelper.DefaultService;
+                DaliCommServiceHelper.Initialise(new CompositionContainer(new TypeCatalog(typeof(DaliCommService))));
+                try
+                {
+                    Assert.True(viewModel.AddToQueue(infos[0], out failure));
+                    Assert.True(viewModel.AddToQueue(infos[1], out failure));
+                    Assert.True(completed.Wait(60000) && completed.Wait(60000), "no SyncCompleted");
+                    Assert.True(viewModel.AddToQueue(infos[2], out failure));
+                    Assert.True(completed.Wait(60000), "no SyncCompleted");
+                }
+                finally
+                {
+                    DaliCommServiceHelper.DefaultService.Close();
+                    DaliCommServiceHelper.Initialise(previous);
+                }
+
+                Assert.All(infos, info => Assert.Equal(ControllerSyncInfoResult.Success, info.ResultState));
+                Assert.Single(first.FramesReceived(), f => f.Command == DCBMPrime.CMD_SUNRISE_SUNSET.ToString("000"));
+                Assert.Equal(2, second.FramesReceived().Count(f => f.Command == DCBMPrime.CMD_SUNRISE_SUNSET.ToString("000")));
+            }
+        }
+
         /// <summary>
         /// The licence manager as ApplicationController.InitLicensingModule builds it (before the
         /// tree is loaded), on a machine with no dongle.
         /// </summary>
-        private static SentinelV1LicenseManager NoDongleLicence()
+        internal static SentinelV1LicenseManager NoDongleLicence()
         {
             var dongle = new DongleSupport();
             dongle.DongleInitialise();

@@ -14,8 +14,9 @@ namespace DaliBuilding.Tests.Comms
 
     /// <summary>
     /// The controller firmware upgrade queue against line controller stand-ins (127.0.0.90 to
-    /// 127.0.0.99).
+    /// 127.0.0.99, and 127.0.0.151 behind the licence).
     /// </summary>
+    [Collection("Database")]
     public class FirmwareUpgradeTests : IDisposable
     {
         // Holds the bytes '$' and '*' that end a frame if sent raw; its length is no whole
@@ -105,6 +106,31 @@ namespace DaliBuilding.Tests.Comms
                 Assert.True(nextStarted);
                 Assert.True(firstUpgrade.Completed && secondUpgrade.Completed);
                 Assert.Equal(_Image, second.FirmwareImage);
+            }
+        }
+
+        [Fact]
+        public void UpgradeOfAControllerTheLicenceRefusesSendsNothing()
+        {
+            using (var controller = Start("127.0.0.151", 151))
+            {
+                new ControllerInfo { SiteId = 1, ControllerId = 151, IPAddress = "127.0.0.151" }.Save();
+                var service = new DaliCommService();
+                service.UpdateLicenseRestriction(Applications.SyncListViewModelTests.NoDongleLicence());
+                var upgrade = Upgrade("127.0.0.151");
+                var previous = DaliCommServiceHelper.DefaultService;
+                DaliCommServiceHelper.Initialise(service);
+                try
+                {
+                    Assert.Equal(UpgradeStatus.Failed, upgrade.Upgrade());
+                }
+                finally
+                {
+                    DaliCommServiceHelper.Initialise(previous);
+                }
+
+                Assert.True(upgrade.Failed);
+                Assert.False(controller.WaitForFrame(f => true, 500));
             }
         }
 

@@ -106,6 +106,22 @@ namespace DaliBuilding.Tests.Devices
         }
 
         [Fact]
+        public void EcgSettingsForAnAddressWithNoDeviceFailAsNotFoundAndAreNotSent()
+        {
+            using (var controller = Start("127.0.0.150", DaliDevice.Ecg(4)))
+            {
+                var manager = new ECGManager();
+                manager.StartUpdateSource(new ControllerInfo { IPAddress = "127.0.0.150" }, DaliLine.LineA);
+
+                var error = Assert.Throws<DaliException>(() => manager.Write(new Point { Address = 9, Line = 0 }, new BMBallast()));
+
+                Assert.Equal("Failed to sync 'PA09': device not found.", error.Message);
+                Assert.DoesNotContain(controller.FramesReceived(), f => f.AddressByte == 0xA3);
+                manager.CommsInterface.Disconnect();
+            }
+        }
+
+        [Fact]
         public void SwitchSettingsWrittenReadBackAndUnchangedOnesAreNotWritten()
         {
             using (var controller = Start("127.0.0.84", DaliDevice.Switch(1, 2)))

@@ -44,8 +44,10 @@ namespace DaliBuilding.Tests.Sync
                 var group = new Group { SiteId = 1, ControllerId = 70, Id = 3, Code = "GA03", Description = "hall", Enabled = true };
                 group.Save();
                 new GroupDevice { GroupId = group.GroupId, DeviceId = ecgPoint.PointId }.Save();
+                var timer = new Dali.Data.Timer { SiteId = 1, ControllerId = 70, Id = 5, Code = "TMR05", Enabled = true, StartDate = new DateTime(2026, 3, 4), Duration = 2, Mask = 0x7F, StartTime = 0x1234, Style = 1, EndTime = 0x2345, Interval = 0x10 };
+                timer.Save();
+                new GroupTimer { GroupId = group.GroupId, TimerId = timer.TimerId, Mask = "8000" }.Save();
                 group.Save();
-                new Dali.Data.Timer { SiteId = 1, ControllerId = 70, Id = 5, Code = "TMR05", Enabled = true, StartDate = new DateTime(2026, 3, 4), Duration = 2, Mask = 0x7F, StartTime = 0x1234, Style = 1, EndTime = 0x2345, Interval = 0x10 }.Save();
                 new Holiday { SiteId = 1, ControllerId = 70, Id = 2, Code = "HOL02", Enabled = true, StartDate = new DateTime(2026, 12, 25), Duration = 3 }.Save();
                 new Sequence { SiteId = 1, ControllerId = 70, Id = 2, Code = "SEQ02", Enabled = true, Steps = "0A0B0C" }.Save();
                 new ActionList { SiteId = 1, ControllerId = 70, Id = 4, Code = "LST04", Enabled = true, Length = 2, Flags = 1, Actions = "1122" }.Save();
@@ -74,6 +76,7 @@ namespace DaliBuilding.Tests.Sync
                 Assert.Equal("005" + "80" + "02" + "06", controller.Stored("041", "005"));
                 Assert.Equal("003" + "0000000000000020", controller.Stored("125", "003"));
                 Assert.StartsWith("0031", controller.Stored("120", "003"));
+                Assert.Equal(new[] { "003" + "005" + "00" + "80" }, frames.Where(f => f.Command == "121" && f.Body.StartsWith("003")).Select(f => f.Body));
                 Assert.Equal("0051260304020" + "7F" + "01234" + "1" + "02345" + "00010", controller.Stored("061", "005"));
                 Assert.Equal("0021261225" + "03", controller.Stored("071", "002"));
                 Assert.Equal("002" + "0A0B0C".PadRight(64, '0'), controller.Stored("091", "002"));
