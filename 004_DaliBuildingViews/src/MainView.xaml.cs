@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
@@ -71,6 +72,26 @@ namespace DaliBuilding.Views
             }
 
             return source as TreeViewItem;
+        }
+
+        /// <summary>
+        /// Runs the view model's closing command, which the window's Tag binds. While the command
+        /// can't execute (the active screen refuses to deactivate) the window stays open.
+        /// </summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            var closingCommand = Tag as ICommand;
+            if (closingCommand != null)
+            {
+                if (closingCommand.CanExecute(null))
+                {
+                    closingCommand.Execute(null);
+                }
+                else
+                {
+                    e.Cancel = true;
+                }
+            }
         }
 
         #endregion Event Handlers

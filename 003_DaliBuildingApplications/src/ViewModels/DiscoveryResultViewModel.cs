@@ -17,18 +17,22 @@ namespace DaliBuilding.Applications.ViewModels
     /// <summary>
     /// The controllers found by a discovery (all, with or without alarm, by level, by IP range).
     /// Found controllers are listed, not stored; saving one stores it and raises ControllerAdded.
+    /// The main window shows it when the tree selects the discovery result node.
     /// </summary>
     [Export]
-    public class DiscoveryResultViewModel : ViewModel<IDiscoveryResultView>, IProgressTrackable
+    public class DiscoveryResultViewModel : ActivatableViewModel<IDiscoveryResultView>, IProgressTrackable
     {
         #region FIELDS
 
-        private readonly DiscoveryManager _DiscoveryManager;
+        /// <summary>
+        /// One manager for every kind of discovery, so CanDiscover sees a run of any kind. Made
+        /// before the base constructor wires the commands, as the stop command takes it.
+        /// </summary>
+        private readonly DiscoveryManager _DiscoveryManager = new DiscoveryManager();
 
         private AsyncObservableCollection<ControllerInfo> _DiscoveredControllers;
         private ControllerInfo _SelectedController;
         private bool _IsDiscoveryResultAvailable;
-        private bool _IsBusy;
 
         private ICommand _FindAllCommand;
         private ICommand _FindWithAlarmCommand;
@@ -36,7 +40,6 @@ namespace DaliBuilding.Applications.ViewModels
         private ICommand _FindByLevelCommand;
         private ICommand _SaveCommand;
         private ICommand _SaveAllCommand;
-        private ICommand _StopTaskCommand;
 
         public event NewControllerAddedHandler ControllerAdded;
 
@@ -51,12 +54,8 @@ namespace DaliBuilding.Applications.ViewModels
             CurrentProgressStatus = new ProgressStatus();
             _DiscoveredControllers = new AsyncObservableCollection<ControllerInfo>();
 
-            // One manager for every kind of discovery, so CanDiscover sees a run of any kind.
-            _DiscoveryManager = new DiscoveryManager();
             _DiscoveryManager.ControllerDiscovered += DiscoveryManager_ControllerDiscovered;
             _DiscoveryManager.DiscoveryCompleted += DiscoveryManager_DiscoveryCompleted;
-
-            WireCommands();
         }
 
         #endregion
@@ -94,21 +93,6 @@ namespace DaliBuilding.Applications.ViewModels
                 {
                     _IsDiscoveryResultAvailable = value;
                     RaisePropertyChanged(() => IsDiscoveryResultAvailable);
-                }
-            }
-        }
-
-        public IProgressStatus CurrentProgressStatus { get; protected set; }
-
-        public bool IsBusy
-        {
-            get { return _IsBusy; }
-            protected set
-            {
-                if (_IsBusy != value)
-                {
-                    _IsBusy = value;
-                    RaisePropertyChanged(() => IsBusy);
                 }
             }
         }
@@ -194,19 +178,6 @@ namespace DaliBuilding.Applications.ViewModels
             }
         }
 
-        public ICommand StopTaskCommand
-        {
-            get { return _StopTaskCommand; }
-            set
-            {
-                if (_StopTaskCommand != value)
-                {
-                    _StopTaskCommand = value;
-                    RaisePropertyChanged(() => StopTaskCommand);
-                }
-            }
-        }
-
         #endregion
 
         #region PUBLIC METHOD
@@ -246,7 +217,7 @@ namespace DaliBuilding.Applications.ViewModels
 
         #region PRIVATE METHOD
 
-        protected void WireCommands()
+        protected override void WireCommands()
         {
             _FindAllCommand = new DelegateCommand(() => Discover("Discovering all controllers..", () => _DiscoveryManager.FindAll(false)));
             _FindWithAlarmCommand = new DelegateCommand(() => Discover("Discovering controllers with alarm..", () => _DiscoveryManager.FindWithAlarm(false)));

@@ -65,6 +65,8 @@ namespace DaliBuilding.Applications.ViewModels
 		private ICommand _RefreshConnectionCommand;
 		private ICommand _MainWindowClosingCommand;
 		private ICommand _ViewHelpCommand;
+		private ICommand _ViewAboutCommand;
+		private ICommand _ViewSchedulerOptionsCommand;
 
 		private ViewModel _ActiveViewModel;
 		private object _ContentView;
@@ -188,6 +190,8 @@ namespace DaliBuilding.Applications.ViewModels
 			ShowQuickSearchCommand = new DelegateCommand(ShowQuickSearch);
 			RefreshConnectionCommand = new DelegateCommand(RefreshConnection);
 			MainWindowClosingCommand = new DelegateCommand(MainWindowClose, CanMainWindowClose);
+			ViewAboutCommand = new DelegateCommand(ViewAbout);
+			ViewSchedulerOptionsCommand = new DelegateCommand(ViewSchedulerOptions);
 		}
 
 		public ICommand ExitCommand
@@ -429,6 +433,38 @@ namespace DaliBuilding.Applications.ViewModels
 				{
 					_ViewHelpCommand = value;
 					RaisePropertyChanged(() => ViewHelpCommand);
+				}
+			}
+		}
+
+		public ICommand ViewAboutCommand
+		{
+			get
+			{
+				return _ViewAboutCommand;
+			}
+			set
+			{
+				if (_ViewAboutCommand != value)
+				{
+					_ViewAboutCommand = value;
+					RaisePropertyChanged(() => ViewAboutCommand);
+				}
+			}
+		}
+
+		public ICommand ViewSchedulerOptionsCommand
+		{
+			get
+			{
+				return _ViewSchedulerOptionsCommand;
+			}
+			set
+			{
+				if (_ViewSchedulerOptionsCommand != value)
+				{
+					_ViewSchedulerOptionsCommand = value;
+					RaisePropertyChanged(() => ViewSchedulerOptionsCommand);
 				}
 			}
 		}
@@ -1402,6 +1438,29 @@ namespace DaliBuilding.Applications.ViewModels
 			{
 				scheduleManagerViewModel.RefreshScheduleList();
 				scheduleManagerViewModel.Activate();
+			}
+		}
+
+		/// <summary>
+		/// The About screen's OK goes back to the empty screen.
+		/// </summary>
+		protected void ViewAbout()
+		{
+			var aboutViewModel = ViewModelFactory.DefaultFactory.Get<AboutViewModel>();
+			if (aboutViewModel != null)
+			{
+				aboutViewModel.OKCommand = new DelegateCommand(() => ActivateEmptyScreen());
+				aboutViewModel.Activate();
+			}
+		}
+
+		protected void ViewSchedulerOptions()
+		{
+			var schedulerOptionsViewModel = ViewModelFactory.DefaultFactory.Get<SchedulerOptionsViewModel>();
+			if (schedulerOptionsViewModel != null)
+			{
+				schedulerOptionsViewModel.RefreshConfigurationSettings();
+				schedulerOptionsViewModel.Activate();
 			}
 		}
     }
