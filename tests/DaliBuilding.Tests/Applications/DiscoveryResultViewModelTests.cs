@@ -4,11 +4,8 @@ namespace DaliBuilding.Tests.Applications
     using System.ComponentModel.Composition;
     using System.ComponentModel.Composition.Hosting;
     using System.Linq;
-    using System.Net;
-    using System.Reflection;
     using System.Threading;
     using System.Waf.Applications;
-    using Dali.Common;
     using Dali.Data;
     using DaliBuilding.Applications.ViewModels;
     using DaliBuilding.Applications.Views;
@@ -61,44 +58,33 @@ namespace DaliBuilding.Tests.Applications
         /// The toolbar's Find All as MainViewModel.InitialiseToolbar runs it; the tree then selects
         /// the discovery result node and the main window activates its view-model
         /// (ActivateSelectedTreeNode), which needs WPF here, so the test activates it as that does.
-        /// The tests' broadcast address reaches no stand-in: the discovery goes to this one's
-        /// (controller 190 on 127.0.0.190).
+        /// The tests' broadcast address (App.config) is this stand-in's, controller 190 on 127.0.0.190.
         /// </summary>
         [Fact]
         public void FindAllShowsTheResultAndSaveAllStoresIt()
         {
-            var broadcast = typeof(DaliUDP).GetField("BROADCAST_ADDRESS", BindingFlags.NonPublic | BindingFlags.Static);
-            var previous = broadcast.GetValue(null);
-            broadcast.SetValue(null, IPAddress.Parse("127.0.0.190"));
-            try
+            using (var controller = new StandInController("127.0.0.190", 190, 1))
             {
-                using (var controller = new StandInController("127.0.0.190", 190, 1))
-                {
-                    controller.Start();
-                    var container = new CompositionContainer(new TypeCatalog(typeof(DiscoveryResultViewModel)));
-                    container.ComposeExportedValue<IDiscoveryResultView>(new DiscoveryResultView());
-                    MainViewModel mainViewModel = null;
-                    mainViewModel = ProgramFactory.Initialise(container, new DelegateCommand(p => mainViewModel.Activate(p as ViewModel)));
-                    var viewModel = ViewModelFactory.DefaultFactory.Get<DiscoveryResultViewModel>();
+                controller.Start();
+                var container = new CompositionContainer(new TypeCatalog(typeof(DiscoveryResultViewModel)));
+                container.ComposeExportedValue<IDiscoveryResultView>(new DiscoveryResultView());
+                MainViewModel mainViewModel = null;
+                mainViewModel = ProgramFactory.Initialise(container, new DelegateCommand(p => mainViewModel.Activate(p as ViewModel)));
+                var viewModel = ViewModelFactory.DefaultFactory.Get<DiscoveryResultViewModel>();
 
-                    Assert.True(viewModel.CanDiscover());
-                    viewModel.FindAllCommand.Execute(null);
-                    viewModel.Activate();
+                Assert.True(viewModel.CanDiscover());
+                viewModel.FindAllCommand.Execute(null);
+                viewModel.Activate();
 
-                    Assert.Same(viewModel.View, mainViewModel.ContentView);
-                    Assert.Same(viewModel.StopTaskCommand, mainViewModel.StopTaskCommand);
-                    Assert.True(SpinWait.SpinUntil(() => !viewModel.IsBusy, 30000));
-                    Assert.Equal("127.0.0.190", Assert.Single(viewModel.DiscoveredControllers).IPAddress);
-                    Assert.Null(ControllerInfo.FindById(190));
+                Assert.Same(viewModel.View, mainViewModel.ContentView);
+                Assert.Same(viewModel.StopTaskCommand, mainViewModel.StopTaskCommand);
+                Assert.True(SpinWait.SpinUntil(() => !viewModel.IsBusy, 30000));
+                Assert.Equal("127.0.0.190", Assert.Single(viewModel.DiscoveredControllers).IPAddress);
+                Assert.Null(ControllerInfo.FindById(190));
 
-                    viewModel.SaveAllCommand.Execute(null);
+                viewModel.SaveAllCommand.Execute(null);
 
-                    Assert.Equal("127.0.0.190", ControllerInfo.FindById(190).IPAddress);
-                }
-            }
-            finally
-            {
-                broadcast.SetValue(null, previous);
+                Assert.Equal("127.0.0.190", ControllerInfo.FindById(190).IPAddress);
             }
         }
     }
