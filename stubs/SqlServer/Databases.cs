@@ -43,7 +43,7 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>CREATE DATABASE: a new SQLite file, set up as the --db file is, and listed in the --db file.</summary>
+        /// <summary>CREATE DATABASE: a new SQLite file, set up as the --db file is, and listed in the --db file (user databases from database_id 5).</summary>
         public void Create(string name)
         {
             lock (gate)
@@ -53,7 +53,7 @@ namespace SqlServerStandIn
                 foreach (var suffix in new[] { "", "-wal", "-shm" }) File.Delete(path + suffix);
                 using (Open(path, out var catalog)) databases[name] = (path, catalog);
                 using var main = Open(MainPath, out _);
-                Lite.Exec(main.Handle, "INSERT INTO __sqlserver_databases VALUES (?1, (SELECT max(database_id) + 1 FROM __sqlserver_databases), ?2)", name, path);
+                Lite.Exec(main.Handle, "INSERT INTO __sqlserver_databases VALUES (?1, (SELECT max(max(database_id) + 1, 5) FROM __sqlserver_databases), ?2)", name, path);
             }
         }
 

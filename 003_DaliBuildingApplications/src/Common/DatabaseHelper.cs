@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Xml.Serialization;
 using Dali.Common;
 using DrameDex;
+using Lorsalix.App.Common.Exceptions;
 using Lorsalix.App.Common.Update;
 using Lorsalix.App.Data.SqlServer;
 
@@ -118,14 +119,14 @@ namespace DaliBuilding.Applications.Common
         #region Creation
         /// <summary>
         /// Creates the database on the server (its files in databaseFilePath) from the install manifest and
-        /// writes the default data. Throws a DaliException when it can't.
+        /// writes the default data. Throws an AppException, whose message its callers show, when it can't.
         /// </summary>
         public static void CreateNewDatabase(string serverName, bool isIntegratedSecurity, string username, string password, string databaseName, string databaseFilePath)
         {
             InstallManifest manifest = RetrieveManifest<InstallManifest>(InstallResourcePrefix + ".install.xml");
             if (manifest == null)
             {
-                throw new DaliException("Failed to create database. Install information can not be retrieved.");
+                throw new AppException("Failed to create database. Install information can not be retrieved.", true);
             }
             manifest.ResourceProvider = new EmbeddedManifestResourceProvider(InstallResourcePrefix, typeof(DatabaseHelper).Assembly);
 
@@ -139,7 +140,7 @@ namespace DaliBuilding.Applications.Common
             };
             if (!new SqlDatabaseConstructor(queryManager).CreateLatestDatabase(connectionInfo, databaseName, databaseFilePath, manifest))
             {
-                throw new DaliException(string.Format("Failed to create database '{0}' on server '{1}'.", databaseName, serverName));
+                throw new AppException(string.Format("Failed to create database '{0}' on server '{1}'.", databaseName, serverName), true);
             }
 
             connectionInfo.DatabaseName = databaseName;

@@ -1,11 +1,17 @@
 namespace DaliBuilding.Tests.Data
 {
+    using System.ComponentModel.Composition;
+    using System.ComponentModel.Composition.Hosting;
     using System.Data.SqlClient;
     using System.Linq;
+    using System.Threading;
     using System.Xml.Serialization;
     using Dali.Data;
     using DaliBuilding.Applications.Common;
+    using DaliBuilding.Applications.ViewModels;
+    using DaliBuilding.Applications.Views;
     using DaliBuilding.Tests.Support;
+    using Lorsalix.App.Common;
     using Lorsalix.App.Common.Update;
     using Lorsalix.App.Data.SqlServer;
     using Xunit;
@@ -91,6 +97,71 @@ namespace DaliBuilding.Tests.Data
             Assert.False(shouldUpgrade);
             Assert.Equal(string.Format("Database 'NoSuchDatabase' can not be opened on server '{0}'. Check that it exists and that the login may use it.",
                 _Fixture.DataSource), message);
+        }
+
+        [Fact]
+        public void DatabasesCreatedOnAFreshServerAreBothListed()
+        {
+            // the stand-in started without --database, as a new user's server
+            using (var server = new SqlServerFixture("14348"))
+            {
+                string serverName = new SqlConnectionStringBuilder(server.ConnectionString).DataSource;
+                DatabaseHelper.CreateNewDatabase(serverName, false, _Fixture.UserID, _Fixture.Password, "DALIBuildingsA2", string.Empty);
+                DatabaseHelper.CreateNewDatabase(serverName, false, _Fixture.UserID, _Fixture.Password, "DALIBuildingsA2b", string.Empty);
+
+                Assert.Equal(new[] { "DALIBuildingsA2", "DALIBuildingsA2b" }, DatabaseHelper.GetDatabaseNames(serverName).OrderBy(name => name));
+            }
+        }
+
+        [Export(typeof(IMainView)), Export(typeof(IDatabaseInitialisationView)), Export(typeof(ICreateDatabaseParamView)), Export(typeof(IDatabaseSettingsView))]
+        public class View : IMainView, IDatabaseInitialisationView, ICreateDatabaseParamView, IDatabaseSettingsView
+        {
+            public object DataContext { get; set; }
+
+            public void Show() { }
+
+            public void Close() { }
+
+            public void ShowDialog(object owner) { }
+
+            public void Hide() { }
+        }
+
+        [Fact]
+        public void TakenNameFailsOnTheFirstRunScreenWithTheServersMessageAndTheDatabaseIsKept()
+        {
+            DatabaseHelper.CreateNewDatabase(_Fixture.DataSource, false, _Fixture.UserID, _Fixture.Password, "Taken", string.Empty);
+            using (var db = new DALIBuildings(ConnectionString("Taken")))
+            {
+                db.ControllerInfo.InsertOnSubmit(new ControllerInfo { SiteId = 1, ControllerId = 302, IPAddress = "127.0.0.111", Description = "kept" });
+                db.SubmitChanges();
+            }
+            // as start-up makes them: the settings screen (MainViewModel.Initialise), then the first-run screen
+            ProgramFactory.Initialise(new CompositionContainer(new TypeCatalog(typeof(View), typeof(MainViewModel),
+                typeof(CreateDatabaseParamViewModel), typeof(DatabaseSettingsViewModel), typeof(DatabaseInitialisationViewModel))));
+            ViewModelFactory.DefaultFactory.Get<DatabaseSettingsViewModel>();
+            var screen = ViewModelFactory.DefaultFactory.Get<DatabaseInitialisationViewModel>();
+
+            // Create new database, the dialog filled in, Create
+            screen.CreateNewDatabaseCommand.Execute(null);
+            var dialog = ViewModelFactory.DefaultFactory.Get<CreateDatabaseParamViewModel>();
+            dialog.ServerName = _Fixture.DataSource;
+            dialog.NewDatabaseName = "Taken";
+            dialog.IsIntegratedSecurity = false;
+            dialog.Username = _Fixture.UserID;
+            dialog.Password = _Fixture.Password;
+            dialog.NewDatabaseFilePath = string.Empty;
+            dialog.CreateCommand.Execute(null);
+
+            Assert.True(SpinWait.SpinUntil(() => !string.IsNullOrEmpty(screen.CurrentProgressStatus.Message), 30000));
+            Assert.Equal(ActionStatus.Interrupted, screen.CurrentProgressStatus.Result);
+            // (Mono's SqlException.Message repeats the server's message after it; the program shows it on Windows)
+            Assert.StartsWith("Database 'Taken' already exists. Choose a different database name.", screen.CurrentProgressStatus.Message);
+            using (var db = new DALIBuildings(ConnectionString("Taken")))
+            {
+                Assert.Equal("kept", db.ControllerInfo.Single(c => c.ControllerId == 302).Description);
+                Assert.Equal(25, db.ActionInfo.Count());
+            }
         }
 
         private string ConnectionString(string database)

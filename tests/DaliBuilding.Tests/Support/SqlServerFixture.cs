@@ -17,15 +17,27 @@ namespace DaliBuilding.Tests.Support
         private readonly string _DatabaseFile = Path.Combine(Path.GetTempPath(), "dali-tests-" + Guid.NewGuid().ToString("N") + ".db");
 
         public SqlServerFixture()
+            : this(null)
+        {
+        }
+
+        /// <summary>
+        /// Given a port, starts the stand-in there without --database: a fresh server, holding master only.
+        /// </summary>
+        internal SqlServerFixture(string freshServerPort)
         {
             ConnectionString = ConfigurationManager.ConnectionStrings["DALIBuildingsConnectionString"].ConnectionString;
             var builder = new SqlConnectionStringBuilder(ConnectionString);
-            string port = builder.DataSource.Split(',')[1];
+            string port = freshServerPort ?? builder.DataSource.Split(',')[1];
+            if (freshServerPort != null)
+            {
+                ConnectionString = new SqlConnectionStringBuilder(ConnectionString) { DataSource = builder.DataSource.Split(',')[0] + "," + port, InitialCatalog = "master" }.ConnectionString;
+            }
             _Server = Process.Start(new ProcessStartInfo("dotnet")
             {
-                Arguments = string.Format("\"{0}\" --port {1} --db \"{2}\" --database {3} --script \"{4}\"",
-                    Repository.File("stubs", "SqlServer", "bin", "Debug", "SqlServer.dll"), port, _DatabaseFile, builder.InitialCatalog,
-                    Repository.File("003_DaliBuildingApplications", "src", "Resources", "db", "install", "DALIBuildings.sql")),
+                Arguments = string.Format("\"{0}\" --port {1} --db \"{2}\"", Repository.File("stubs", "SqlServer", "bin", "Debug", "SqlServer.dll"), port, _DatabaseFile)
+                    + (freshServerPort != null ? string.Empty : string.Format(" --database {0} --script \"{1}\"", builder.InitialCatalog,
+                    Repository.File("003_DaliBuildingApplications", "src", "Resources", "db", "install", "DALIBuildings.sql"))),
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });

@@ -4,6 +4,7 @@ namespace Lorsalix.App.Data.SqlServer
 {
     using System;
     using System.Data.SqlClient;
+    using Lorsalix.App.Common.Exceptions;
     using Lorsalix.App.Common.Loggers;
     using Lorsalix.App.Common.Update;
 
@@ -18,7 +19,7 @@ namespace Lorsalix.App.Data.SqlServer
 
         /// <summary>
         /// Creates the database on the server of connectionInfo (its files in filePath when one is given) and
-        /// runs the install manifest's scripts in it. False when the server refuses either.
+        /// runs the install manifest's scripts in it. When the server refuses either, throws an AppException with its message.
         /// </summary>
         public bool CreateLatestDatabase(SqlServerConnectionInfo connectionInfo, string databaseName, string filePath, InstallManifest manifest)
         {
@@ -45,7 +46,7 @@ namespace Lorsalix.App.Data.SqlServer
             catch (SqlException ex)
             {
                 AppLoggerService.DefaultService.Error("Failed to create database '" + databaseName + "'.", ex);
-                return false;
+                throw new AppException(ex.Message, ex, true);
             }
         }
 
