@@ -50,7 +50,8 @@ namespace LineController
         /// <summary>Address 0xFF: the device has no short address.</summary>
         public const byte NoAddress = 0xFF;
         /// <summary>Commissioning state: INITIALISE enables it, WITHDRAW leaves it out of COMPARE;
-        /// ENABLE WRITE MEMORY lets WRITE MEMORY LOCATION write the banks.</summary>
+        /// ENABLE WRITE MEMORY lets WRITE MEMORY LOCATION write the banks until any frame other than
+        /// WRITE MEMORY LOCATION or DTR, DTR1, DTR2 is on the bus.</summary>
         public bool Initialised, Withdrawn, WriteEnabled;
 
         public DaliDevice(byte address, byte deviceType = 6)
@@ -114,7 +115,7 @@ namespace LineController
 
         private byte[] DefaultBank(int bank)
         {
-            if (bank > 1) return IsControlDevice && bank <= 10 ? (MemoryBanks[bank] = new byte[64]) : null;   // ECD settings banks 2-9, active profile bank 10
+            if (bank > 1) return IsControlDevice && bank <= 10 ? (MemoryBanks[bank] = new byte[128]) : null;   // ECD settings banks 2-9, active profile bank 10
             var b = new byte[bank == 0 ? 15 : 13];
             b[0] = (byte)(b.Length - 1);        // last accessible location
             b[1] = 0xFF;                        // reserved
@@ -149,6 +150,8 @@ namespace LineController
         {
             byte? type = _EnabledType;
             _EnabledType = null;
+            if (a != 0xC7 && a != 0xA3 && a != 0xC3 && a != 0xC5)
+                Devices.ForEach(x => x.WriteEnabled = false);   // every device hears every frame
 
             if (a >= 0xA0 && a <= 0xFD)
                 return Special(a, d, type == 0xB5);

@@ -12,7 +12,8 @@ namespace Dali.Logic
     /// Reads from and writes to the sensors of an extended control device on one line of a
     /// controller, through the comms given to StartUpdateSource. The sensor settings are kept in
     /// the device's memory banks (ECDSettingsMemory); the settings of loaded profiles travel
-    /// packed in them (EncodeProfiles, DecodeProfiles).
+    /// packed in them (EncodeProfiles, DecodeProfiles), each profile's idle off time and target
+    /// lux level before the legacy mode, which stays last.
     /// </summary>
     public class ECDSensorManager : BaseCommsManager, IProgressTrackable
     {
@@ -28,6 +29,8 @@ namespace Dali.Logic
             .Add(2, s => s.Ping, (s, v) => s.Ping = (short)v)
             .Add(2, s => s.PermissionMode, (s, v) => s.PermissionMode = (short)v)
             .Add(2, s => s.PowerOnMode, (s, v) => s.PowerOnMode = (short)v)
+            .Add(ECDSensor.PROFILE_COUNT, 4, (s, i) => s.Profiles[i].IdleOffTime, (s, i, v) => s.Profiles[i].IdleOffTime = v)
+            .Add(ECDSensor.PROFILE_COUNT, 4, (s, i) => (int)s.Profiles[i].TargetLuxHighBytes, (s, i, v) => s.Profiles[i].TargetLuxHighBytes = v)
             .Add(1, s => s.IsLegacyMode ? 1 : 0, (s, v) => s.IsLegacyMode = v != 0);
 
         #region feature - IProgressTrackable

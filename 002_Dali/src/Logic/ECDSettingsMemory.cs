@@ -7,7 +7,8 @@ namespace Dali.Logic
     /// <summary>
     /// Where an extended control device keeps the settings of its switches and sensors: switch i in
     /// memory bank 2 + i, sensor i in bank 6 + i, each setting from location 0 in the order of the
-    /// layout, most significant byte first (an int in 4 bytes, a short in 2, a flag in 1).
+    /// layout, most significant byte first (an int in 4 bytes, a short in 2, a flag in 1). A
+    /// setting of the profiles takes one place for each profile, the first profile's first.
     /// </summary>
     internal class ECDSettingsMemory<T>
     {
@@ -19,6 +20,19 @@ namespace Dali.Logic
         public ECDSettingsMemory<T> Add(int size, Func<T, int> get, Action<T, int> set)
         {
             _Settings.Add(Tuple.Create(size, get, set));
+            return this;
+        }
+
+        /// <summary>
+        /// A setting of each of count profiles, get and set given the item and the profile's index.
+        /// </summary>
+        public ECDSettingsMemory<T> Add(int count, int size, Func<T, int, int> get, Action<T, int, int> set)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                int profile = i;
+                Add(size, item => get(item, profile), (item, value) => set(item, profile, value));
+            }
             return this;
         }
 

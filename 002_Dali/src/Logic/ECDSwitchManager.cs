@@ -10,7 +10,8 @@ namespace Dali.Logic
     /// <summary>
     /// Reads and writes the settings of the switches of an extended control device, kept in its
     /// memory banks (ECDSettingsMemory), through the comms given to StartUpdateSource. The settings
-    /// of loaded profiles travel packed in them (EncodeProfiles, DecodeProfiles).
+    /// of loaded profiles travel packed in them (EncodeProfiles, DecodeProfiles), each profile's
+    /// function type, LED brightness and sequence override time after them.
     /// </summary>
     public class ECDSwitchManager : BaseCommsManager, IProgressTrackable
     {
@@ -24,7 +25,10 @@ namespace Dali.Logic
             .Add(2, s => s.SensorMode, (s, v) => s.SensorMode = (short)v)
             .Add(2, s => s.SlaveType, (s, v) => s.SlaveType = (short)v)
             .Add(2, s => s.LEDColor, (s, v) => s.LEDColor = (short)v)
-            .Add(2, s => s.PowerOnMode, (s, v) => s.PowerOnMode = (short)v);
+            .Add(2, s => s.PowerOnMode, (s, v) => s.PowerOnMode = (short)v)
+            .Add(ECDSwitch.PROFILE_COUNT, 4, (s, i) => s.Profiles[i].FunctionType, (s, i, v) => s.Profiles[i].FunctionType = v)
+            .Add(ECDSwitch.PROFILE_COUNT, 4, (s, i) => s.Profiles[i].LEDBrightness, (s, i, v) => s.Profiles[i].LEDBrightness = v)
+            .Add(ECDSwitch.PROFILE_COUNT, 4, (s, i) => s.Profiles[i].SequenceOverrideTime, (s, i, v) => s.Profiles[i].SequenceOverrideTime = v);
 
         #region feature - IProgressTrackable
         IProgressStatus _CurrentProgressStatus;

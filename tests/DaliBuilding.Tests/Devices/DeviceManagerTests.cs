@@ -14,8 +14,10 @@ namespace DaliBuilding.Tests.Devices
     using Xunit;
 
     /// <summary>
-    /// The device jobs on line A of a line controller stand-in that acts as the devices on it.
+    /// The device jobs on line A of a line controller stand-in that acts as the devices on it. A
+    /// switch's profiles are read from the database.
     /// </summary>
+    [Collection("Database")]
     public class DeviceManagerTests
     {
         [Fact]
@@ -112,8 +114,12 @@ namespace DaliBuilding.Tests.Devices
             {
                 var manager = new ECDSwitchManager();
                 manager.StartUpdateSource(new ControllerInfo { IPAddress = "127.0.0.84" }, DaliLine.LineA);
-                var written = SwitchPoint(new ECDSwitch { SensorTargetRatios = 0x01020304, OverrideSequence = 0x2211, LEDColor = 0x1B, SlaveType = -1, PowerOnMode = 2 },
+                var written = SwitchPoint(new ECDSwitch { SensorTargetRatios = 0x01020304, OverrideSequence = 0x5B, LEDColor = 0x1B, SlaveType = -1, PowerOnMode = 2 },
                                           new ECDSwitch { EnableOnAndUp = 5, SensorMode = 0xF0 });
+                var profile = written.Switches[1].Profiles[3];
+                profile.FunctionType = 5;
+                profile.LEDBrightness = 12;
+                profile.SequenceOverrideTime = 0x012C;
                 Assert.True(manager.Write(written, null));
 
                 var read = SwitchPoint(new ECDSwitch(), new ECDSwitch());
@@ -138,6 +144,8 @@ namespace DaliBuilding.Tests.Devices
                 var manager = new ECDSensorManager();
                 manager.StartUpdateSource(new ControllerInfo { IPAddress = "127.0.0.85" }, DaliLine.LineA);
                 var sensor = new ECDSensor { MotionOn = 1, LuxFollowing = 0x0F, TwilightEnabled = null, Ping = 3, PermissionMode = 2, IsLegacyMode = true, PEOffOnScene = 12 };
+                sensor.Profiles[2].IdleOffTime = 90;
+                sensor.Profiles[2].TargetLuxHighBytes = 750;
                 var written = new Point { Address = 6, Line = 0, IsExtended = true, Sensors = new List<ECDSensor> { sensor } };
                 Assert.True(manager.Write(written, null));
 
@@ -261,13 +269,44 @@ namespace DaliBuilding.Tests.Devices
         private static object Settings(ECDSwitch s)
         {
             return new { s.SensorTargetRatios, s.SensorComfortTargets, s.OverrideSequence, s.SequenceTrigger, s.EnableOnAndUp,
-                         s.EnhancedToggleReset, s.SensorMode, s.SlaveType, s.LEDColor, s.PowerOnMode };
+                         s.EnhancedToggleReset, s.SensorMode, s.SlaveType, s.LEDColor, s.PowerOnMode,
+                         Profiles = string.Join(";", s.Profiles.Select(p => p.FunctionType + "," + p.LEDBrightness + "," + p.SequenceOverrideTime)) };
         }
 
         private static object Settings(ECDSensor s)
         {
             return new { s.SensorTargetRatios, s.SensorComfortTargets, s.MotionOn, s.TriggeredByOthers, s.LastOn, s.PEOffOnScene,
-                         s.LuxFollowing, s.TwilightEnabled, s.Ping, s.PermissionMode, s.PowerOnMode, s.IsLegacyMode };
+                         s.LuxFollowing, s.TwilightEnabled, s.Ping, s.PermissionMode, s.PowerOnMode, s.IsLegacyMode,
+                         Profiles = string.Join(";", s.Profiles.Select(p => p.IdleOffTime + "," + p.TargetLuxHighBytes)) };
+        }
+
+        [Fact]
+        public void EcdWritesReachOnlyTheAddressedDeviceAndFailWhereNoneAnswers()
+        {
+            using (var controller = Start("127.0.0.160", DaliDevice.Switch(1), DaliDevice.Sensor(6, 0xB7)))
+            {
+                var info = new ControllerInfo { IPAddress = "127.0.0.160" };
+                var comms = DaliHelper.GetComms(info, DaliLine.LineA, true);
+                comms.ProfileSet(1, 2);
+                comms.ProfileSet(6, 1);
+                Assert.Throws<DaliException>(() => comms.ProfileSet(9, 3));
+                Assert.Equal(new byte[] { 2, 1 }, new[] { comms.ProfileGet(1), comms.ProfileGet(6) });
+
+                var sensors = new ECDSensorManager();
+                sensors.StartUpdateSource(info, DaliLine.LineA);
+                Assert.True(sensors.Write(new Point { Address = 6, Line = 0, IsExtended = true, Sensors = new List<ECDSensor> { new ECDSensor { SensorTargetRatios = 0x0BADBEEF } } }, null));
+                Assert.Equal(new byte[4], comms.ReadMemory(1, 6, 0, 4));
+
+                var switches = new ECDSwitchManager();
+                switches.StartUpdateSource(info, DaliLine.LineA);
+                Assert.False(switches.Write(new Point { Address = 9, Line = 0, IsExtended = true, Switches = new List<ECDSwitch> { new ECDSwitch { SensorTargetRatios = 0x0BADBEEF } } }, null));
+                var read = SwitchPoint(new ECDSwitch());
+                Assert.True(switches.Read(read));
+                Assert.Equal(0, read.Switches[0].SensorTargetRatios);
+                sensors.CommsInterface.Disconnect();
+                switches.CommsInterface.Disconnect();
+                comms.Disconnect();
+            }
         }
 
         private static Point SwitchPoint(params ECDSwitch[] switches)
