@@ -266,20 +266,6 @@ namespace DaliBuilding.Tests.Devices
             }
         }
 
-        private static object Settings(ECDSwitch s)
-        {
-            return new { s.SensorTargetRatios, s.SensorComfortTargets, s.OverrideSequence, s.SequenceTrigger, s.EnableOnAndUp,
-                         s.EnhancedToggleReset, s.SensorMode, s.SlaveType, s.LEDColor, s.PowerOnMode,
-                         Profiles = string.Join(";", s.Profiles.Select(p => p.FunctionType + "," + p.LEDBrightness + "," + p.SequenceOverrideTime)) };
-        }
-
-        private static object Settings(ECDSensor s)
-        {
-            return new { s.SensorTargetRatios, s.SensorComfortTargets, s.MotionOn, s.TriggeredByOthers, s.LastOn, s.PEOffOnScene,
-                         s.LuxFollowing, s.TwilightEnabled, s.Ping, s.PermissionMode, s.PowerOnMode, s.IsLegacyMode,
-                         Profiles = string.Join(";", s.Profiles.Select(p => p.IdleOffTime + "," + p.TargetLuxHighBytes)) };
-        }
-
         [Fact]
         public void EcdWritesReachOnlyTheAddressedDeviceAndFailWhereNoneAnswers()
         {
@@ -307,6 +293,20 @@ namespace DaliBuilding.Tests.Devices
                 switches.CommsInterface.Disconnect();
                 comms.Disconnect();
             }
+        }
+
+        private static object Settings(ECDSwitch s)
+        {
+            return new { s.SensorTargetRatios, s.SensorComfortTargets, s.OverrideSequence, s.SequenceTrigger, s.EnableOnAndUp,
+                         s.EnhancedToggleReset, s.SensorMode, s.SlaveType, s.LEDColor, s.PowerOnMode,
+                         Profiles = string.Join(";", s.Profiles.Select(p => p.FunctionType + "," + p.LEDBrightness + "," + p.SequenceOverrideTime)) };
+        }
+
+        private static object Settings(ECDSensor s)
+        {
+            return new { s.SensorTargetRatios, s.SensorComfortTargets, s.MotionOn, s.TriggeredByOthers, s.LastOn, s.PEOffOnScene,
+                         s.LuxFollowing, s.TwilightEnabled, s.Ping, s.PermissionMode, s.PowerOnMode, s.IsLegacyMode,
+                         Profiles = string.Join(";", s.Profiles.Select(p => p.IdleOffTime + "," + p.TargetLuxHighBytes)) };
         }
 
         private static Point SwitchPoint(params ECDSwitch[] switches)
