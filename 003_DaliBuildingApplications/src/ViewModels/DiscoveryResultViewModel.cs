@@ -305,9 +305,29 @@ namespace DaliBuilding.Applications.ViewModels
             return !_IsBusy && _DiscoveredControllers.Any();
         }
 
+        /// <summary>
+        /// A found controller whose id a stored controller of another identity holds is not saved
+        /// over it: one of the offline plan waits for the plan to be confirmed, any other is given
+        /// a new id first.
+        /// </summary>
         private void TrySave(IList<ControllerInfo> controllers)
         {
-            foreach (var controller in controllers)
+            var held = controllers.Select(ctrl => new { Found = ctrl, Stored = ControllerInfo.FindById(ctrl.ControllerId) })
+                .Where(pair => pair.Stored != null && pair.Stored.MACAddress != pair.Found.MACAddress).ToList();
+            var planned = held.Where(pair => pair.Stored.IsOffline).Select(pair => pair.Found).ToList();
+            if (planned.Any())
+            {
+                ConfirmOfflinePlan(planned);
+            }
+            foreach (var pair in held.Where(pair => !pair.Stored.IsOffline))
+            {
+                var idSettingsVm = ViewModelFactory.DefaultFactory.Get<ControllerIdSettingsViewModel>();
+                idSettingsVm.EditedController = pair.Found;
+                idSettingsVm.CurrentControllerId = idSettingsVm.NewControllerId = pair.Found.ControllerId;
+                idSettingsVm.ShowDialog(ViewModelFactory.DefaultFactory.MainView);
+            }
+
+            foreach (var controller in controllers.Where(ctrl => held.All(pair => pair.Found != ctrl)))
             {
                 try
                 {
@@ -322,6 +342,27 @@ namespace DaliBuilding.Applications.ViewModels
                     MessageServiceHelper.DefaultService.ShowError(message);
                 }
             }
+        }
+
+        /// <summary>
+        /// The confirmed controllers of the plan are stored as found and online, and the tree hears
+        /// them online.
+        /// </summary>
+        private void ConfirmOfflinePlan(IList<ControllerInfo> planned)
+        {
+            var syncVm = ViewModelFactory.DefaultFactory.Get<DiscoverySyncViewModel>();
+            syncVm.OfflineControllers = planned;
+            syncVm.ConfirmCommand = new DelegateCommand(() =>
+            {
+                foreach (var selection in syncVm.GetConfirmedControllers())
+                {
+                    selection.ActualController.IsOffline = false;
+                    SaveToDatabase(selection.ActualController);
+                    ControllerServiceHelper.DefaultService.MarkAsOnline(selection.OfflineController);
+                }
+                syncVm.Hide();
+            });
+            syncVm.ShowDialog();
         }
 
         /// <summary>
