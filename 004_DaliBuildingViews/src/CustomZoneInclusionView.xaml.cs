@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using DaliBuilding.Applications.Views;
 using DaliBuilding.Common;
 
@@ -41,18 +40,5 @@ namespace DaliBuilding.Views
 
 
         #endregion
-
-        /// <summary>
-        /// Hands the selected rows, as a list, to the command bound to the grid's Tag.
-        /// </summary>
-        private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            var dataGrid = (DataGrid)sender;
-            var command = dataGrid.Tag as ICommand;
-            if (command != null)
-            {
-                command.Execute(dataGrid.SelectedItems);
-            }
-        }
     }
 }

@@ -52,5 +52,43 @@ namespace DaliBuilding.Common
                 }
             }
         }
+
+        /// <summary>
+        /// Attached property. Setting it on a MultiSelector (a DataGrid) hooks SelectionChanged, so
+        /// the command runs with the selected items, as a list.
+        /// </summary>
+        public static readonly DependencyProperty ItemsCommandProperty = DependencyProperty.RegisterAttached(
+            "ItemsCommand",
+            typeof(ICommand),
+            typeof(SelectionChangedBehavior),
+            new PropertyMetadata(new PropertyChangedCallback(ItemsCommandChangedCallback)));
+
+        public static void ItemsCommandChangedCallback(DependencyObject depObj, DependencyPropertyChangedEventArgs args)
+        {
+            if (args.OldValue == null)
+            {
+                ((MultiSelector)depObj).SelectionChanged += ItemsSelectionChanged;
+            }
+        }
+
+        public static ICommand GetItemsCommand(UIElement element)
+        {
+            return (ICommand)element.GetValue(ItemsCommandProperty);
+        }
+
+        public static void SetItemsCommand(UIElement element, ICommand command)
+        {
+            element.SetValue(ItemsCommandProperty, command);
+        }
+
+        private static void ItemsSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            MultiSelector selector = (MultiSelector)sender;
+            ICommand command = selector.GetValue(ItemsCommandProperty) as ICommand;
+            if (command != null)
+            {
+                command.Execute(selector.SelectedItems);
+            }
+        }
     }
 }
