@@ -23,6 +23,8 @@ namespace Dali.Common
 		{
 			if(src.SwitchProfile != null && dest.SwitchProfile != null)
 				Map(src.SwitchProfile, dest.SwitchProfile);
+			if(src.PESettings != null && dest.PESettings != null)
+				Map(src.PESettings, dest.PESettings);
 		}
     }
 }

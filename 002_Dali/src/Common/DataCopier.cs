@@ -23,7 +23,8 @@ namespace Dali.Common
     {
       Map(source, destination);
 
-      // A profile's children are not columns of it; they are copied after the profile itself.
+      // A profile's children are not columns of it; they are copied after the profile itself, as
+      // are a switch's timing and profiles and a sensor's profiles, each into the destination's own.
       if (source is ECDSwitchProfile)
       {
         CopySwitchProfileChildren(source as ECDSwitchProfile, destination as ECDSwitchProfile);
@@ -31,6 +32,21 @@ namespace Dali.Common
       else if (source is ECDSensorProfile)
       {
         CopySensorProfileChildren(source as ECDSensorProfile, destination as ECDSensorProfile);
+      }
+      else if (source is ECDSwitch srcSwitch && destination is ECDSwitch destSwitch)
+      {
+        Map(srcSwitch.Timing, destSwitch.Timing);
+        for (int i = 0; i < srcSwitch.Profiles.Count && i < destSwitch.Profiles.Count; i++)
+        {
+          Copy(srcSwitch.Profiles[i], destSwitch.Profiles[i]);
+        }
+      }
+      else if (source is ECDSensor srcSensor && destination is ECDSensor destSensor)
+      {
+        for (int i = 0; i < srcSensor.Profiles.Count && i < destSensor.Profiles.Count; i++)
+        {
+          Copy(srcSensor.Profiles[i], destSensor.Profiles[i]);
+        }
       }
     }
 

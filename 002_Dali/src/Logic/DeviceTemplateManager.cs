@@ -109,7 +109,7 @@ namespace Dali.Logic
 						if (template is EcdSwitchTemplate)
 						{
 							var template2 = template as EcdSwitchTemplate;
-							return Importer.ExtractCyvetiaSwitch(template2.Switch);
+							return Importer.ExtractCyvetiaSwitch(template2.Switch ?? template2.Device);
 						}
 
 						// Extract CYVETIA Sensor

@@ -54,11 +54,15 @@ namespace DaliBuilding.Applications.Controllers
                     .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
                 cfg.CreateMap<PointDevice, PointDevice>()
                     .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
+                cfg.CreateMap<Dali.Data.Profile, Dali.Data.Profile>()
+                    .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
                 //brand new tables
                 cfg.CreateMap<ECDSwitch, ECDSwitch>();
                 // Parent links in both directions are ignored on these ECD switch types, so copying
-                // one object does not pull its related objects along.
+                // one object does not pull its related objects along. A profile keeps its own key
+                // while mapped: the FunctionType setter reads the profile's actions by it.
                 cfg.CreateMap<ECDSwitchProfile, ECDSwitchProfile>()
+                    .ForMember(obj => obj.SwitchProfileId, opt => opt.Ignore())
                     .ForMember(obj => obj.ECDSequence, opt => opt.Ignore())
                     .ForMember(obj => obj.ECDSwitch, opt => opt.Ignore());
                 cfg.CreateMap<ECDSwitchProfileAction, ECDSwitchProfileAction>()
@@ -67,6 +71,15 @@ namespace DaliBuilding.Applications.Controllers
                     .ForMember(c => c.ECDSwitchProfile, opt => opt.Ignore());
                 cfg.CreateMap<ECDSwitchTiming, ECDSwitchTiming>()
                     .ForMember(obj => obj.ECDSwitch, opt => opt.Ignore());
+                cfg.CreateMap<ECDSensor, ECDSensor>();
+                // A sensor profile's switch profile and PE settings are its children: DataCopier
+                // copies them into the destination's own, as it does a switch profile's actions.
+                cfg.CreateMap<ECDSensorProfile, ECDSensorProfile>()
+                    .ForMember(obj => obj.ECDSensor, opt => opt.Ignore())
+                    .ForMember(obj => obj.SwitchProfile, opt => opt.Ignore())
+                    .ForMember(obj => obj.PESettings, opt => opt.Ignore());
+                cfg.CreateMap<ECDSensorProfilePE, ECDSensorProfilePE>()
+                    .ForMember(obj => obj.ECDSensorProfile, opt => opt.Ignore());
                 cfg.CreateMap<ArcPowerLevel, ArcPowerLevel>();
 
                 cfg.CreateMap<Dali.LineControllerPrime.BMBallast, Dali.LineControllerPrime.BMBallast>();

@@ -8,7 +8,7 @@ namespace DaliBuilding.Tests.Common
 
     /// <summary>
     /// Copy and paste through DataCopierService with the program's own maps (ObjectMapping), as
-    /// the desktop program sets them up at start-up. Controllers 1801 to 1802.
+    /// the desktop program sets them up at start-up. Controllers 1801 to 1804.
     /// </summary>
     [Collection("Database")]
     public class DataCopierTests
@@ -50,6 +50,26 @@ namespace DaliBuilding.Tests.Common
             sequence = Sequence.FindByID(1802, 6);
             Assert.Equal(sequenceId, sequence.SequenceId);
             Assert.Equal(new object[] { "source sequence", "0102030405" }, new object[] { sequence.Description, sequence.Steps });
+        }
+
+        [Fact]
+        public void ControllerPasteCopiesTheSourcesStoredProfiles()
+        {
+            new Profile { SiteId = 1, ControllerId = 1803, Description = "weekday", Enabled = true, TimerId = 4 }.Save();
+
+            // As ControllerListViewModel.PasteController copies each of the source's profiles.
+            foreach (var srcProfile in new ControllerInfo { SiteId = 1, ControllerId = 1803 }.Profiles)
+            {
+                var profile = new Profile();
+                DataCopierService.DefaultService.Copy(srcProfile, profile);
+                profile.SiteId = 1;
+                profile.ControllerId = 1804;
+                profile.Save();
+            }
+
+            var pasted = new ControllerInfo { SiteId = 1, ControllerId = 1804 }.Profiles[0];
+            Assert.Equal(new object[] { "weekday", true, 4 }, new object[] { pasted.Description, pasted.Enabled, pasted.TimerId });
+            Assert.NotEqual(Profile.FindByControllerId(1, 1803)[0].ProfileId, pasted.ProfileId);
         }
 
         [Fact]

@@ -6,12 +6,14 @@ namespace DaliBuilding.Tests.Logic
     using Dali.Common;
     using Dali.Data;
     using Dali.Logic;
+    using DaliBuilding.Tests.Support;
     using Lorsalix.App.Common;
     using Xunit;
 
     /// <summary>
     /// Switch and sensor templates saved from one point and loaded onto another, against the SQL
-    /// Server stand-in. The points are on controllers of their own (site 16).
+    /// Server stand-in, also copied through DataCopierService with the program's maps as the
+    /// switch and sensor screens load them. The points are on controllers of their own (site 16).
     /// </summary>
     [Collection("Database")]
     public class DeviceTemplateManagerTests : IDisposable
@@ -23,6 +25,8 @@ namespace DaliBuilding.Tests.Logic
         public DeviceTemplateManagerTests()
         {
             Directory.CreateDirectory(_Folder);
+            ProgramMaps.Ensure();
+            DataCopierService.Initialise();
         }
 
         public void Dispose()
@@ -90,6 +94,53 @@ namespace DaliBuilding.Tests.Logic
             Assert.Equal(90, targetSensor.Profiles[1].IdleOffTime);
             Assert.Equal(120, targetSensor.Profiles[0].PESettings.TwilightOn);
             AssertSavesTheSameTemplate(template, target, DeviceTemplateManager.SerialiseEcdSensor);
+        }
+
+        [Fact]
+        public void SwitchModelsTemplateLoadsItsTimingProfilesAndActionsOntoAnotherSwitch()
+        {
+            var source = NewDevice(1610, DeviceModel.Switch);
+            var sw = source.Switches.Single();
+            sw.Timing.Debounce = 9;
+            sw.Profiles[1].FunctionType = 2;
+            sw.Profiles[1].Actions[0].Action = 77;
+            sw.Profiles[1].Sequence.ActionId1 = 11;
+            sw.Save();
+            string template = Path.Combine(_Folder, "device.xml");
+            // As ECDSwitchSettingsViewModel saves a Switch-model ECD (ShowSaveTemplate) and loads
+            // it (DeserialiseDc0402: no DC0402 in it, so it is read as a switch template).
+            Assert.True(DeviceTemplateManager.SerialiseDevice(Point.FindByPointId(source.PointId), template));
+            Assert.Null(DeviceTemplateManager.DeserialiseDevice(template));
+            var loaded = DeviceTemplateManager.DeserialiseEcdSwitch(template);
+
+            var target = Point.FindByPointId(NewDevice(1611, DeviceModel.Switch).PointId).Switches.Single();
+            DataCopierService.DefaultService.Copy(loaded, target);
+            target.Save();
+
+            var stored = ECDSwitch.FindById(target.SwitchId);
+            Assert.Equal(9, stored.Timing.Debounce);
+            Assert.Equal(new[] { 2, 77, 11 }, new[] { stored.Profiles[1].FunctionType, stored.Profiles[1].Actions[0].Action, stored.Profiles[1].Sequence.ActionId1 });
+        }
+
+        [Fact]
+        public void SensorTemplateLoadsItsProfilesOntoAnotherSensor()
+        {
+            var source = NewDevice(1612, DeviceModel.Sensor);
+            var sensor = source.Sensors.Single();
+            sensor.Profiles[1].IdleOffTime = 90;
+            sensor.Profiles[0].PESettings.TwilightOn = 120;
+            sensor.Switch.Profiles[0].FunctionType = 2;
+            sensor.Save();
+            string template = Path.Combine(_Folder, "sensor.xml");
+            Assert.True(DeviceTemplateManager.SerialiseEcdSensor(Point.FindByPointId(source.PointId), template));
+
+            // As ECDSensorSettingsViewModel.ShowLoadTemplate loads it onto its sensor.
+            var target = Point.FindByPointId(NewDevice(1613, DeviceModel.Sensor).PointId);
+            DataCopierService.DefaultService.Copy(DeviceTemplateManager.DeserialiseEcdSensor(template, DeviceModel.Sensor), target.Sensors.Single());
+            target.Sensors.Single().Save();
+
+            var stored = Point.FindByPointId(target.PointId).Sensors.Single();
+            Assert.Equal(new[] { 90, 120, 2 }, new[] { stored.Profiles[1].IdleOffTime, stored.Profiles[0].PESettings.TwilightOn, stored.Switch.Profiles[0].FunctionType });
         }
 
         [Fact]

@@ -11,5 +11,11 @@ namespace Dali.Common.Template
     {
         [XmlElement("Switch")]
         public CyvetiaSwitchECD Switch { get; set; }
+
+        /// <summary>
+        /// The switch of a Switch-model device, whose template is saved whole (DeviceTemplate).
+        /// </summary>
+        [XmlElement("Device")]
+        public CyvetiaSwitchECD Device { get; set; }
     }
 }
