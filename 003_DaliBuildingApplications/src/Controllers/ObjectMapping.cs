@@ -52,6 +52,14 @@ namespace DaliBuilding.Applications.Controllers
                     .ForMember(obj => obj.Steps, opt => opt.Ignore());
                 cfg.CreateMap<Timer, Timer>()
                     .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
+                // A group's action at a timer: the group and timer links are not copied. Action has no
+                // setter and is built from Mask only once, so its value is copied after the map.
+                cfg.CreateMap<GroupTimer, GroupTimer>()
+                    .ForMember(obj => obj.Group, opt => opt.Ignore())
+                    .ForMember(obj => obj.Timer, opt => opt.Ignore())
+                    .ForMember(obj => obj.TimerInstance, opt => opt.Ignore())
+                    .AfterMap((src, dest) => dest.Action.Param = src.Action.Param);
+                cfg.CreateMap<CustomZone, CustomZone>();
                 cfg.CreateMap<PointDevice, PointDevice>()
                     .ForMember(obj => obj.ControllerInfo, opt => opt.Ignore());
                 cfg.CreateMap<Dali.Data.Profile, Dali.Data.Profile>()
@@ -59,12 +67,19 @@ namespace DaliBuilding.Applications.Controllers
                 //brand new tables
                 cfg.CreateMap<ECDSwitch, ECDSwitch>();
                 // Parent links in both directions are ignored on these ECD switch types, so copying
-                // one object does not pull its related objects along. A profile keeps its own key
-                // while mapped: the FunctionType setter reads the profile's actions by it.
+                // one object does not pull its related objects along. A profile keeps its own keys
+                // while mapped: the FunctionType setter reads the profile's actions by its id, and
+                // Sequence reads its sequence by ProfileSequenceId; the sequence's values go into
+                // the profile's own sequence, which keeps its key and row version.
                 cfg.CreateMap<ECDSwitchProfile, ECDSwitchProfile>()
                     .ForMember(obj => obj.SwitchProfileId, opt => opt.Ignore())
+                    .ForMember(obj => obj.ProfileSequenceId, opt => opt.Ignore())
+                    .ForMember(obj => obj.Sequence, opt => opt.UseDestinationValue())
                     .ForMember(obj => obj.ECDSequence, opt => opt.Ignore())
                     .ForMember(obj => obj.ECDSwitch, opt => opt.Ignore());
+                cfg.CreateMap<ECDSequence, ECDSequence>()
+                    .ForMember(obj => obj.SequenceId, opt => opt.Ignore())
+                    .ForMember(obj => obj.Timestamp, opt => opt.Ignore());
                 cfg.CreateMap<ECDSwitchProfileAction, ECDSwitchProfileAction>()
                     .ForMember(c => c.ECDSwitchProfile, opt => opt.Ignore());
                 cfg.CreateMap<ECDSwitchProfileTarget, ECDSwitchProfileTarget>()

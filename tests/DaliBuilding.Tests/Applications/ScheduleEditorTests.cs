@@ -102,6 +102,13 @@ namespace DaliBuilding.Tests.Applications
                 Assert.Equal("TIM002", stored.Code);
                 Assert.Equal(0x0800, stored.StartTime);
                 Assert.Empty(controller.FramesReceived());
+
+                // A group's schedule opens the timer with the group's action at it; Cancel brings
+                // back the mask it was opened with, which the group timer's Save stores.
+                var groupTimer = new DataModel<GroupTimer>(new GroupTimer { TimerId = stored.TimerId, Mask = GroupTimer.DEFAULT_MASK });
+                groupTimer.Data.Action.Param = 0x10;
+                groupTimer.CancelEdit();
+                Assert.Equal(0x8000, groupTimer.Data.Action.Param);
             }
         }
 

@@ -114,12 +114,13 @@ namespace DaliBuilding.Tests.Logic
             var loaded = DeviceTemplateManager.DeserialiseEcdSwitch(template);
 
             var target = Point.FindByPointId(NewDevice(1611, DeviceModel.Switch).PointId).Switches.Single();
+            int sequenceId = target.Profiles[1].ProfileSequenceId;
             DataCopierService.DefaultService.Copy(loaded, target);
             target.Save();
 
             var stored = ECDSwitch.FindById(target.SwitchId);
             Assert.Equal(9, stored.Timing.Debounce);
-            Assert.Equal(new[] { 2, 77, 11 }, new[] { stored.Profiles[1].FunctionType, stored.Profiles[1].Actions[0].Action, stored.Profiles[1].Sequence.ActionId1 });
+            Assert.Equal(new[] { 2, 77, 11, sequenceId }, new[] { stored.Profiles[1].FunctionType, stored.Profiles[1].Actions[0].Action, stored.Profiles[1].Sequence.ActionId1, stored.Profiles[1].ProfileSequenceId });
         }
 
         [Fact]
