@@ -24,7 +24,8 @@ namespace Dali.Common
       Map(source, destination);
 
       // A profile's children are not columns of it; they are copied after the profile itself, as
-      // are a switch's timing and profiles and a sensor's profiles, each into the destination's own.
+      // are a switch's timing, user sequences and profiles and a sensor's profiles, each into the
+      // destination's own.
       if (source is ECDSwitchProfile)
       {
         CopySwitchProfileChildren(source as ECDSwitchProfile, destination as ECDSwitchProfile);
@@ -36,6 +37,10 @@ namespace Dali.Common
       else if (source is ECDSwitch srcSwitch && destination is ECDSwitch destSwitch)
       {
         Map(srcSwitch.Timing, destSwitch.Timing);
+        for (int i = 0; i < srcSwitch.UserSequences.Count && i < destSwitch.UserSequences.Count; i++)
+        {
+          Map(srcSwitch.UserSequences[i], destSwitch.UserSequences[i]);
+        }
         for (int i = 0; i < srcSwitch.Profiles.Count && i < destSwitch.Profiles.Count; i++)
         {
           Copy(srcSwitch.Profiles[i], destSwitch.Profiles[i]);

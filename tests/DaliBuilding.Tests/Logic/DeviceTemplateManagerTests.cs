@@ -105,6 +105,7 @@ namespace DaliBuilding.Tests.Logic
             sw.Profiles[1].FunctionType = 2;
             sw.Profiles[1].Actions[0].Action = 77;
             sw.Profiles[1].Sequence.ActionId1 = 11;
+            sw.UserSequences[0].ActionId1 = 7;
             sw.Save();
             string template = Path.Combine(_Folder, "device.xml");
             // As ECDSwitchSettingsViewModel saves a Switch-model ECD (ShowSaveTemplate) and loads
@@ -115,12 +116,14 @@ namespace DaliBuilding.Tests.Logic
 
             var target = Point.FindByPointId(NewDevice(1611, DeviceModel.Switch).PointId).Switches.Single();
             int sequenceId = target.Profiles[1].ProfileSequenceId;
+            int userSequenceId = target.UserSequences[0].SequenceId;
             DataCopierService.DefaultService.Copy(loaded, target);
             target.Save();
 
             var stored = ECDSwitch.FindById(target.SwitchId);
             Assert.Equal(9, stored.Timing.Debounce);
             Assert.Equal(new[] { 2, 77, 11, sequenceId }, new[] { stored.Profiles[1].FunctionType, stored.Profiles[1].Actions[0].Action, stored.Profiles[1].Sequence.ActionId1, stored.Profiles[1].ProfileSequenceId });
+            Assert.Equal(new[] { 7, userSequenceId }, new[] { stored.UserSequences[0].ActionId1, stored.UserSequences[0].SequenceId });
         }
 
         [Fact]
