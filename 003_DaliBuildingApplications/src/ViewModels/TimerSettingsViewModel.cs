@@ -219,12 +219,12 @@ namespace DaliBuilding.Applications.ViewModels
         }
 
         /// <summary>
-        /// Saves the timer (and the group's action at it) when edited, then sends the timer to the
-        /// connected controller.
+        /// Saves the timer (and the group's action at it) when edited or new, then sends the timer
+        /// (and the group's time zones) to the connected controller.
         /// </summary>
         public void Update()
         {
-            bool isTimerDirty = _TimerModel != null && _TimerModel.IsDirty;
+            bool isTimerDirty = _TimerModel != null && (_TimerModel.IsDirty || !_TimerModel.Data.IsInDatabase);
             bool isGroupTimerDirty = _GroupTimerModel != null && _GroupTimerModel.IsDirty;
 
             if (isTimerDirty || isGroupTimerDirty)
@@ -241,11 +241,17 @@ namespace DaliBuilding.Applications.ViewModels
                 _TimerModel.Save();
 
                 bool isNewGroupTimer = false;
+                Group group = null;
                 if (_GroupTimerModel != null)
                 {
                     isNewGroupTimer = !_GroupTimerModel.Data.IsInDatabase;
                     _GroupTimerModel.Data.TimerId = _TimerModel.Data.TimerId;
                     _GroupTimerModel.Save();
+
+                    // The group's time zone masks are made again from its stored actions, as its
+                    // own save makes them.
+                    group = Group.FindByControllerId(_TimerModel.Data.ControllerId).Single(g => g.GroupId == _GroupTimerModel.Data.GroupId);
+                    group.Save();
                 }
 
                 if (_SelectedController != null && AuthoriseLicense(false) && IsConnectedToController())
@@ -253,6 +259,17 @@ namespace DaliBuilding.Applications.ViewModels
                     CurrentProgressStatus.Status = "Syncing to Controller..";
                     DCBMPrime gateway = DaliCommServiceHelper.DefaultService.Gateway;
                     gateway.DCBN_DownloadTimer(_SelectedController, (byte)_TimerModel.Data.Id);
+
+                    // The group's time zones go as the group editor sends them: cleared, then 1 to
+                    // 100.
+                    if (group != null)
+                    {
+                        gateway.DCBN_ClearGlueTimezones(_SelectedController, (byte)group.Id.Value);
+                        for (byte timezoneCode = 1; timezoneCode <= 100; timezoneCode++)
+                        {
+                            gateway.DCBN_DownloadGlueTZ(_SelectedController, group, timezoneCode, false);
+                        }
+                    }
                     isSyncedToController = true;
                 }
 

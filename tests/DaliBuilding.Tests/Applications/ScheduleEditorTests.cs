@@ -1,14 +1,19 @@
 namespace DaliBuilding.Tests.Applications
 {
     using System;
+    using System.ComponentModel.Composition;
     using System.ComponentModel.Composition.Hosting;
     using System.Linq;
+    using System.Threading;
     using Dali.Common;
     using Dali.Common.License;
     using Dali.Common.License.DataProxy;
     using Dali.Data;
+    using Dali.LineControllerPrime;
     using DaliBuilding.Applications.Common;
     using DaliBuilding.Applications.Common.License.DataProxy;
+    using DaliBuilding.Applications.ViewModels;
+    using DaliBuilding.Applications.Views;
     using DaliBuilding.Tests.Support;
     using global::LineController;
     using Lorsalix.App.Common;
@@ -19,13 +24,25 @@ namespace DaliBuilding.Tests.Applications
     /// A group, a timer and a holiday edited and saved as GroupSettingsViewModel,
     /// TimerSettingsViewModel and HolidaySettingsViewModel do, with the comms service pointed at a
     /// line controller stand-in and the licence as the program sets it on a machine with no dongle.
-    /// Mono can't load those view-models: the group editor holds a WPF CompositeCollection, the
-    /// other two the main view-model, which holds the group editor. Their Update steps are taken
-    /// here through the same calls. Each item is stored; the licence keeps it from the controller.
+    /// The group and holiday editors' Update steps are taken here through the same calls (Mono
+    /// can't load the group editor: it holds a WPF CompositeCollection); the timer screens are
+    /// driven themselves. Each item is stored; the licence keeps it from the controller.
     /// </summary>
     [Collection("Database")]
     public class ScheduleEditorTests : IDisposable
     {
+        [Export(typeof(IMainView)), Export(typeof(ITimerSettingsView)), Export(typeof(ITimerListView))]
+        public class View : IMainView, ITimerSettingsView, ITimerListView
+        {
+            public object DataContext { get; set; }
+
+            public void Show() { }
+
+            public void Close() { }
+
+            public void ActivateDefaultTab() { }
+        }
+
         private readonly IDaliCommService _CommService = DaliCommServiceHelper.DefaultService;
         private readonly ILicenseManager _Licence = LicenseManagementService.DefaultService;
         private readonly ControllerProxy _Proxy = DataProxyHelper.DefaultControllerProxy;
@@ -80,28 +97,66 @@ namespace DaliBuilding.Tests.Applications
         {
             using (var controller = Start("127.0.0.131", 131))
             {
-                var comms = StartProgram();
+                StartProgram();
                 new Timer { SiteId = 1, ControllerId = 131, Id = 1, Code = "TIM001", Enabled = true }.Save();
+                var list = new TimerListViewModel(new View());
+                var settings = ViewModelFactory.DefaultFactory.Get<TimerSettingsViewModel>();
 
-                // The timer list's Add: the lowest free number; the settings view edits the timer.
-                var status = comms.UseController(131);
-                int id = Enumerable.Range(1, 128).First(i => Timer.FindByController(1, 131).All(t => t.Id != i));
-                var model = new DataModel<Timer>(Timer.CreateNew(1, 131, id));
-                model.Data.StartTime = 0x0800;
+                // The timer list's New (the lowest free number) and Apply with the defaults; then New
+                // again, a start time, Apply. The downloads wait on the licence.
+                list.SelectedController = ControllerInfo.FindById(131);
+                list.Timers = new AsyncObservableCollection<Timer>(Timer.FindByController(1, 131));
+                list.AddNewCommand.Execute(null);
+                Assert.True(SpinWait.SpinUntil(() => settings.CurrentCommunicationStatus.Status == CommunicationStatus.Restricted, 30000));
+                settings.UpdateCommand.Execute(null);
+                Assert.Equal("Timer 'CTRL:131/TIM002' successfully updated.", settings.CurrentProgressStatus.Status);
+                list.AddNewCommand.Execute(null);
+                settings.TimerModel.Data.StartTime = 0x0800;
+                settings.UpdateCommand.Execute(null);
 
-                // Update: the code follows the number, the timer is saved, and the download waits on
-                // the licence.
-                bool isNewTimer = !model.Data.IsInDatabase;
-                model.Data.Code = string.Format("TIM{0:000}", model.Data.Id);
-                model.Save();
-
-                Assert.Equal(CommunicationStatus.Restricted, status.Status);
                 Assert.Equal(LicenseInfo.noKeyFind, LicenseManagementService.DefaultService.RetrieveLicenseInfo());
-                Assert.True(isNewTimer && model.Data.IsInDatabase);
-                var stored = Timer.FindByID(131, 2);
-                Assert.Equal("TIM002", stored.Code);
+                Assert.Equal(new int?[] { 1, 2, 3 }, list.Timers.Select(t => t.Id));
+                Assert.Equal("TIM002", Timer.FindByID(131, 2).Code);
+                var stored = Timer.FindByID(131, 3);
+                Assert.Equal("TIM003", stored.Code);
                 Assert.Equal(0x0800, stored.StartTime);
                 Assert.Empty(controller.FramesReceived());
+            }
+        }
+
+        [Fact]
+        public void GroupsChangedActionAtATimerIsStoredAndItsTimeZoneReachesTheController()
+        {
+            using (var controller = Start("127.0.0.215", 215))
+            {
+                StartProgram();
+                var group = new Group { SiteId = 1, ControllerId = 215, Id = 3, Code = "GA03", Description = "hall", Enabled = true };
+                group.Save();
+                var timer = new Timer { SiteId = 1, ControllerId = 215, Id = 4, Code = "TIM004", Enabled = true };
+                timer.Save();
+                new GroupTimer { GroupId = group.GroupId, TimerId = timer.TimerId, Mask = GroupTimer.DEFAULT_MASK }.Save();
+                var settings = ViewModelFactory.DefaultFactory.Get<TimerSettingsViewModel>();
+
+                // The group editor's Edit schedule hands the timer and the group's action at it; the
+                // view sets the action (level 0x40), then Apply.
+                var groupTimers = (GroupTimerCollection)Group.FindByID(215, 3).TimerSelected;
+                settings.SelectedController = ControllerInfo.FindById(215);
+                settings.UpdateTimer(new DataModel<Timer>(groupTimers.Children.Single()), new DataModel<GroupTimer>(groupTimers.Get(timer.TimerId)));
+                Assert.True(SpinWait.SpinUntil(() => settings.CurrentCommunicationStatus.Status == CommunicationStatus.Restricted, 30000));
+                settings.GroupTimerModel.Data.Action.ActionType = 1;
+                settings.GroupTimerModel.Data.Action.ActionValue = 0x40;
+                settings.UpdateCommand.Execute(null);
+
+                Assert.Equal("8140", GroupTimer.FindByTimerId(group.GroupId, timer.TimerId).Mask);
+                Assert.Empty(controller.FramesReceived());
+
+                // Licensed, the group's time zones go as the group editor sends them (no licence
+                // manager handed in here): time zone 4 carries the new action.
+                var service = new DaliCommService();
+                service.UseController(215);
+                service.Gateway.DCBN_DownloadGlueTZ(ControllerInfo.FindById(215), Group.FindByID(215, 3), 4, false);
+                service.Close();
+                Assert.Contains(controller.FramesReceived(), f => f.Command == DCBMPrime.CMD_GLUE_TIMEZONE.ToString("000") && f.Body == "003" + "004" + "40" + "81");
             }
         }
 
@@ -133,12 +188,15 @@ namespace DaliBuilding.Tests.Applications
         }
 
         /// <summary>
-        /// The part of ApplicationController's start-up these saves read: the comms service from
-        /// the container (InitialiseServices) and the licence as InitLicensingModule sets it.
+        /// The part of ApplicationController's start-up these saves read: the view-model factory
+        /// (Initialise), the comms service from the container (InitialiseServices) and the licence
+        /// as InitLicensingModule sets it.
         /// </summary>
         private static IDaliCommService StartProgram()
         {
-            DaliCommServiceHelper.Initialise(new CompositionContainer(new TypeCatalog(typeof(DaliCommService))));
+            var container = new CompositionContainer(new TypeCatalog(typeof(View), typeof(DaliCommService), typeof(TimerSettingsViewModel)));
+            ViewModelFactory.Initialise(new MainViewModel(new View()), container, null, null);
+            DaliCommServiceHelper.Initialise(container);
             var dongle = new DongleSupport();
             dongle.DongleInitialise();
             dongle.DoChallenge();
