@@ -121,13 +121,6 @@ namespace DaliBuilding.Tests.Applications
                 Assert.Equal("TIM003", stored.Code);
                 Assert.Equal(0x0800, stored.StartTime);
                 Assert.Empty(controller.FramesReceived());
-
-                // A group's schedule opens the timer with the group's action at it; Cancel brings
-                // back the mask it was opened with, which the group timer's Save stores.
-                var groupTimer = new DataModel<GroupTimer>(new GroupTimer { TimerId = stored.TimerId, Mask = GroupTimer.DEFAULT_MASK });
-                groupTimer.Data.Action.Param = 0x10;
-                groupTimer.CancelEdit();
-                Assert.Equal(0x8000, groupTimer.Data.Action.Param);
             }
         }
 
@@ -150,6 +143,10 @@ namespace DaliBuilding.Tests.Applications
                 settings.SelectedController = ControllerInfo.FindById(215);
                 settings.UpdateTimer(new DataModel<Timer>(groupTimers.Children.Single()), new DataModel<GroupTimer>(groupTimers.Get(timer.TimerId)));
                 Assert.True(SpinWait.SpinUntil(() => settings.CurrentCommunicationStatus.Status == CommunicationStatus.Restricted, 30000));
+                // Cancel brings back the action it was opened with, which the group timer's Save stores.
+                settings.GroupTimerModel.Data.Action.Param = 0x10;
+                settings.GroupTimerModel.CancelEdit();
+                Assert.Equal(0x8000, settings.GroupTimerModel.Data.Action.Param);
                 settings.GroupTimerModel.Data.Action.ActionType = 1;
                 settings.GroupTimerModel.Data.Action.ActionValue = 0x40;
                 settings.UpdateCommand.Execute(null);
