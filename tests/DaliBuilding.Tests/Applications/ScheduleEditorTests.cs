@@ -31,14 +31,10 @@ namespace DaliBuilding.Tests.Applications
     [Collection("Database")]
     public class ScheduleEditorTests : IDisposable
     {
-        [Export(typeof(IMainView)), Export(typeof(ITimerSettingsView)), Export(typeof(ITimerListView))]
-        public class View : IMainView, ITimerSettingsView, ITimerListView
+        [Export(typeof(ITimerSettingsView)), Export(typeof(ITimerListView))]
+        public class View : ITimerSettingsView, ITimerListView
         {
             public object DataContext { get; set; }
-
-            public void Show() { }
-
-            public void Close() { }
 
             public void ActivateDefaultTab() { }
         }
@@ -199,7 +195,7 @@ namespace DaliBuilding.Tests.Applications
         private static IDaliCommService StartProgram()
         {
             var container = new CompositionContainer(new TypeCatalog(typeof(View), typeof(DaliCommService), typeof(TimerSettingsViewModel)));
-            ViewModelFactory.Initialise(new MainViewModel(new View()), container, null, null);
+            ProgramFactory.Initialise(container);
             DaliCommServiceHelper.Initialise(container);
             var dongle = new DongleSupport();
             dongle.DongleInitialise();
