@@ -120,6 +120,7 @@ namespace DALIScheduler
                     // Loads the controllers listed in SchList. GetNext returns null once they are
                     // used up.
                     m_Controllers.Prime(schdle.SchList, m_DaliSql);
+                    ctllr = null;
                     try
                     {
                             ctllr = m_Controllers.GetNext();
@@ -184,6 +185,12 @@ namespace DALIScheduler
                         // An exception skips the remaining controllers of this schedule, but the
                         // schedule is still flagged below.
                         Dali.Common.DaliLogger.Error("Error on Poll()", ex); 
+                        // The controller in hand and those still queued are recorded as failed, so
+                        // the schedule is flagged as in error and kept for them.
+                        if (ctllr != null)
+                            m_Controllers.AddError(ctllr);
+                        while ((ctllr = m_Controllers.GetNext()) != null)
+                            m_Controllers.AddError(ctllr);
                     }
                     TestOpen();
                     try
