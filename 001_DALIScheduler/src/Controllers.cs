@@ -32,6 +32,7 @@ namespace DALIScheduler
             try
             {
                 m_Errors.Clear();
+                m_Controllers.Clear();
 
                 while (nOffset < sList.Length)
                 {
