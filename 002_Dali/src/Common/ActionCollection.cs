@@ -439,9 +439,9 @@ namespace Dali.Common
                     }
                 case InputProfileActionType.Empty:
                     {
-                        // This leaves the default at 0, which is not the 255 that the only entry
-                        // stores.
+                        // The default is the 255 that the only entry stores.
                         actionValueOptions = EmptyActionValueList;
+                        defaultValue = 255;
                         break;
                     }
                 case InputProfileActionType.StartSequence:

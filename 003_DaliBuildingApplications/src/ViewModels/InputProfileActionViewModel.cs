@@ -345,10 +345,11 @@ namespace DaliBuilding.Applications.ViewModels
                         defaultValue = 0;
                         break;
 
-                    // Do_Nothing and any type not listed keep default 0 and IndirectValue true.
-                    // Types not listed also keep the previous option list.
+                    // Do_Nothing defaults to the 255 that its only entry stores. Types not listed
+                    // keep default 0, IndirectValue true and the previous option list.
                     case (int)Lorsalix.App.Common.InputActionType.Do_Nothing:
                         ActionValueOptions = ActionCollection.EmptyActionValueList;
+                        defaultValue = 255;
                         break;
                 }
 

@@ -26,6 +26,9 @@ namespace DaliBuilding.Tests.Common
             Assert.Same(ActionCollection.EmergencyActionValueList, options);
             Assert.Contains(options, o => o.Value == defaultValue);
             Assert.True(indirect);
+
+            ActionCollection.ManageActionValues((int)InputProfileActionType.Empty, out options, out defaultValue, out indirect);
+            Assert.Contains(options, o => o.Value == defaultValue);
         }
 
         [Fact]
