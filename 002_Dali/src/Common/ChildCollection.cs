@@ -43,11 +43,18 @@ namespace Dali.Common
 
     /// <summary>
     /// Any change marks the collection dirty. A Replace carries both NewItems and OldItems, so it
-    /// is counted as an add and a remove. A Clear (Reset) carries neither, so clearing Children
-    /// records no deletions.
+    /// is counted as an add and a remove. A Clear (Reset) carries neither, so it is compared
+    /// against the saved state and the pending adds instead.
     /// </summary>
     protected void Children_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
       _IsDirty = true;
+      if (e.Action == NotifyCollectionChangedAction.Reset)
+        lock (SyncRoot) {
+          foreach (var child in _ChildrenAdded.Where(c => !_Children.Contains(c)).ToList())
+            _ChildrenAdded.Remove(child);
+          foreach (var child in _OriginalChildrenList.Where(c => !_Children.Contains(c) && !_ChildrenDeleted.Contains(c)).ToList())
+            _ChildrenDeleted.Add(child);
+        }
       if (e.NewItems != null)
         foreach (var item in e.NewItems) {
           var child = item as C;
