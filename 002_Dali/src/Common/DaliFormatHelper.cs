@@ -87,9 +87,10 @@ namespace Dali.Common
                 mask = mask | (setBit << position);
             }
 
-            // The format "X" plus maskLength pads with zeros to at least that many hex digits but
-            // never truncates, so set bits beyond the length still produce a longer string.
-            return mask.ToString(string.Concat("X", maskLength));
+            // BigInteger's "X" puts a sign 0 before a top digit of 8 or more, so that is trimmed
+            // before padding with zeros to maskLength. Nothing is truncated, so set bits beyond
+            // the length still produce a longer string.
+            return mask.ToString("X").TrimStart('0').PadLeft(maskLength, '0');
         }
 
         /// <summary>

@@ -21,6 +21,7 @@ namespace DaliBuilding.Tests.Common
             string mask = DaliFormatHelper.GetSelectionMask(new List<int> { 0, 8, 62 }, 16);
 
             Assert.Equal("4000000000000101", mask);
+            Assert.Equal("8000000000000000", DaliFormatHelper.GetSelectionMask(new List<int> { 63 }, 16));
             Assert.Equal(new[] { 0, 8, 62 }, DaliFormatHelper.ParseHexSelectionMask(mask));
             Assert.Equal(new[] { 1, 9 }, DaliFormatHelper.ParseHexSelectionMask("101", indexStartsFromZero: false));
         }
