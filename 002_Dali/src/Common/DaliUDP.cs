@@ -56,6 +56,7 @@ namespace Dali.Common
             {
                 // ASCII encoding turns any non-ASCII character into '?'.
                 var data = Encoding.ASCII.GetBytes(message);
+                udp.EnableBroadcast = true;
                 udp.Send(data, data.Length, destination);
                 udp.Close();
             }
