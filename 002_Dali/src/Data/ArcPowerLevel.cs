@@ -26,7 +26,7 @@ namespace Dali.Data
         public ArcPowerLevel(byte sceneValue)
         {
             _Value = sceneValue;
-            _OrginalValue = sceneValue;
+            _OrginalValue = sceneValue != 255 ? sceneValue : (byte)MaxArcLevel;
             // Only 255 counts as not available; 0 is a valid level.
             _IsAvailable = _Value != 255;
             _Text = DaliQueryHelper.GetArcLevelPercentage(_Value, false, "-");
