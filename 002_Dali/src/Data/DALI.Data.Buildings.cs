@@ -275,6 +275,10 @@ namespace Dali.Data
 				{
 					this.SendPropertyChanging();
 					this._ECDSensorProfile.Entity = value;
+					if ((value != null))
+					{
+						this._SensorProfileId = value.SensorProfileId;
+					}
 					this.SendPropertyChanged("ECDSensorProfile");
 				}
 			}
@@ -316,8 +320,8 @@ namespace Dali.Data
 
         /// <summary>
         /// The getter rebuilds the cached value from _TargetId on every read. The setter compares
-        /// against that cache, which stays null until the first read or set, so the first
-        /// assignment always goes through.
+        /// against that cache, which stays null until the first read or set, and against the value
+        /// held in _TargetId, so the first assignment always goes through.
         /// </summary>
         public int TargetType
         {
@@ -328,7 +332,7 @@ namespace Dali.Data
             }
             set
             {
-                if(_TargetType != value)
+                if(_TargetType != value || Common.DaliTargetHelper.ExtractTargetType(_TargetId) != value)
                 {
                     _TargetType = value;
                     // Setting the type replaces TargetId with the type's default target, which
@@ -349,7 +353,7 @@ namespace Dali.Data
             }
             set
             {
-                if (_TargetAddress != value)
+                if (_TargetAddress != value || Common.DaliTargetHelper.ExtractTargetAddress(_TargetId) != value)
                 {
                     _TargetAddress = value;
                     // The address is merged into the current _TargetId, so the type part set

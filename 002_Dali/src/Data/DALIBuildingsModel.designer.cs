@@ -369,6 +369,10 @@ namespace Dali.Data
 				{
 					this.SendPropertyChanging();
 					this._ECDSensorProfile.Entity = value;
+					if ((value != null))
+					{
+						this._SensorProfileId = value.SensorProfileId;
+					}
 					this.SendPropertyChanged("ECDSensorProfile");
 				}
 			}
