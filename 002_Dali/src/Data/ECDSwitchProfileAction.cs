@@ -131,6 +131,7 @@ namespace Dali.Data
 				{
 					this.SendPropertyChanging();
 					this._ECDSwitchProfile.Entity = value;
+					this._SwitchProfileId = (value != null) ? value.SwitchProfileId : default(int);
 					this.SendPropertyChanged("ECDSwitchProfile");
 				}
 			}
@@ -306,6 +307,7 @@ namespace Dali.Data
             // re-read against the new options. If action is -1, no notification fires.
             _Action = -1;    //set the backing field directly so no change notification fires here
 
+            CustomActionTag = null;
             ActionOptions = actionOptions;
             Action = action;
             Description = description;
