@@ -131,6 +131,10 @@ namespace Dali.Data
 				{
 					this.SendPropertyChanging();
 					this._ECDSwitchProfile.Entity = value;
+					if ((value != null))
+					{
+						this._SwitchProfileId = value.SwitchProfileId;
+					}
 					this.SendPropertyChanged("ECDSwitchProfile");
 				}
 			}
@@ -175,14 +179,14 @@ namespace Dali.Data
         {
             get
             {
-                // Recomputed from _Target on every read. The cached field only feeds the setter's
-                // comparison, and until the first read or write the setter always applies.
+                // Recomputed from _Target on every read. The setter compares against _Target, and
+                // until the first read or write of the cached field the setter always applies.
                 _TargetType = DaliTargetHelper.ExtractTargetType(_Target);
                 return _TargetType.Value;
             }
             set
             {
-                if (!(_TargetType.HasValue && _TargetType.Value == value))
+                if (!(_TargetType.HasValue && DaliTargetHelper.ExtractTargetType(_Target) == value))
                 {
                     _TargetType = value;
                     // Resets Target to the type's default, which discards the current address. The
@@ -203,7 +207,7 @@ namespace Dali.Data
             }
             set
             {
-                if (!(_TargetAddress.HasValue && _TargetAddress.Value == value))
+                if (!(_TargetAddress.HasValue && DaliTargetHelper.ExtractTargetAddress(_Target) == value))
                 {
                     _TargetAddress = value;
                     // Writes the address into the current packed value and keeps its type.

@@ -46,6 +46,18 @@ namespace DaliBuilding.Tests.Data
         }
 
         [Fact]
+        public void SwitchTargetTakesBackItsAddressAfterATypeChange()
+        {
+            var target = new ECDSwitchProfileTarget { TargetType = (int)DaliTargetType.AnySlave, TargetAddress = 5 };
+            Assert.Equal(5, target.TargetAddress);
+
+            target.TargetType = (int)DaliTargetType.AnyMaster;
+            target.TargetAddress = 5;
+
+            Assert.Equal(5, target.TargetAddress);
+        }
+
+        [Fact]
         public void ExtendedDeviceOfANewerMajorFirmwareIsNotConfigurable()
         {
             Assert.True(new Point { DeviceType = (int)DeviceModel.LED, FirmwareRevision = 0x0500 }.IsConfigurationSupported);
