@@ -1018,6 +1018,7 @@ namespace Dali.Data
                     }
                     catch(Exception)
                     {
+                        return false;
                     }                    
                 }
             }
