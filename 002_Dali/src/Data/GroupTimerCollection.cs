@@ -144,7 +144,7 @@ namespace Dali.Data
                 GroupTimer gt = Get(timer.TimerId);
                 if (gt != null)
                 {
-                    string mask = gt.Mask;
+                    string mask = gt.Mask ?? GroupTimer.DEFAULT_MASK;
                     string maskSchedule = mask.Substring(0, 2);
                     string maskScheduleFlag = mask.Substring(2, 2);
                     int pos = (timer.Id.Value - 1) * 2;

@@ -232,10 +232,10 @@ namespace Dali.Data
                 if (_Action == null)
                 {
                     // Mask is read as hexadecimal, so the default "8000" becomes 32768. A null
-                    // Mask throws ArgumentNullException, and text that is not hex throws
+                    // Mask is read as DEFAULT_MASK, and text that is not hex throws
                     // FormatException. The Action is built once and cached, so later changes to
                     // Mask are not seen here until Save writes Param back over it.
-                    double mask = int.Parse(Mask, System.Globalization.NumberStyles.HexNumber);
+                    double mask = int.Parse(Mask ?? DEFAULT_MASK, System.Globalization.NumberStyles.HexNumber);
                     _Action = new InputProfileAction();
                     // The handler is attached before Param is set, so the first assignment already
                     // raises the Action notification and refreshes the timer's summary.
