@@ -197,6 +197,7 @@ namespace Dali.Data
                 {
                     this.SendPropertyChanging();
                     this._DeviceType = value;
+                    this._Specification = null;
                     this.SendPropertyChanged("DeviceType");
                 }
             }
