@@ -292,7 +292,7 @@ namespace Dali.Logic
                     // Each candidate file is opened to read its ID, which makes this proportional
                     // to the number of files. The first file found for an ID wins, and files whose
                     // Project table is empty all map to -1.
-                    int controllerId = this.ExtractControllerId(filename);
+                    int controllerId = this.ExtractControllerId(Path.Combine(folderPath, filename));
                     if(!summary.ContainsKey(controllerId))
                     {
                         summary.Add(controllerId, filename);
@@ -410,12 +410,12 @@ namespace Dali.Logic
             }
         }
 
-        protected int ExtractControllerId(string dbName)
+        protected int ExtractControllerId(string dbPath)
         {
             #region legacy
             // determine the name of database based on filename > SiteId.mdb
             // we need to check if the DB is actually available
-            string connString = string.Format(OLEDB_CONNECTION_STRING, DaliHelper.GetAccessDbFolder() + "\\" + dbName);
+            string connString = string.Format(OLEDB_CONNECTION_STRING, dbPath);
             using (OleDbConnection conn = new OleDbConnection(connString))
             {
                 conn.Open();
