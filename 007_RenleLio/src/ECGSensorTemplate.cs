@@ -73,7 +73,7 @@ namespace RenleLio
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(ECGSensorTemplate));
-                m_File = new System.IO.FileStream(fileName, System.IO.FileMode.Open);
+                m_File = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 XmlReaderSettings settings = new XmlReaderSettings();
                 // A file that contains a DTD throws here and the method returns null. With no
                 // resolver, no external resource is fetched.

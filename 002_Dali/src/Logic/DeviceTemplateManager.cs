@@ -85,10 +85,9 @@ namespace Dali.Logic
 			{
 				try
 				{
-					// FileMode.Open without an explicit FileAccess requests read/write access, so
-					// a read-only template file fails here and is reported as an unknown read
-					// error.
-					using (FileStream fs = new FileStream(templateFilePath, FileMode.Open))
+					// The template is opened with read access only, so a read-only template file
+					// can still be loaded.
+					using (FileStream fs = new FileStream(templateFilePath, FileMode.Open, FileAccess.Read))
 					{
 						IDeviceTemplate template = null;
 						// Deserialisation failures are logged and rethrown as an "invalid
