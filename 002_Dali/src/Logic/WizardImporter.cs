@@ -116,6 +116,10 @@ namespace Dali.Logic
                     if (forceImport || ControllerInfo.FindByXmlDatabaseName(file.FilePath) == null)
                     {
                         var controller = ControllerInfo.FindById(file.ControllerId);
+                        if (controller == null)
+                        {
+                            continue;
+                        }
                         if (file.Line == DaliLine.Line1)
                         {
                             // The controller's file path is saved before its devices are imported.
