@@ -17,6 +17,8 @@ namespace DaliBuilding.Applications.Common
 
 		protected T _Data;
 		protected T _CachedData;
+		// The values of the last successful Save, which CancelEdit restores once there is one.
+		protected T _SavedData;
 		protected bool _IsTrackingSuspended = false;
 
 		#endregion Variables
@@ -93,7 +95,7 @@ namespace DaliBuilding.Applications.Common
 		{
 			// Tracking is not suspended here, so the mapping marks the model dirty until
 			// CancelEdit clears the flag.
-			Mapper.Map(_CachedData, _Data);
+			Mapper.Map(_SavedData != null ? _SavedData : _CachedData, _Data);
 		}
 
 		protected void Data_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -115,10 +117,16 @@ namespace DaliBuilding.Applications.Common
 		/// </summary>
 		public bool Save()
 		{
-			// IsDirty is cleared even when Save returns false. The cached snapshot is not
-			// refreshed, so a later CancelEdit restores the values from before the save.
+			// IsDirty is cleared only when Save succeeds. CachedData keeps the values from before
+			// the edit, which callers compare against after Save; a later CancelEdit restores the
+			// values saved here.
 			bool returnValue = Data.Save();
-			this.IsDirty = false;
+			if (returnValue)
+			{
+				_SavedData = new T();
+				Mapper.Map(_Data, _SavedData);
+				this.IsDirty = false;
+			}
 			return returnValue;
 		}
 

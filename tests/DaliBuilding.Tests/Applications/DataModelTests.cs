@@ -91,4 +91,30 @@ namespace DaliBuilding.Tests.Applications
             Assert.Empty(collection.ModifiedObjects);
         }
     }
+
+    [Collection("Database")]
+    public class DataModelSaveTests
+    {
+        public DataModelSaveTests()
+        {
+            ProgramMaps.Ensure();
+        }
+
+        [Fact]
+        public void CancelAfterASaveKeepsTheSavedValues()
+        {
+            var group = new Group { SiteId = 1, ControllerId = 260, Id = 3, Code = "GA03", Description = "Foyer", Enabled = true };
+            var model = new DataModel<Group>(group);
+            group.Description = "Lobby";
+            Assert.True(model.Save());
+            Assert.False(model.IsDirty);
+            Assert.Equal("Foyer", model.CachedData.Description);
+
+            group.Description = "Stairs";
+            model.CancelEdit();
+
+            Assert.Equal("Lobby", group.Description);
+            Assert.Equal("Lobby", Group.FindByID(260, 3).Description);
+        }
+    }
 }
