@@ -104,6 +104,20 @@ namespace DaliBuilding.Applications.Common
                     }
                 }
             }
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                lock (SyncRoot)
+                {
+                    _AddedObjects.Clear();
+                    foreach (T item in _OriginalObjects)
+                    {
+                        if (!_Objects.Contains(item) && !_DeletedObjects.Contains(item))
+                        {
+                            _DeletedObjects.Add(item);
+                        }
+                    }
+                }
+            }
             if (e.OldItems != null)
             {
                 foreach (Object item in e.OldItems)
