@@ -211,9 +211,10 @@ namespace DaliBuilding.Applications.Common.TreeView
 
         public virtual bool AddControllers(IList<ControllerInfo> controllers)
         {
-            // Children are generated from only the new controllers before they join the list. This
-            // throws if Controllers was never set, which the protected constructor path with null
-            // controllers allows.
+            // Children are generated from only the new controllers before they join the list. An
+            // empty list is created first if Controllers was never set.
+            if (this.Controllers == null)
+                this.Controllers = new List<ControllerInfo>();
             GenerateChildren(controllers);
             this.Controllers.AddRange(controllers);
             return true;
