@@ -248,9 +248,13 @@ namespace DaliBuilding.Applications.Common.TreeView
                 {
                     SiteTreeViewItem siteNode = _SiteNodes[key];
 
-                    // Custom zone nodes added here go into _AllNodes below, but not into
-                    // _CustomZoneNodes.
+                    // Custom zone nodes added here go into _CustomZoneNodes, and into _AllNodes
+                    // below.
                     node = siteNode.AllCustomZoneChildren.AddCustomZone(customZone);
+                    if (node != null && !_CustomZoneNodes.ContainsKey(node.Key))
+                    {
+                        _CustomZoneNodes.Add(node.Key, node as CustomZoneTreeViewItem);
+                    }
                 }
             }
 
@@ -425,9 +429,9 @@ namespace DaliBuilding.Applications.Common.TreeView
             else if(item is Dali.Data.Timer)
             {
                 Dali.Data.Timer timer = item as Dali.Data.Timer;
-                // The timer key is built with GroupTreeViewItem.GenerateKey, so the lookup finds a
-                // timer only if both key formats agree.
-                key = GroupTreeViewItem.GenerateKey(timer.SiteId, timer.ControllerId, timer.Code);
+                // The timer key is built with TimerTreeViewItem.GenerateKey, the same format the
+                // timer nodes are registered with.
+                key = TimerTreeViewItem.GenerateKey(timer.SiteId, timer.ControllerId, timer.Code);
                 if(_TimerNodes.ContainsKey(key))
                 {
                     TimerTreeViewItem treeViewItem = _TimerNodes[key];
