@@ -747,26 +747,32 @@ namespace DaliBuilding.Applications.ViewModels
                         // devices give 4 steps, and any group gives 2.
                         var totalLoad = _TargetId == TargetSelectedDevices ? selected.Count() + 1 : 2;
                         CurrentProgressStatus.StartProgressing("Preparing..", 0, totalLoad);
+                        var sent = true;
                         switch (_TargetId)
                         {
                             case TargetBroadcast:
-                                ModifyBallastByBroadcast(configurationToUse);
+                                sent = ModifyBallastByBroadcast(configurationToUse);
                                 break;
 
                             case TargetSelectedDevices:
                             case TargetAllAvailableDevices:
-                                ModifyBallastBySelection(selected, configurationToUse);
+                                sent = ModifyBallastBySelection(selected, configurationToUse);
                                 break;
 
                             default:
                                 // Unlike the selection lookup, the group value is passed here
                                 // zero-based, with target type 1. "Group 3" sends 2.
-                                ModifyBallastByGroup(configurationToUse, (byte)_TargetId);
+                                sent = ModifyBallastByGroup(configurationToUse, (byte)_TargetId);
                                 break;
                         }
 
                         CurrentProgressStatus.UpdateAndAdvance("Saving changes to database..");
                         SaveSelectedBallasts(selected, configurationToUse);
+
+                        // The settings are kept in the database, but a failed send is reported as
+                        // a failure rather than a sync.
+                        if (!sent)
+                            throw new InvalidOperationException("Fail to send ballast configuration.");
                         CurrentProgressStatus.Complete(IsConnectedToController() ? "Ballast settings successfully synced." : "Ballast settings successfully saved to database.", ActionStatus.Success);
                     }
                     catch (Exception ex)
@@ -801,14 +807,16 @@ namespace DaliBuilding.Applications.ViewModels
 
         protected bool ModifyBallastBySelection(IList<Dali.Data.Point> selected, BMBallast ballastInfo)
         {
+            var allSent = true;
             foreach (var ballast in selected)
             {
                 CurrentProgressStatus.UpdateAndAdvance(string.Format("Updating ballast '{0}'..", ballast.Code));
                 // Each device is written separately with target type 2, on its own line.
-                ModifyBallast((byte)ballast.Address, (byte)ballast.Line, 2, ballastInfo);
+                if (!ModifyBallast((byte)ballast.Address, (byte)ballast.Line, 2, ballastInfo))
+                    allSent = false;
             }
 
-            return true;
+            return allSent;
         }
 
         protected bool ModifyBallastByGroup(BMBallast ballastInfo, byte groupId)
@@ -965,13 +973,15 @@ namespace DaliBuilding.Applications.ViewModels
             if (TargetId == TargetSelectedDevices || TargetId == TargetAllAvailableDevices)
             {
                 foreach (var selectedBallast in GetSelectedBallasts())
-                    SendCommand(2, (byte)selectedBallast.Address, (byte)this.ActiveLine, direct, command);
+                    SendCommand(2, (byte)selectedBallast.Address, (byte)selectedBallast.Line, direct, command);
             }
             else
             {
-                // Broadcast sends address type and address 0. Other targets use 1 for both.
-                var address = TargetId == TargetBroadcast ? (byte)0 : (byte)1;
-                SendCommand(address, address, (byte)this.ActiveLine, direct, command);
+                // Broadcast sends address type and address 0. A group uses address type 1 with
+                // its zero-based group value as the address.
+                var addressType = TargetId == TargetBroadcast ? (byte)0 : (byte)1;
+                var address = TargetId == TargetBroadcast ? (byte)0 : (byte)TargetId;
+                SendCommand(addressType, address, (byte)this.ActiveLine, direct, command);
             }
         }
 
@@ -1274,7 +1284,7 @@ namespace DaliBuilding.Applications.ViewModels
                 // Even if there is not controller is connected, we should update the cached value. Save FIRST before setting burn in!
                 CacheBallastMaxMinSettings(selected);
 
-                if (_TargetId == TargetSelectedDevices)
+                if (_TargetId == TargetSelectedDevices || _TargetId == TargetAllAvailableDevices)
                 {
                     foreach (var info in selected)
                     {
@@ -1284,10 +1294,11 @@ namespace DaliBuilding.Applications.ViewModels
                 }
                 else
                 {
-                    // Broadcast uses 0 as both the target type and the address. Every other
-                    // non-selection target uses 1 for both.
-                    var address = _TargetId == TargetBroadcast ? (byte)0 : (byte)1;
-                    allSuccess = SetBurnInStatus(true, address, (byte)this.ActiveLine, address, ballastInfo);
+                    // Broadcast uses 0 as both the target type and the address. A group uses
+                    // target type 1 with its zero-based group value as the address.
+                    var targetType = _TargetId == TargetBroadcast ? (byte)0 : (byte)1;
+                    var address = _TargetId == TargetBroadcast ? (byte)0 : (byte)_TargetId;
+                    allSuccess = SetBurnInStatus(true, address, (byte)this.ActiveLine, targetType, ballastInfo);
                 }
 
                 // Each device is saved with its cached info, which CacheBallastMaxMinSettings just
@@ -1316,14 +1327,15 @@ namespace DaliBuilding.Applications.ViewModels
                 if (!selected.Any())
                     return;
 
-                // For broadcast, group or all devices, a single command first resets the limits on
+                // For broadcast or group, a single command first resets the limits on
                 // the whole target. Each device is then restored below with its own originals.
-                if (_TargetId != TargetSelectedDevices)
+                if (_TargetId != TargetSelectedDevices && _TargetId != TargetAllAvailableDevices)
                 {
                     // Restore the min/max value first before when it's broadcasting..
                     AppLoggerService.DefaultService.Debug("Sending default MAX-MIN value to disable burn-in..");
-                    var address = _TargetId == TargetBroadcast ? (byte)0 : (byte)1;
-                    allSuccess = SetBurnInStatus(false, address, (byte)this.ActiveLine, address, ballastInfo);
+                    var targetType = _TargetId == TargetBroadcast ? (byte)0 : (byte)1;
+                    var address = _TargetId == TargetBroadcast ? (byte)0 : (byte)_TargetId;
+                    allSuccess = SetBurnInStatus(false, address, (byte)this.ActiveLine, targetType, ballastInfo);
                 }
 
                 BMBallast restoredBallastInfo;

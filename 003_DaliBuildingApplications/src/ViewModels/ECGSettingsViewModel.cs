@@ -679,7 +679,9 @@ namespace DaliBuilding.Applications.ViewModels {
 				var gateway = DaliCommServiceHelper.DefaultService.Gateway;
 				if (gateway != null) {
 					byte[] result;
-					// The point's Address is cast to byte, so only its low eight bits are used.
+					// The point's Address is cast to byte, so only its low eight bits are used. The
+					// point's line is set on the shared socket first.
+					gateway.DALISocket.Loop = (byte)_ECGModel.Data.Line;
 					gateway.DALISocket.DaliSend(2,
 												(byte)_ECGModel.Data.Address, direct, command, out result);
 				}
