@@ -512,7 +512,7 @@ namespace DaliBuilding.Applications.ViewModels
                 // By Location   
                 if (!string.IsNullOrEmpty(_SelectedLocation))
                 {
-                    controllers = controllers.Where(ctrl => ctrl.Address == _SelectedLocation).ToList();
+                    controllers = controllers.Where(ctrl => ctrl.AddressDescription == _SelectedLocation).ToList();
                 }
                 RefreshControllerOptions(controllers);
 
