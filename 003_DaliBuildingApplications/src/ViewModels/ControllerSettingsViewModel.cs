@@ -320,7 +320,10 @@ namespace DaliBuilding.Applications.ViewModels {
 			// Step:
 			//		1) DoUpdate()
 			//			- user edited values will transfer to ControllerEditedModel.Data and saved.
-			DoUpdate();
+			// Runs off the UI thread because DoUpdate can block on discovery and on the device sync.
+			Task.Factory.StartNew(() => {
+				DoUpdate();
+			});
 		}
 		private void FixIPAddress() {
 			if (_UserEditedControllerModel != null) {
