@@ -257,11 +257,17 @@ namespace DaliBuilding.Applications.ViewModels
             bool nameChanged = czModel.Data.Name != czModel.CachedData.Name;
 
             // save data, its inclusions to db and show result
-            if (czModel.Save() && groupToIncludeCollection.Sync())
+            bool saved = czModel.Save();
+            bool synced = saved && groupToIncludeCollection.Sync();
+            if (synced)
             {
                 string msg = string.Format("CustomZone '{0}' successfully {1}.", 
                     czModel.Data.Name, isNew ? "added" : "updated");
                 _CustomZoneSettingsVM.CurrentProgressStatus.Complete(msg, ActionStatus.Successful);
+            }
+            if (!saved)
+            {
+                return;
             }
 
             // update tree view
@@ -276,6 +282,10 @@ namespace DaliBuilding.Applications.ViewModels
             if (nameChanged)
             {
                 _MainVm.TreeView.UpdateItemName(czModel.Data);
+            }
+            if (!synced)
+            {
+                return;
             }
 
             // Hide runs TryCancel; once the model and inclusions are saved they should no longer
