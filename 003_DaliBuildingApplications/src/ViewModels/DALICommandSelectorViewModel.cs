@@ -223,6 +223,7 @@ namespace DaliBuilding.Applications.ViewModels
             // just set.
             SelectedDelayType = (byte)(isInMinute ? DELAY_TYPE_MINUTE : DELAY_TYPE_SECOND);
             SelectedDelay = delayValue;
+            AdjustDelayLimitation();
         }
 
         public int GetDecodedDelay()
