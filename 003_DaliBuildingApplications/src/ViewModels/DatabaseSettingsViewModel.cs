@@ -462,6 +462,8 @@ namespace DaliBuilding.Applications.ViewModels
                     {
                         // On failure result stays false, so Save keeps the dialog open.
                         DaliLogger.Error("Error updating app.config.", ex);
+                        CurrentProgressStatus.Complete("Failed to save database settings.", ActionStatus.Failed);
+                        MessageServiceHelper.DefaultService.ShowError("Failed to save database settings.");
                     }
                 }
                 else 
@@ -938,6 +940,7 @@ namespace DaliBuilding.Applications.ViewModels
             // A short 100 ms delay lets the command return before the slow server discovery starts
             // on a timer thread.
             _ServerTimer.Interval = 100;
+            _ServerTimer.AutoReset = false;
             _ServerTimer.Elapsed += new ElapsedEventHandler(HandleServerTimerElapsed);
             _ServerTimer.Start();
         }
@@ -1002,9 +1005,9 @@ namespace DaliBuilding.Applications.ViewModels
                     //add the name of server string as key-value pair
                     _LocalServerNamesOptions.Add(new KeyValuePair<string, string>(serverName, serverName));
                 }
-            }));
 
-            base.RaisePropertyChanged(() => LocalServerNamesOptions);
+                base.RaisePropertyChanged(() => LocalServerNamesOptions);
+            }));
         }
 
         protected void StartRefreshListOfDatabases()
