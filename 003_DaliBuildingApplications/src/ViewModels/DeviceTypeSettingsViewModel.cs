@@ -286,7 +286,7 @@ namespace DaliBuilding.Applications.ViewModels
                 return;
             }
 
-            if (_CopyDeviceControllerSelectionViewModel != null)
+            if (_CopyDeviceControllerSelectionViewModel != null && this._SelectedController != null)
             {
                 IList<NewObject<ControllerInfo>> viewModels = new List<NewObject<ControllerInfo>>();
                 IList<ControllerInfo> controllers = ControllerInfo.FindAll();
