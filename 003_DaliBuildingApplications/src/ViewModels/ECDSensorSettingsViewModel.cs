@@ -930,12 +930,15 @@ namespace DaliBuilding.Applications.ViewModels
                             MessageServiceHelper.DefaultService.ShowWarning(failMsg);
                             CurrentProgressStatus.Complete(failMsg, ActionStatus.Fail);
                         }
-                        _IsReadingFromDevice = false;
                     }
                     catch (DaliException ex)
                     {
                         MessageServiceHelper.DefaultService.ShowError(ex);
                         CurrentProgressStatus.Complete(ex.Message, ActionStatus.Fail);
+                    }
+                    finally
+                    {
+                        _IsReadingFromDevice = false;
                     }
                 });
             }
@@ -1203,8 +1206,17 @@ namespace DaliBuilding.Applications.ViewModels
                     CurrentProgressStatus.StartProgressingAuto("Reading Current Lux Level..");
                     // The point address is narrowed to a byte for the device query. The reading
                     // goes into the active profile's data.
-                    _SensorManager.ReadLux((byte)_ECDModel.Data.Address, _ActiveSensorProfileVM.SensorProfileModel.Data);
-                    CurrentProgressStatus.Complete(ActionStatus.Success);
+                    try
+                    {
+                        _SensorManager.ReadLux((byte)_ECDModel.Data.Address, _ActiveSensorProfileVM.SensorProfileModel.Data);
+                        CurrentProgressStatus.Complete(ActionStatus.Success);
+                    }
+                    catch (Exception ex)
+                    {
+                        DaliLogger.Error("Error on ReadLux()", ex);
+                        CurrentProgressStatus.Complete(ex.Message, ActionStatus.Fail);
+                        MessageServiceHelper.DefaultService.ShowError(ex.Message);
+                    }
                 });
             }
         }
