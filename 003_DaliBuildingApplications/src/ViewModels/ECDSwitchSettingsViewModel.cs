@@ -814,8 +814,8 @@ namespace DaliBuilding.Applications.ViewModels
             if (_SwitchManager != null && _ECDModel != null)
             {
                 // The read runs on a worker task. The flag stays set until the task completes so
-                // that dirty edits caused by the read count as device edits. A DaliException skips
-                // resetting it; PreActivate clears it on the next show.
+                // that dirty edits caused by the read count as device edits. A DaliException also
+                // resets it.
                 _IsReadingFromDevice = true;
                 _SwitchManager.CurrentProgressStatus = CurrentProgressStatus;
 
@@ -843,6 +843,7 @@ namespace DaliBuilding.Applications.ViewModels
                     }
                     catch (DaliException ex)
                     {
+                        _IsReadingFromDevice = false;
                         MessageServiceHelper.DefaultService.ShowError(ex);
                         CurrentProgressStatus.Complete(ex.Message, ActionStatus.Failed);
                     }
