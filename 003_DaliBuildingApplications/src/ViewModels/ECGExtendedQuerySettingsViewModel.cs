@@ -75,6 +75,12 @@ namespace DaliBuilding.Applications.ViewModels
                 if (_ECGModel != value)
                 {
                     _ECGModel = value;
+                    lock (_ResultsCache)
+                    {
+                        _ResultsCache.Clear();
+                    }
+
+                    this.UseResultCache();
                     RaisePropertyChanged(() => this.ECGModel);
 
                     RefreshOptions();
@@ -350,16 +356,22 @@ namespace DaliBuilding.Applications.ViewModels
         {
             // Overwrites any earlier results for the same query, so the cache keeps only the
             // latest run per query code.
-            if (_ResultsCache.ContainsKey(extendedQuery))
+            lock (_ResultsCache)
             {
-                _ResultsCache[extendedQuery] = results;
-            }
-            else
-            {
-                _ResultsCache.Add(extendedQuery, results);
+                if (_ResultsCache.ContainsKey(extendedQuery))
+                {
+                    _ResultsCache[extendedQuery] = results;
+                }
+                else
+                {
+                    _ResultsCache.Add(extendedQuery, results);
+                }
             }
 
-            this.Results = results;
+            if (extendedQuery == _SelectedQuery)
+            {
+                this.Results = results;
+            }
         }
 
         /// <summary>
@@ -369,13 +381,16 @@ namespace DaliBuilding.Applications.ViewModels
         {
             // When no cached entry exists, Results is set to null so the previous query's results
             // are not shown under the new selection.
-            if (_ResultsCache.ContainsKey(_SelectedQuery))
+            lock (_ResultsCache)
             {
-                this.Results = _ResultsCache[_SelectedQuery];
-            }
-            else
-            {
-                this.Results = null;
+                if (_ResultsCache.ContainsKey(_SelectedQuery))
+                {
+                    this.Results = _ResultsCache[_SelectedQuery];
+                }
+                else
+                {
+                    this.Results = null;
+                }
             }
         }
 
@@ -451,17 +466,25 @@ namespace DaliBuilding.Applications.ViewModels
             {
                 if (_ECGModel != null && IsConnectedToController())
                 {
-                    // The query runs on a background task. _SelectedQuery and _ECGModel are read
-                    // again inside the task, so a selection change while it runs changes which
-                    // query and device are used and where the result is cached.
+                    // The query runs on a background task. The query and device are captured
+                    // before it starts, so a selection change while it runs does not change them.
+                    var lModel = _ECGModel;
+                    var lSelectedQuery = _SelectedQuery;
                     Task.Factory.StartNew(() =>
                         {
-                            this.CurrentProgressStatus.StartProgressingAuto(string.Format("Querying '{0}'..", _ECGModel.Data.Code));
-                            var lQueryResults = DoQuery((byte)_ECGModel.Data.Address, (byte)_ECGModel.Data.DeviceType, _SelectedQuery);
+                            this.CurrentProgressStatus.StartProgressingAuto(string.Format("Querying '{0}'..", lModel.Data.Code));
+                            var lQueryResults = DoQuery((byte)lModel.Data.Address, (byte)lModel.Data.DeviceType, lSelectedQuery);
                             // Caches the results under the query code and shows them at once, so
                             // switching away and back restores them through UseResultCache.
-                            this.UpdateResult(_SelectedQuery, lQueryResults);
-                            this.CurrentProgressStatus.Complete(string.Format("{0} query on '{1}' completed.", ExtendedQueryHelper.GetCommandText((byte)_ECGModel.Data.DeviceType, _SelectedQuery), _ECGModel.Data.Code));
+                            lock (_ResultsCache)
+                            {
+                                if (lModel == _ECGModel)
+                                {
+                                    this.UpdateResult(lSelectedQuery, lQueryResults);
+                                }
+                            }
+
+                            this.CurrentProgressStatus.Complete(string.Format("{0} query on '{1}' completed.", ExtendedQueryHelper.GetCommandText((byte)lModel.Data.DeviceType, lSelectedQuery), lModel.Data.Code));
                         });
                 }
             }
@@ -530,10 +553,9 @@ namespace DaliBuilding.Applications.ViewModels
         private IList<IExtendedQueryResult> DoQueryEmergencyGeneral(byte address, byte deviceType, byte command)
         {
             var lResults = new List<IExtendedQueryResult>();
-            // This uses the currently selected query rather than the command argument to pick the
-            // related queries. Queries with no reply are left out, so the list may be shorter than
-            // the query set or empty.
-            var lQueries = GetRelatedQueries(deviceType, _SelectedQuery);
+            // This uses the command argument to pick the related queries. Queries with no reply
+            // are left out, so the list may be shorter than the query set or empty.
+            var lQueries = GetRelatedQueries(deviceType, command);
 
             foreach (var lQuery in lQueries)
             {
@@ -715,9 +737,9 @@ namespace DaliBuilding.Applications.ViewModels
 
         protected void StoreExtendedQuery()
         {
-            // NewValue is cast to a byte before the range check, so the check only sees the value
-            // after the cast.
-            var lNewValue = (byte)_ECGExtendedQueryEditViewModel.NewValue;
+            // NewValue is range checked before it is cast to a byte.
+            var lInRange = _ECGExtendedQueryEditViewModel.NewValue >= 0 && _ECGExtendedQueryEditViewModel.NewValue < 255;
+            var lNewValue = lInRange ? (byte)_ECGExtendedQueryEditViewModel.NewValue : (byte)255;
             var lCommand = _ECGExtendedQueryEditViewModel.StoreCommandValue;
             // The last character of the edited text is dropped before it is used as a label in the
             // status and error messages; empty text is left as is.
