@@ -487,13 +487,23 @@ namespace DaliBuilding.Applications.ViewModels
                 return;
             }
 
+            bool success = true;
+            string message = "Completed";
             //Waits for thread to complete
-            context.Delegate.EndInvoke(ar);
+            try
+            {
+                context.Delegate.EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                success = false;
+                message = ex.Message;
+            }
 
             UpdateCommandsState();
 
             //Unlock the controller.
-            Unlock(context.ControllerToUpgrade, true, "Completed");
+            Unlock(context.ControllerToUpgrade, success, message);
 
             //Proceed to upgrade next controller in queue
             UpgradeNextController();
