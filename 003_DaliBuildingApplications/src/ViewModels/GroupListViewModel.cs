@@ -577,6 +577,10 @@ namespace DaliBuilding.Applications.ViewModels
 		protected void TurnAdvanced()
 		{
 			DCBMPrime gateway = DaliCommServiceHelper.DefaultService.Gateway;
+			if (_SelectedGroup == null || _SelectedGroup.Id == null)
+			{
+				return;
+			}
 			SelectedController = ControllerInfo.FindById(_SelectedGroup.ControllerId);
 			string cmd = GroupCommandsServiceHelper.DefaultService.GetGroupCommandString(SelectedController, (byte)_SelectedGroup.Id);
 			// An empty string means no command is configured for this group, so nothing is sent.
@@ -706,7 +710,8 @@ namespace DaliBuilding.Applications.ViewModels
 								// Status entries are zero-based against group Ids. For example,
 								// state.ID 3 updates the group with Id 4. The null check keeps
 								// groups without an Id from ever matching.
-								return val == (state.ID + 1) && val != null;
+								return val == (state.ID + 1) && val != null
+									&& grp.ControllerId == SelectedController.ControllerId;
 							});
 							if (gps.Any())
 							{

@@ -636,15 +636,23 @@ namespace DaliBuilding.Applications.ViewModels
         protected void TurnOn()
         {
             DCBMPrime gateway = DaliCommServiceHelper.DefaultService.Gateway;
+            if (GroupModel.Data.Id == null)
+            {
+                return;
+            }
             SelectedController = ControllerInfo.FindById(GroupModel.Data.ControllerId);
-            // The group Id is cast to a byte address for the gateway command. Id.Value throws if
-            // the group has no Id.
+            // The group Id is cast to a byte address for the gateway command; a group with no Id
+            // sends nothing.
             gateway.DCBN_DaliCommand(SelectedController, (byte) GroupModel.Data.Id.Value, 0x80, 0x05, false);
         }
 
         protected void TurnOff()
         {
             DCBMPrime gateway = DaliCommServiceHelper.DefaultService.Gateway;
+            if (GroupModel.Data.Id == null)
+            {
+                return;
+            }
             SelectedController = ControllerInfo.FindById(GroupModel.Data.ControllerId);
             // The same call as TurnOn with a different final data byte.
             gateway.DCBN_DaliCommand(SelectedController, (byte) GroupModel.Data.Id.Value, 0x80, 0x00, false);
