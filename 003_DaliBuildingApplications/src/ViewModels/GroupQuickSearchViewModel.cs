@@ -182,7 +182,7 @@ namespace DaliBuilding.Applications.ViewModels
             _FilteredGroupTreeViewItems = _TreeView.FilterGroupByDescription(_QueryText);
             if (CanNavigate()) {
                 _SelectedIndex--;
-                if (_SelectedIndex < 0) {
+                if (_SelectedIndex < 0 || _SelectedIndex >= _FilteredGroupTreeViewItems.Count()) {
                     // Stepping back from the first match wraps to the last one. For example, with
                     // 3 matches at index 0, the index becomes 2.
                     _SelectedIndex = _FilteredGroupTreeViewItems.Count() - 1;
