@@ -185,14 +185,14 @@ namespace DaliBuilding.Applications.ViewModels
 
                             // The label is "P", then the line letter, then the index padded to two
                             // digits. For example, line A with index 5 gives "PA05", and line B
-                            // with index 12 gives "PB12". The value goes straight into the field,
-                            // so no change notification is raised for GroupSelectorId here.
-                            _GroupSelectorId = string.Format("P{0}{1:00}",
+                            // with index 12 gives "PB12". The value is set through GroupSelectorId,
+                            // so the view and the clear command are notified.
+                            GroupSelectorId = string.Format("P{0}{1:00}",
                                 _GroupModel.Data.LineType == DaliLine.A ? "A" : "B", daliIndex);
                         }
                         else
                         {
-                            _GroupSelectorId = string.Empty;
+                            GroupSelectorId = string.Empty;
                         }
                     }
                     else
@@ -660,7 +660,35 @@ namespace DaliBuilding.Applications.ViewModels
 
         protected void StartSync()
         {
-            Task.Factory.StartNew(Sync);
+            Task.Factory.StartNew(() =>
+            {
+                try
+                {
+                    Sync();
+                }
+                catch (Exception ex)
+                {
+                    string error = string.Format("Failed to sync Group '{0}'.", _GroupModel.Data.Code);
+                    DaliLogger.Error(error, ex);
+                    CurrentProgressStatus.Complete(error, ActionStatus.Error);
+
+                    try
+                    {
+                        DCBMPrime gateway = DaliCommServiceHelper.DefaultService.Gateway;
+
+                        if (gateway != null && IsConnectedToController())
+                        {
+                            gateway.DCBN_ResetInhibit(SelectedController);
+                        }
+                    }
+                    catch (Exception resetEx)
+                    {
+                        DaliLogger.Error(error, resetEx);
+                    }
+
+                    MessageServiceHelper.DefaultService.ShowError(error);
+                }
+            });
         }
 
         protected void Sync()
