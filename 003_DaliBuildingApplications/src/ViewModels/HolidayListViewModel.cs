@@ -248,6 +248,7 @@ namespace DaliBuilding.Applications.ViewModels
                     holidayModel.Data.Code = string.Format("HOL{0:00}", id);
                     holidayModel.Data.StartDate = DateTime.Today;
                     holidayModel.Data.Duration = 1;
+                    _HolidaySettingsViewModel.SwitchMode(ControllerOperationMode.Normal);
                     _HolidaySettingsViewModel.SelectedController = _SelectedController;
                     _HolidaySettingsViewModel.HolidayModel = holidayModel;
                     Activate(_HolidaySettingsViewModel, true);
