@@ -278,14 +278,15 @@ namespace DaliBuilding.Applications.ViewModels
 
 		protected bool TryCancel()
 		{
-			// The && binds tighter than ||, so changed profiles alone also trigger the prompt, and
-			// then InputModel is dereferenced without a null check.
+			// The && binds tighter than ||, so changed profiles alone also trigger the prompt, even
+			// when InputModel is null.
 			if (InputModel != null && InputModel.IsDirty || IsInputProfileChanged())
 			{
 				bool answer = MessageServiceHelper.DefaultService.ShowYesNoQuestion(ViewCore, "Data is modified. Discard all changes?");
 				if (!answer) { return false; }
 
-				InputModel.CancelEdit();
+				if (InputModel != null)
+					InputModel.CancelEdit();
 
 				foreach (var iVM in _ProfileVMs)
 				{
