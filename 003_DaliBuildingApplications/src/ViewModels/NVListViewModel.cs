@@ -170,9 +170,9 @@ namespace DaliBuilding.Applications.ViewModels
         /// </summary>
         private void UpdateCommandsState()
         {
-            // Only the edit command is refreshed. SetLocation shares the same condition but is not
-            // re-queried here.
+            // The edit and set location commands share the same condition and are both re-queried.
             CommandHelper.RaiseCanExecuteChanged(_EditSettingCommand);
+            CommandHelper.RaiseCanExecuteChanged(_SetLocationCommand);
         }
 
         #region Command Implementation(s)
