@@ -88,6 +88,8 @@ namespace DaliBuilding.Applications.ViewModels
                 {
                     _NewGroupId = value;
                     RaisePropertyChanged(() => NewGroupId);
+                    RaisePropertyChanged(() => NewGroupCode);
+                    RaisePropertyChanged(() => IsAnyAvailableGroupSelected);
                 }
             }
         }
@@ -97,7 +99,7 @@ namespace DaliBuilding.Applications.ViewModels
         /// </summary>
         public string NewGroupCode
         {
-            // Computed on every read, and no change notice is raised for it when NewGroupId
+            // Computed on every read; its change notice is raised when NewGroupId
             // changes.
             get { return GenerateGroupCode(_NewGroupId); }
         }
