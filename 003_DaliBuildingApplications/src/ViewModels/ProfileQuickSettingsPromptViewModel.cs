@@ -135,6 +135,7 @@ namespace DaliBuilding.Applications.ViewModels
                 // reuse the top level profile activation commands
                 _ProfileQuickSettings.ActivateProfileCommand = _ActivateProfileCommand;
                 _ProfileQuickSettings.QueryProfileCommand = _QueryProfileCommand;
+                RaisePropertyChanged(() => ProfileQuickSettings);
 
                 // CloseCommand is created only alongside the child, so it stays null until the
                 // first ShowDialog.
