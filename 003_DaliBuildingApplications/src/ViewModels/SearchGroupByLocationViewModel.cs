@@ -490,9 +490,9 @@ namespace DaliBuilding.Applications.ViewModels
                 && controller.BuildingLevel.Value != _SelectedLevel)
             { return false; }
 
-            // Location options are built from AddressDescription but are compared here against
-            // Address, so a chosen location only matches where the two values are equal.
-            if (!string.IsNullOrEmpty(_SelectedLocation) && controller != null && controller.Address != _SelectedLocation)
+            // Location options are built from AddressDescription and are compared here against
+            // AddressDescription.
+            if (!string.IsNullOrEmpty(_SelectedLocation) && controller != null && controller.AddressDescription != _SelectedLocation)
             { return false; }
 
             if (_SelectedControllerId != -1 && group.ControllerId != _SelectedControllerId)
