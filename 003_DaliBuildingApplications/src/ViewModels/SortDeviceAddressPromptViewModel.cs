@@ -251,7 +251,7 @@ namespace DaliBuilding.Applications.ViewModels
         private void StartSorting(IDeviceManager deviceManager, IList<IDALIDevice> unsortedDevices, DaliLine line)
         {
             // Runs off the UI thread so the dialog stays responsive. An exception thrown inside
-            // this task is neither caught nor logged here.
+            // this task is logged and reported, and the line leaves hush mode.
             Task.Factory.StartNew(new Action(() =>
             {
                 // stop previous sorting
@@ -288,7 +288,19 @@ namespace DaliBuilding.Applications.ViewModels
                 _SortDialViewModel.SortManager = manager;
                 _SortDialViewModel.Sort(unsortedDevices, line, minAddress);
             }
-            ));
+            )).ContinueWith(t =>
+            {
+                DaliLogger.Error("Error on StartSorting()", t.Exception);
+                try
+                {
+                    DisableHushMode();
+                }
+                catch (Exception ex)
+                {
+                    DaliLogger.Error("Error on StartSorting()", ex);
+                }
+                MessageServiceHelper.DefaultService.ShowError("Can not continue sorting. " + t.Exception.GetBaseException().Message);
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
