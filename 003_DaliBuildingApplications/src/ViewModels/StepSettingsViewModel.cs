@@ -245,9 +245,9 @@ namespace DaliBuilding.Applications.ViewModels
 
         public void Save()
         {
-            // The delay is only written back when the model is already dirty, so a change made
-            // only to DelayTime or IsDelayInMinute is not saved.
-            if (SelectedStepModel != null && SelectedStepModel.IsDirty)
+            // The delay is always written back before the model is saved, so a change made only
+            // to DelayTime or IsDelayInMinute is saved too.
+            if (SelectedStepModel != null)
             {
                 SaveDelayTime();
                 SelectedStepModel.Save();
