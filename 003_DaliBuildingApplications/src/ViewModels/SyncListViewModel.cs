@@ -487,13 +487,13 @@ namespace DaliBuilding.Applications.ViewModels
 
         protected void ClearAll()
         {
-            // Only finished entries that are no longer in progress are removed. Unlocking again is
-            // harmless here because completion already released the lock.
+            // Only finished entries that are no longer in progress are removed. Completion already
+            // released the lock, so none is released here: the controller may since have been
+            // locked again by a new sync or by an upgrade.
             var completedList = _ControllerInfos.Where(csi => !csi.IsProgressing && csi.Completed).ToList();
             foreach (var syncInfo in completedList)
             {
                 _ControllerInfos.Remove(syncInfo);
-                _AvailabilityManager.Unlock(syncInfo.Controller);
             }
             UpdateCommandsState();
         }

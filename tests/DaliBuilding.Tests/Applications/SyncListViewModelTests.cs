@@ -77,8 +77,13 @@ namespace DaliBuilding.Tests.Applications
                 Assert.Equal(ControllerAvailability.Available, mainViewModel.AvailabilityManager.GetStatus(info.Controller));
                 Assert.False(controller.WaitForFrame(f => true, 500));
 
+                // A lock taken since the sync ended stays when the finished row is cleared.
+                ControllerAvailability availability;
+                Assert.True(mainViewModel.AvailabilityManager.TryLock(info.Controller, ControllerAvailability.UpgradeMode, out availability));
                 viewModel.ClearCommand.Execute(null);
                 Assert.Empty(viewModel.ControllerInfos);
+                Assert.Equal(ControllerAvailability.UpgradeMode, mainViewModel.AvailabilityManager.GetStatus(info.Controller));
+                mainViewModel.AvailabilityManager.Unlock(info.Controller);
             }
         }
 
