@@ -86,8 +86,7 @@ namespace DaliBuilding.Applications.ViewModels
         #region Cached Queries Fields
 
             /// <summary>
-            /// Cache keys for FilterGroupByDescription. A query is recomputed only when the text or
-            /// the view mode differs from these.
+            /// The last query of FilterGroupByDescription and its result; every call recomputes.
             /// </summary>
             protected ViewMode _LastQueryViewMode;
             protected IList<GroupTreeViewItem> _LastFilteredGroupResult;
@@ -1540,22 +1539,21 @@ namespace DaliBuilding.Applications.ViewModels
                 // Throws when description is null.
                 description = description.ToLower().Trim();
 
-                // When both the text and the view mode equal the cached key, the method returns
-                // null instead of the cached list.
-                if (!(_LastQueryText == description && _LastQueryViewMode == CurrentViewMode))
+                // The groups are matched again on every call, also for the same text, because the
+                // quick search filters again on each step to pick up groups added, renamed or
+                // removed since.
+                AbstractTreeViewMaster treeMaster = CurrentTreeViewMaster as AbstractTreeViewMaster;
+
+                if (treeMaster != null)
                 {
-                    AbstractTreeViewMaster treeMaster = CurrentTreeViewMaster as AbstractTreeViewMaster;
+                    // Perform query and cache results
+                    IList<GroupTreeViewItem> matches = treeMaster.GroupNodes.Where(groupItem => groupItem.Data.Description.ToLower().Contains(description)).ToList();
 
-                    if (treeMaster != null)
-                    {
-                        // Perform query and cache results
-                        IList<GroupTreeViewItem> matches = treeMaster.GroupNodes.Where(groupItem => groupItem.Data.Description.ToLower().Contains(description)).ToList();
+                    _LastFilteredGroupResult = matches.ToList();
+                    _LastQueryViewMode = CurrentViewMode;
+                    _LastQueryText = description;
 
-                        _LastFilteredGroupResult = matches.ToList();
-                        _LastQueryViewMode = CurrentViewMode;
-
-                        return _LastFilteredGroupResult;
-                    }
+                    return _LastFilteredGroupResult;
                 }
 
                 return null;
