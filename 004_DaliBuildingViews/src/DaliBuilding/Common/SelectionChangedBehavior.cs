@@ -24,6 +24,7 @@ namespace DaliBuilding.Common
             Selector selector = (Selector)depObj;
             if (selector != null)
             {
+                selector.SelectionChanged -= SelectionChanged;
                 selector.SelectionChanged += SelectionChanged;
             }
         }
@@ -67,6 +68,7 @@ namespace DaliBuilding.Common
         {
             if (args.OldValue == null)
             {
+                ((MultiSelector)depObj).SelectionChanged -= ItemsSelectionChanged;
                 ((MultiSelector)depObj).SelectionChanged += ItemsSelectionChanged;
             }
         }
