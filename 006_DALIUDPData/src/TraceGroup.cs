@@ -128,10 +128,8 @@ namespace DALIUDPData
             }
             else
             {
-                // Ballast addresses are shown one lower than received. This changes the field
-                // itself, so each ToString call lowers it again.
-                m_Addr--;
-                sAddr = "BALLAST:" + m_Addr.ToString("000");
+                // Ballast addresses are shown one lower than received.
+                sAddr = "BALLAST:" + (m_Addr - 1).ToString("000");
             }
 
             // The command tests run in this order and the first match wins; moving a branch
@@ -211,15 +209,14 @@ namespace DALIUDPData
             {
                 sCmd = "GUARDOVERRIDE:";
                 // Zero clears the override; any other value is one above the sequence code, so it
-                // is lowered before splitting. This also changes the stored field on every call.
+                // is lowered before splitting.
                 if (m_Value == 0)
                 {
                     sCmd += "Clear";
                 }
                 else
                 {
-                    m_Value--;
-                    SplitCommand(m_Value, out uSeq, out uLine);
+                    SplitCommand(m_Value - 1, out uSeq, out uLine);
                     sCmd += "SEQ:" + uSeq.ToString("00") + ":" + uLine.ToString("00");
                 }
             }
