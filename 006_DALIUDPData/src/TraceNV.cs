@@ -119,13 +119,13 @@ namespace DALIUDPData
             {
                 sCmd = "EMERGENCY:" + m_Value.ToString("00");
             }
-            else if (IsCommandEnhancedSwitch(0))
+            else if (IsCommandEnhancedSwitch(m_Flags))
             {
                 EnhancedSwitch Switch = new EnhancedSwitch();
                 Switch.Prime(m_Value);
                 sCmd = "ADVANCED FN:" + Switch.ToString();
             }
-            else if (IsCommandIOControl(0))
+            else if (IsCommandIOControl(m_Flags))
             {
                 sCmd = "IOCONTROL:";
                 if ((m_Value >= 0) && (m_Value <= 63))
