@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 using System.Xml;
 using System.Xml.Serialization;
@@ -74,6 +75,28 @@ namespace RenleLio
             // Profiles.
             this._ListOfSwitches = new CyvetiaSwitchECD[other._ListOfSwitches.Length];
             other._ListOfSwitches.CopyTo(this._ListOfSwitches, 0);
+            for (int index = 0; index < this._ListOfSwitches.Length; index++)
+            {
+                this._ListOfSwitches[index] = CopySwitch(this._ListOfSwitches[index]);
+            }
+        }
+
+        /// <summary>
+        /// Makes an independent copy of a switch through its XML form.
+        /// </summary>
+        private static CyvetiaSwitchECD CopySwitch(CyvetiaSwitchECD source)
+        {
+            if (source == null)
+            {
+                return null;
+            }
+            XmlSerializer serializer = new XmlSerializer(source.GetType());
+            using (MemoryStream stream = new MemoryStream())
+            {
+                serializer.Serialize(stream, source);
+                stream.Position = 0;
+                return (CyvetiaSwitchECD)serializer.Deserialize(stream);
+            }
         }
 
         /// <summary>
