@@ -81,6 +81,15 @@ namespace RenleLio
         public CyvetiaPEECD(CyvetiaPEECD other) : base(other)
         {
             listProfiles = new System.Collections.ArrayList();
+            if (other != null)
+            {
+                sensor_PE_OffOnScence = other.sensor_PE_OffOnScence;
+                sensor_Lux_TwilightEnabled = other.sensor_Lux_TwilightEnabled;
+                sensor_last_on = other.sensor_last_on;
+                sensor_Lux_Following = other.sensor_Lux_Following;
+                sensor_Lux_TwilightOn = other.sensor_Lux_TwilightOn;
+                sensor_Lux_TwilightOff = other.sensor_Lux_TwilightOff;
+            }
             // A null source gives an empty profile list rather than MAX_PROFILES defaults.
             if (other != null && other.listProfiles != null)
             {
