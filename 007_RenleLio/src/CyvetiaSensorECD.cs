@@ -153,6 +153,24 @@ namespace RenleLio
             this.shortTime = other.shortTime;
             this.longPressStart = other.longPressStart;
             this.longPressRepeatRate = other.longPressRepeatRate;
+            this.sensor_motion_on = other.sensor_motion_on;
+            this.sensor_triggered_by_others = other.sensor_triggered_by_others;
+            this.sensor_last_on = other.sensor_last_on;
+            this.sensor_allc_target = other.sensor_allc_target;
+            this.sensor_comfort_target = other.sensor_comfort_target;
+            this.sensor_Lux_Following = other.sensor_Lux_Following;
+            this.sensor_Lux_TwilightOn = other.sensor_Lux_TwilightOn;
+            this.sensor_Lux_TwilightOff = other.sensor_Lux_TwilightOff;
+            this.sensor_PermmisionMode = other.sensor_PermmisionMode;
+            this.sensor_PE_OffOnScence = other.sensor_PE_OffOnScence;
+            this.sensor_Ping = other.sensor_Ping;
+            this.sensor_PowerOnMode = other.sensor_PowerOnMode;
+            this.sensor_Lux_TwilightEnabled = other.sensor_Lux_TwilightEnabled;
+            this.sensor_Lux_TwilightUsePir = other.sensor_Lux_TwilightUsePir;
+            this.sensor_IsLegacyMode = other.sensor_IsLegacyMode;
+            this.listProfiles = new ArrayList(other.listProfiles);
+            this.listSequenes = new ArrayList(other.listSequenes);
+            this.m_SensorSwitch = other.m_SensorSwitch;
         }
 
 
