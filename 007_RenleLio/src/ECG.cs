@@ -133,8 +133,10 @@ namespace RenleLio
             this.Groups = other.Groups;
             this.SerialNumber = other.SerialNumber;
             this.VersionNumber = other.VersionNumber;
+            this.ExtendedVersion = other.ExtendedVersion;
             this.SwitchCount = other.SwitchCount;
             this.SlaveType = other.SlaveType;
+            this.Location = other.Location;
         }
         
         public bool IsDC0402()
