@@ -305,7 +305,7 @@ namespace DrameDex
         /// </summary>
         public bool Open()
         {
-            bool bnumverJia = false;
+            bool bOpened = false;
             try
             {   
                 tcpClient = new TcpClient();
@@ -327,7 +327,7 @@ namespace DrameDex
                 else
                 {
 
-                    bnumverJia = true;
+                    bOpened = true;
                     
 
                     
@@ -338,7 +338,7 @@ namespace DrameDex
                 System.Console.WriteLine(e.ToString());
             }
 
-            return bnumverJia;
+            return bOpened;
         }
 
         public void Close()
@@ -624,7 +624,6 @@ namespace DrameDex
                 int i;
                 int nIdx = 0;
                 int j;
-                uint uSesult;
 
                 // In serial mode the whole call goes to the Dali232 object. btMsg is null, and 0
                 // is returned, when no adapter is set.
@@ -746,8 +745,7 @@ namespace DrameDex
                 }
                 // A fixed pause after every call keeps bus traffic apart; DaliSendEx has no pause.
                 Thread.Sleep(20);
-                uSesult = uRet;
-                return uSesult;
+                return uRet;
             }
 
         }
@@ -770,7 +768,6 @@ namespace DrameDex
                 int i;
                 int nIdx = 0;
                 int j;
-                uint uSesult;
 
 
                 if (m_232)
@@ -874,8 +871,7 @@ namespace DrameDex
                     }
                 }
 
-                uSesult = uRet;
-                return uSesult;
+                return uRet;
             }
         }
 
