@@ -126,9 +126,9 @@ namespace DaliBuilding.Applications.ViewModels
         #endregion
 
         /// <summary>
-        /// Keeps only the offline controllers that ControllerInfo.FindById resolves by their
-        /// ControllerId. Entries that do not resolve are left out of the list. A null source list
-        /// leaves the previous selections untouched.
+        /// Pairs each found controller of OfflineControllers with the stored (planned) controller
+        /// that ControllerInfo.FindById resolves by its ControllerId. Entries that do not resolve
+        /// are left out of the list. A null source list leaves the previous selections untouched.
         /// </summary>
         private void GenerateSelectionList()
         {
@@ -136,14 +136,14 @@ namespace DaliBuilding.Applications.ViewModels
             {
                 IList<OfflineControllerSelection> selectionList = new List<OfflineControllerSelection>();
 
-                foreach (var offline in _OfflineControllers)
+                foreach (var found in _OfflineControllers)
                 {
-                    ControllerInfo actual = ControllerInfo.FindById(offline.ControllerId);
+                    ControllerInfo planned = ControllerInfo.FindById(found.ControllerId);
 
-                    if (actual != null)
+                    if (planned != null)
                     {
                         selectionList.Add(new OfflineControllerSelection() 
-                            { ActualController = offline, OfflineController = actual }); 
+                            { ActualController = found, OfflineController = planned }); 
                     }
                 }
 
