@@ -708,14 +708,14 @@ namespace DrameDex
                         byteSend[2] = 0;
                         byteSend[3] = 0;
                         byteSend[4] = bT;
-                        byteSend[5] = (byte)Cmd;
+                        byteSend[5] = Cmd;
                         crc = 0;
                         GetCrc(byteSend, ref crc, 6);
                         byteSend[6] = crc;
 
                         sDali += bCtrl.ToString("X2");
                         sDali += bT.ToString("X2");
-                        sDali += ((byte)Cmd).ToString("X2");
+                        sDali += Cmd.ToString("X2");
                         sDali += crc.ToString("X2");
                         if (bRepeat)
                             sDali += "1";
@@ -837,14 +837,14 @@ namespace DrameDex
                         byteSend[2] = 0;
                         byteSend[3] = 0;
                         byteSend[4] = bT;
-                        byteSend[5] = (byte)Cmd;
+                        byteSend[5] = Cmd;
                         crc = 0;
                         GetCrc(byteSend, ref crc, 6);
                         byteSend[6] = crc;
 
                         sDali += bCtrl.ToString("X2");
                         sDali += bT.ToString("X2");
-                        sDali += ((byte)Cmd).ToString("X2");
+                        sDali += Cmd.ToString("X2");
                         sDali += crc.ToString("X2");
                         if (bRepeat)
                             sDali += "1";

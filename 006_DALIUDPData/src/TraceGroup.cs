@@ -224,7 +224,7 @@ namespace DALIUDPData
             {
                 sCmd = "GROUPSETTINGS:";
                 // Values outside the listed assignment types add nothing after the prefix.
-                t = (int)m_Value;
+                t = m_Value;
                 
                 switch ((DALIConst.AssignmentType)t)
                 {

@@ -128,14 +128,14 @@ namespace RenleLio
                 // does not have to worry about memory allocation, or
                 // having the same size of array between source and destination
 
-                CyvetiaPEProfile[] profiles = (CyvetiaPEProfile[])value;
+                CyvetiaPEProfile[] profiles = value;
                 // The incoming array replaces the list whole, so its length sets the profile
                 // count; it is not held to MAX_PROFILES.
                 listProfiles.Clear();
 
                 for (int i = 0; i < profiles.Length; i++)
                 {
-                    listProfiles.Add((CyvetiaPEProfile)profiles[i]);
+                    listProfiles.Add(profiles[i]);
                 }
             }
         }

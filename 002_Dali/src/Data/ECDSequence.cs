@@ -253,7 +253,7 @@ namespace Dali.Data
             // Any delayNo above 2 yields 0 minutes; 1 reads Delay1 and every other number,
             // including 0 or negatives, reads Delay2.
             if (delayNo > 2) return;
-            delayValue = (delayNo == 1) ? (int)Delay1 : (int)Delay2;
+            delayValue = (delayNo == 1) ? Delay1 : Delay2;
 
             // Old-style sequences, and any mode but ECD, return the raw stored value with
             // isInMinute left true.

@@ -295,7 +295,7 @@ namespace DaliBuilding.Applications.ViewModels
 
         public void CreateNext()
         {
-            ((IControllerQuickSettingsView)this.ViewCore).FocusOnIpAddressInput();
+            this.ViewCore.FocusOnIpAddressInput();
         }
 
         protected string ExtractNetworkPart(string ipAddress)

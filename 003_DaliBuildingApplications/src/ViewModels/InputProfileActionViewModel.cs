@@ -221,7 +221,7 @@ namespace DaliBuilding.Applications.ViewModels
                 // ReloadActionValueOptions always sets ActionValue to -1, so the stored value is
                 // kept here and put back. This way, loading an action only swaps its option list
                 // and never changes the saved value.
-                int previousActionValue = (int)_ManagedInputProfileAction.ActionValue;
+                int previousActionValue = _ManagedInputProfileAction.ActionValue;
                 ReloadActionValueOptions(false);
                 _ManagedInputProfileAction.ActionValue = previousActionValue;
 

@@ -401,7 +401,7 @@ namespace DaliBuilding.Applications.ViewModels
             else
             {
                 // Line B
-                formattedGrpId = (int)(groupId - 64);
+                formattedGrpId = groupId - 64;
                 if (!isLongName)
                 {
                     return string.Format("GB{0:00}", formattedGrpId);

@@ -815,7 +815,7 @@ namespace DaliBuilding.Applications.ViewModels
                     {
 
                         // Convert view item
-                        int siteId = (int)item.Data;
+                        int siteId = item.Data;
                         IList<Group> groups = Group.FindBySiteId(siteId);
 
                         // Update view model
@@ -1396,7 +1396,7 @@ namespace DaliBuilding.Applications.ViewModels
                 if (viewModel != null)
                 {
                     // Convert view item
-                    int siteId = (int)item.Data;
+                    int siteId = item.Data;
 
                     // Load context
                     IList<CustomZone> customZones = CustomZone.FindBySite(siteId).OrderBy(cz => cz.Name).ToList();
