@@ -5,6 +5,8 @@ using Lorsalix.App.Common;
 using Dali.Data;
 using Lorsalix.App.Common.Loggers;
 using System.Threading;
+using DrameDex;
+using RenleLio;
 
 namespace Dali.Common
 {
@@ -548,7 +550,7 @@ namespace Dali.Common
 
                     byte[] data;
                     deviceFound.DeviceType = DaliComms.QueryEnhancedDeviceType(address, true, out data);
-                    if (deviceFound.DeviceType == 0xB5)
+                    if (deviceFound.DeviceType == Comms.ENHANCED_DEVICE_TYPE)
                     {
                         deviceFound.SwitchCount = DaliComms.QuerySwitchCount(address, true, out data);
 
@@ -724,7 +726,7 @@ namespace Dali.Common
         public byte ExtendedQuery(byte address, byte deviceType, byte command)
         {
             byte[] data;
-            Send((byte)DaliAddressType.Special, 0xC1, false, deviceType, out data, false, 3);
+            Send((byte)DaliAddressType.Special, Comms.CMD_ENABLE_DEVICE_TYPE, false, deviceType, out data, false, 3);
             Send((byte)DaliAddressType.Short, address, false, command, out data, false, 3);
             ValidateData(data);
             return data[1];
@@ -747,17 +749,17 @@ namespace Dali.Common
             byte dtrOffset = (byte)(bank == 0 ? 0x0B : 0x09);
 
             // Set DTR0 to the starting address-offset of the Serial Number...
-            Send((byte)DaliAddressType.Special, 0xA3, true, dtrOffset, out data, false, 3);
+            Send((byte)DaliAddressType.Special, DaliSocket.CMD_DATA_TRANSFER_REGISTER, true, dtrOffset, out data, false, 3);
 
             // Set DTR1 to the bank ...
-            Send((byte)DaliAddressType.Special, 0xC3, true, bank, out data, false, 3);
+            Send((byte)DaliAddressType.Special, Comms.CMD_DATA_TRANSFER_REGISTER1, true, bank, out data, false, 3);
             // Four reads of 0xC5 from the same address, which relies on the device advancing DTR0
             // after each read. Each byte is stored at its memory offset, so the buffer of 15 bytes
             // covers offsets up to 0x0B + 3 = 14. A read that is not Ok leaves a zero byte in
             // place.
             for (byte i = dtrOffset; i <= (dtrOffset + 3); i++)
             {
-                if(Send((byte)DaliAddressType.Short, address, false, 0xC5, out data, false, 3) == DaliQueryResult.Ok)
+                if(Send((byte)DaliAddressType.Short, address, false, Comms.CMD_READ_MEMORY_LOCATION, out data, false, 3) == DaliQueryResult.Ok)
                 {
                     serial[i] = data[1];
                 }

@@ -6,6 +6,7 @@ using Lorsalix.App.Common;
 using Dali.Common;
 using Dali.LineControllerPrime;
 using Dali.Data;
+using DrameDex;
 using System.Threading;
 
 namespace Dali.Logic
@@ -136,7 +137,7 @@ namespace Dali.Logic
         {
             QueryHelper.UpdateLine((DaliLine)line);
 
-            QueryHelper.Send(3, 0xA3, true, value, false);
+            QueryHelper.Send((byte)DaliAddressType.Special, DaliSocket.CMD_DATA_TRANSFER_REGISTER, true, value, false);
             //Intentionally omit the repeat - as this can cause command conflicts with ECG command repeating
             QueryHelper.Send(targetType, targetAddress, false, command, false);
 

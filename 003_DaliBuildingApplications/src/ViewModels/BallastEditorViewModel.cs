@@ -9,6 +9,7 @@ namespace DaliBuilding.Applications.ViewModels
     using Dali.Common;
     using Dali.Data;
     using Dali.LineControllerPrime;
+    using DrameDex;
     using DaliBuilding.Applications.Views;
     using System;
     using System.Collections.Generic;
@@ -924,7 +925,7 @@ namespace DaliBuilding.Applications.ViewModels
             // The value goes out in a first frame, and the command that stores it goes to the
             // target in a second one. The two sends must stay in this order, because the second
             // frame is what applies the value sent just before it.
-            dcbm.DALISocket.DaliSend(0x03, getSetCommand, true, value, out response);
+            dcbm.DALISocket.DaliSend(DaliSocket.AT_COMMAND, getSetCommand, true, value, out response);
             dcbm.DALISocket.DaliSend(targetType, targetAddress, false, command, out response);
             // This short pause spaces out consecutive store sequences, since every setting write
             // calls this method twice in a row.

@@ -16,6 +16,7 @@ using Dali.Data;
 using Dali.LineControllerPrime;
 using Dali.Logic;
 using RenleLio;
+using DrameDex;
 
 using DaliBuilding.Applications.Common;
 using DaliBuilding.Applications.Views;
@@ -576,7 +577,7 @@ namespace DaliBuilding.Applications.ViewModels {
 			gateway.DALISocket.Loop = line;
 			
 			//Send DTR command
-			gateway.DALISocket.DaliSend(3, 163, true, value, out array);
+			gateway.DALISocket.DaliSend(DaliSocket.AT_COMMAND, DaliSocket.CMD_DATA_TRANSFER_REGISTER, true, value, out array);
 			
 			//Send configuration command
 			gateway.DALISocket.DaliSend(targetType, targetAddress, false, command, out array);
@@ -682,7 +683,7 @@ namespace DaliBuilding.Applications.ViewModels {
 					// The point's Address is cast to byte, so only its low eight bits are used. The
 					// point's line is set on the shared socket first.
 					gateway.DALISocket.Loop = (byte)_ECGModel.Data.Line;
-					gateway.DALISocket.DaliSend(2,
+					gateway.DALISocket.DaliSend(DaliSocket.AT_BALLAST,
 												(byte)_ECGModel.Data.Address, direct, command, out result);
 				}
 			}
