@@ -115,7 +115,7 @@ namespace Dali.Common
             // A "GB" prefix shifts the address up by 64, so it lands in banks 5 onward. For
             // example, "GB03" gives 67, which is bank 5, index 2.
             if (sCode.Substring(0, 2) == "GB")
-                nGroupAddr += 64;
+                nGroupAddr += Group.MAX_GROUP_NO;
 
             // Worked example: address 17 gives (17-1)/16 = 1, so bank 2, and 17-16-1 = 0, so index
             // 0. Address 16 gives bank 1, index 15.

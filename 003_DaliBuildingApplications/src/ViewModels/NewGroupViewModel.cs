@@ -371,7 +371,7 @@ namespace DaliBuilding.Applications.ViewModels
             // so to enable unique group ID (otherwise the database cannot store the group 
             // witht the same key), it is converted into 0-127
 
-            if (groupId < 64)
+            if (groupId < Group.MAX_GROUP_NO)
             {
                 // First 64 index is reserved for Line A
                 grpLine = DaliLine.LineA;
@@ -401,7 +401,7 @@ namespace DaliBuilding.Applications.ViewModels
             else
             {
                 // Line B
-                formattedGrpId = groupId - 64;
+                formattedGrpId = groupId - Group.MAX_GROUP_NO;
                 if (!isLongName)
                 {
                     return string.Format("GB{0:00}", formattedGrpId);
