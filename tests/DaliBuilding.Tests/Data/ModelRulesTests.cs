@@ -46,6 +46,14 @@ namespace DaliBuilding.Tests.Data
         }
 
         [Fact]
+        public void SceneReadAsNotAvailableIsAtFullLevelWhenTicked()
+        {
+            var scene = new ArcPowerLevel(255) { IsAvailable = true };
+
+            Assert.Equal(ArcPowerLevel.MaxArcLevel, scene.Value);
+        }
+
+        [Fact]
         public void SwitchTargetTakesBackItsAddressAfterATypeChange()
         {
             var target = new ECDSwitchProfileTarget { TargetType = (int)DaliTargetType.AnySlave, TargetAddress = 5 };
