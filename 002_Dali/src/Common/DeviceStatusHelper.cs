@@ -23,14 +23,11 @@ namespace Dali.Common {
             if (deviceType < 0x80) {
                 // Control Gear
                 if (daliStatus == 0x00) {
-                    // A status of exactly 0x00 is reported as ON without checking the bits, even
-                    // though bit 2 is clear. This differs from the bitwise branch below, which
-                    // would report OFF for a clear bit 2.
-                    temp.Append("ON");
-                } else if (daliStatus == 0x04) {
-                    // A status of exactly 0x04, with only bit 2 set, is reported as OFF. This is
-                    // the reverse of the bitwise branch, which reports ON when bit 2 is set.
+                    // A status of exactly 0x00, with bit 2 clear, is reported as OFF alone.
                     temp.Append("OFF");
+                } else if (daliStatus == 0x04) {
+                    // A status of exactly 0x04, with only bit 2 set, is reported as ON alone.
+                    temp.Append("ON");
                 } else {
                     // Every flag is appended with a leading ", ", and the first separator is
                     // removed after the last bit. For example, 0x83 gives "Control Gear Error,
@@ -103,11 +100,12 @@ namespace Dali.Common {
                         if (addSeparator) {
                             temp.Append(", ");
                         }
-                        // Command 0xFC is the failure-status entry in the emergency table. The
-                        // other tables map 0xFC differently or not at all. For example, the LED
-                        // and halogen tables return "Reserved", the discharge table returns stored
-                        // failure names, and types without a table return "Command 252".
-                        temp.Append(GetCommandText(deviceType, 0xFC, i));
+                        // The failure status is command 0xFC in the emergency and discharge
+                        // tables and 0xF1 in the halogen, LED and switching tables. The
+                        // fluorescent table names no failure bits, so it returns "Reserved", and
+                        // types without a table return "Command 252".
+                        bool isF1Failure = deviceType == 0x03 || deviceType == 0x06 || deviceType == 0x07;
+                        temp.Append(GetCommandText(deviceType, isF1Failure ? (byte)0xF1 : (byte)0xFC, i));
                     }
                 }
             }
