@@ -1,7 +1,10 @@
 namespace DaliBuilding.Tests.Data
 {
+    using System;
     using Dali.Data;
+    using Dali.Data.FactorySettings;
     using Lorsalix.App.Common;
+    using Lorsalix.App.Data.FactorySettings;
     using Xunit;
 
     public class ModelRulesTests
@@ -63,6 +66,25 @@ namespace DaliBuilding.Tests.Data
             target.TargetAddress = 5;
 
             Assert.Equal(5, target.TargetAddress);
+        }
+
+        /// <summary>
+        /// As ApplicationController registers the blueprints and DeviceListViewModel asks for the
+        /// model chosen in the new device dialog: its GTIN, and the device type it gives.
+        /// </summary>
+        [Fact]
+        public void NewDaliIoIsMadeFromItsBlueprint()
+        {
+            var service = new FactorySettingsProductionService();
+            service.RegisterBlueprint(new ECDSwitchV512Blueprint());
+            service.RegisterBlueprint(new ECDDaliIoV512Blueprint());
+            int gtin = CompatibilityHelper.DaliIoGtin;
+
+            var point = service.Create(Convert.ToString(CompatibilityHelper.GetDeviceType(gtin)), gtin, string.Empty, true) as Point;
+
+            Assert.NotNull(point);
+            Assert.Equal(gtin, point.gtin);
+            Assert.Equal(4, point.Switches.Count);
         }
 
         [Fact]

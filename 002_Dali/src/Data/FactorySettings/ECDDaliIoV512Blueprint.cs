@@ -47,7 +47,7 @@ namespace Dali.Data.FactorySettings {
 
     public override string DeviceType
     {
-        get { return Convert.ToString(235); }
+        get { return Convert.ToString(181); }
     }
 
     public override bool IsCompatible(string firmwareNo) {
