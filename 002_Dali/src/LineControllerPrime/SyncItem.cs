@@ -742,6 +742,11 @@ namespace Dali.LineControllerPrime
 
         protected void NotifySyncFailed(int siteId, int controllerId, string message)
         {
+            // A stage that failed has reported already; Start's report of it is not repeated.
+            if (!IsBusy)
+            {
+                return;
+            }
             Cleanup();
 
             IsBusy = false;
