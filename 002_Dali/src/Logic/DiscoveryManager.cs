@@ -128,33 +128,38 @@ namespace Dali.Logic
                 // StopListening is called, so replies from the whole range are still collected.
                 bool started = StartListening(true);
 
-                if (started)
+                try
                 {
-                    // All types of controllers, all levels
-                    string discoveryCommand;
+                    if (started)
+                    {
+                        // All types of controllers, all levels
+                        string discoveryCommand;
 
-                    // When start is equal to or greater than end, only startTargetId is queried. A
-                    // reversed range is therefore not walked backwards.
-                    if (startTargetId < endTargetId)
-                        for (int idSeed = startTargetId; idSeed <= endTargetId; idSeed++)
+                        // When start is equal to or greater than end, only startTargetId is queried. A
+                        // reversed range is therefore not walked backwards.
+                        if (startTargetId < endTargetId)
+                            for (int idSeed = startTargetId; idSeed <= endTargetId; idSeed++)
+                            {
+                                discoveryCommand = "$00050200400FF00*";
+                                DoDiscover(discoveryCommand, string.Format("{0}.{1}", baseAddress, idSeed));
+                            }
+                        else
                         {
                             discoveryCommand = "$00050200400FF00*";
-                            DoDiscover(discoveryCommand, string.Format("{0}.{1}", baseAddress, idSeed));
+                            DoDiscover(discoveryCommand, string.Format("{0}.{1}", baseAddress, startTargetId));
                         }
-                    else
-                    {
-                        discoveryCommand = "$00050200400FF00*";
-                        DoDiscover(discoveryCommand, string.Format("{0}.{1}", baseAddress, startTargetId));
                     }
+                    else
+                        OnDiscoveryCompleted(false, ErrorPortOccupied);
                 }
-                else
-                    OnDiscoveryCompleted(false, ErrorPortOccupied);
-
-                // Blocks the calling thread for 4 seconds so late replies can arrive before the
-                // listener is flagged to stop. The listener thread then exits after its current 4
-                // second receive timeout.
-                Thread.Sleep(4000);
-                StopListening();
+                finally
+                {
+                    // Blocks the calling thread for 4 seconds so late replies can arrive before the
+                    // listener is flagged to stop, also when a send throws. The listener thread then
+                    // exits after its current 4 second receive timeout.
+                    Thread.Sleep(4000);
+                    StopListening();
+                }
             }
             else
                 OnDiscoveryCompleted(false, SimultaneousProcess);
@@ -616,7 +621,9 @@ namespace Dali.Logic
 
         public void Dispose()
         {
-            // release used resource
+            // release used resource; the flag first, so a loop-mode listener ends rather than
+            // restarting on the closed socket
+            StopListening();
             try
             {
                 if (_Listener != null)
