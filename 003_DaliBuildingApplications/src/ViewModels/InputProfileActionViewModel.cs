@@ -204,16 +204,16 @@ namespace DaliBuilding.Applications.ViewModels
 
         protected void OnManagedInputProfileActionChanged(InputProfileAction previousProfileAction)
         {
+            // The old action is unhooked, also when the new one is null, so its later changes
+            // can't reload this view's options.
+            if (previousProfileAction != null)
+                RemoveWeakEventListener(previousProfileAction, InputProfileAction_PropertyChanged);
+
             if (_ManagedInputProfileAction != null)
             {
                 ActionTypeOptions = IsOptionLimited() ?
                     ActionCollection.LimitedActionTypeList
                         : ActionCollection.CompleteActionTypeList;
-
-                // The old action is unhooked so its later changes can't reload this view's
-                // options.
-                if (previousProfileAction != null)
-                    RemoveWeakEventListener(previousProfileAction, InputProfileAction_PropertyChanged);
 
                 RefreshStatus();
                 RefreshHeaderText();
