@@ -70,9 +70,6 @@ namespace DaliBuilding.Applications.ViewModels
                     // dropped list can no longer change the selection mode.
                     RemoveListener(_NewDevices);
                     _NewDevices = value;
-                    // The change notice goes out before sorting, so a binding that reads
-                    // NewDevices now gets the unsorted list. Change this order with care.
-                    RaisePropertyChanged(() => NewDevices);
                     
                     // Sorting
                     if(_NewDevices != null)
@@ -86,6 +83,9 @@ namespace DaliBuilding.Applications.ViewModels
                             .ThenBy(newObj => newObj.Object.Address)
                             .ToList();
                     }
+                    // The change notice goes out after sorting, so a binding that reads
+                    // NewDevices gets the sorted list.
+                    RaisePropertyChanged(() => NewDevices);
 
                     // Null counts as available here, so the select button stays enabled before any
                     // list arrives. An empty list also gives true, since All over nothing is true.

@@ -43,6 +43,13 @@ namespace DaliBuilding.Tests.Applications
             public void Close() { }
         }
 
+        private class NewDeviceListView : INewDeviceListView
+        {
+            public object DataContext { get; set; }
+            public void ShowDialog(object owner) { }
+            public void Hide() { }
+        }
+
         /// <summary>A device screen whose action is behind the licence check, as StartScan is.</summary>
         private class DeviceActions : CommsActivatableViewModel<IDeviceListView>
         {
@@ -101,6 +108,19 @@ namespace DaliBuilding.Tests.Applications
                 Assert.All(manager.DevicesFound, d => Assert.Equal(DaliQueryResult.On, d.QueryResult));
                 Assert.Equal(64, manager.AddressesScanned);
             }
+        }
+
+        /// <summary>The devices a scan found, as the device list hands them to their dialog.</summary>
+        [Fact]
+        public void NewDevicesAreAnnouncedInAddressOrder()
+        {
+            var viewModel = new NewDeviceListViewModel(new NewDeviceListView());
+            IList<NewObject<Point>> announced = null;
+            viewModel.PropertyChanged += (s, e) => announced = e.PropertyName == "NewDevices" ? viewModel.NewDevices : announced;
+
+            viewModel.NewDevices = new short[] { 9, 2, 5 }.Select(a => new NewObject<Point>(new Point { Address = a })).ToList();
+
+            Assert.Equal(new short[] { 2, 5, 9 }, announced.Select(d => d.Object.Address));
         }
 
         [Fact]
