@@ -140,26 +140,34 @@ namespace Dali.Common
         {
             _IsTestingConnection = true;
 
-            AppLoggerService.DefaultService.Debug("Sending test message..");
-
-            byte[] statusMsg;
-            // DALI Query Status
-            Send((byte)DaliAddressType.Short, 0, false, 0x90, out statusMsg, false, 3);
-
-            // The result is stored only if the socket is still on the active line. Otherwise the
-            // status stays as it was, so a reply heard on another loop is never credited to this
-            // line.
-            if (DaliComms != null && DaliComms.m_DaliSkt != null && DaliComms.m_DaliSkt.Loop == (byte)ActiveLine)
+            try
             {
-                ActiveLineCommStatus = ParseCommsType(statusMsg);
+                AppLoggerService.DefaultService.Debug("Sending test message..");
 
-                AppLoggerService.DefaultService.Debug(string.Format("Test message returns: '{0}'.", ActiveLineCommStatus));
+                byte[] statusMsg;
+                // DALI Query Status
+                Send((byte)DaliAddressType.Short, 0, false, 0x90, out statusMsg, false, 3);
+
+                // The result is stored only if the socket is still on the active line. Otherwise the
+                // status stays as it was, so a reply heard on another loop is never credited to this
+                // line.
+                if (DaliComms != null && DaliComms.m_DaliSkt != null && DaliComms.m_DaliSkt.Loop == (byte)ActiveLine)
+                {
+                    ActiveLineCommStatus = ParseCommsType(statusMsg);
+
+                    AppLoggerService.DefaultService.Debug(string.Format("Test message returns: '{0}'.", ActiveLineCommStatus));
+                }
+                else
+                {
+                    AppLoggerService.DefaultService.Debug(string.Format("WARNING: Test message invalid!"));
+                }
             }
-            else
+            finally
             {
-                AppLoggerService.DefaultService.Debug(string.Format("WARNING: Test message invalid!"));
+                // Cleared also when the send throws, or EnsureConnectivity would skip every later
+                // reconnect and test.
+                _IsTestingConnection = false;
             }
-            _IsTestingConnection = false;
         }
 
         /// <summary>
