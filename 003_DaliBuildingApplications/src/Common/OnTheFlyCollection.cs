@@ -235,6 +235,18 @@ namespace DaliBuilding.Applications.Common
         {
             lock (SyncRoot)
             {
+                // The list as it stands becomes the baseline, so that a later edit or removal of
+                // an added item, or a removed item added back, is tracked.
+                foreach (T item in _AddedObjects)
+                {
+                    _OriginalObjects.Add(item);
+                    _ObjectModels.Add(DataModelFactory<T>.CreateNew(item));
+                    item.PropertyChanged += Item_OnPropertyChanged;
+                }
+                foreach (T item in _DeletedObjects)
+                {
+                    _OriginalObjects.Remove(item);
+                }
                 _AddedObjects.Clear();
                 _DeletedObjects.Clear();
 

@@ -89,6 +89,15 @@ namespace DaliBuilding.Tests.Applications
             Assert.False(collection.IsDirty);
             Assert.Equal("Second", second.Description);
             Assert.Empty(collection.ModifiedObjects);
+
+            // As the device types screen saves: an item added before Reset is then one of the
+            // list's own, so its later edit and removal are tracked.
+            collection.Objects.Add(added);
+            collection.Reset();
+            added.Description = "Edited";
+            Assert.Same(added, collection.ModifiedObjects.Single().Data);
+            collection.Objects.Remove(added);
+            Assert.Equal(new[] { added }, collection.DeletedObjects);
         }
     }
 
