@@ -318,8 +318,7 @@ namespace DaliBuilding.Applications.ViewModels
                     }
 
 
-                    // This is called even when the model becomes null. OnSelectedSequenceChanged
-                    // dereferences _SequenceModel without a null check.
+                    // This is called even when the model becomes null, which clears the steps.
                     OnSelectedSequenceChanged();
 				}
 			}
@@ -395,7 +394,7 @@ namespace DaliBuilding.Applications.ViewModels
         {
 			// The steps are copied into a new collection that the view can edit. StoreStepSettings
 			// writes this collection back to the model.
-			Steps = new AsyncObservableCollection<CommandStep>(_SequenceModel.Data.CommandSteps);
+			Steps = _SequenceModel != null ? new AsyncObservableCollection<CommandStep>(_SequenceModel.Data.CommandSteps) : null;
 		}
         
        

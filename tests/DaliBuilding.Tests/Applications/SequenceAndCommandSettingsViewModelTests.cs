@@ -100,6 +100,9 @@ namespace DaliBuilding.Tests.Applications
                 Assert.Equal("Sequence 'CTRL:135/SEQ03' successfully updated.", viewModel.CurrentProgressStatus.Status);
                 Assert.Equal(_Licence.RetrieveLicenseName(), _Main.Title);
                 Assert.False(controller.WaitForFrame(f => true, 500));
+
+                viewModel.SequenceModel = null;
+                Assert.Null(viewModel.Steps);
             }
         }
 
